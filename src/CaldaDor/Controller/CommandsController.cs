@@ -1,0 +1,9 @@
+namespace CaldaDor.Controller
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class CommandsController
+    {
+    }
+}

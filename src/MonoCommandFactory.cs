@@ -1,0 +1,75 @@
+using System;
+using System.Collections;
+using RenraVo.SimpleUi.Commands;
+using RenraVo.SimpleUi.Util;
+using UnityEngine;
+using Object=UnityEngine.Object;
+
+public static class MonoCommandFactory {
+    public static bool execOnNextUpdate( this Component self,
+        Action command, int repetitions = 1, int repPerSec = 1, float delayInSecBeforeFirstExecution = 0f ) {
+
+        return execOnNextUpdate( self.gameObject, command, repetitions, repPerSec, delayInSecBeforeFirstExecution, "Mono:" + self );
+
+    }
+    /// <summary>
+    /// Adds a PrivateMonoCommand that runs from its Update until its repetitions are used up. A
+    /// null command throws; in edit mode nothing is added and false is returned.
+    /// </summary>
+    public static bool execOnNextUpdate( this GameObject self,
+        Action command, int repetitions = 1, int repPerSec = 1, float delayInSecBeforeFirstExecution = 0f,
+        string debugTag=null ) {
+
+        if (command == null) {
+            throw new Exception( "Passed command was null" );
+        }
+
+        if (RenraVo.SimpleUi.Util.SystemHelper.isExecutingScriptInEditMode(true)) {
+            return false;
+        }
+
+        var mono = self.AddComponent<RenraVo.SimpleUi.Commands.PrivateMonoCommand>();
+        mono.debugTag = debugTag;
+        return mono.setCommand( command, repetitions, repPerSec, delayInSecBeforeFirstExecution );
+    }
+
+    /// <summary>
+    /// Coroutine variant that stops with the MonoBehaviour. Null arguments are logged and return
+    /// null instead of throwing.
+    /// </summary>
+    public static Coroutine execOnNextFrame( this MonoBehaviour self, Action command,
+        int repetitions = 1, float repPerSec = 1, float delayInSecBeforeFirstExecution = 0f ) {
+
+        if (self == null) {
+            Log.e( "Passed monoBeh. was null", null );
+            return null;
+        }
+        if (command == null) {
+            Log.e( "Passed action was null", null );
+            return null;
+        }
+        return self.StartCoroutine( delayedAction( command, repetitions, repPerSec, delayInSecBeforeFirstExecution ) );
+
+    }
+
+    private static IEnumerator delayedAction( Action command, int repetitions, float repPerSec,
+        float delayInSecBeforeFirstExec ) {
+
+        if (delayInSecBeforeFirstExec > 0) {
+            yield return new WaitForSeconds( delayInSecBeforeFirstExec );
+        } else {
+            // Without a delay, the first run waits for the end of the current frame.
+            yield return new WaitForEndOfFrame();
+        }
+
+        // A single WaitForSeconds is reused for every wait. A wait also follows the last run.
+        // repetitions below zero loop until the coroutine is stopped.
+        var waitTask = new WaitForSeconds( 1f / repPerSec );
+        for (var i = 0; repetitions < 0 || i < repetitions; i++) {
+            command();
+            yield return waitTask;
+        }
+
+        yield return null;
+    }
+}

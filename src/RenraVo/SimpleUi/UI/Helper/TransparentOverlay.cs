@@ -1,0 +1,65 @@
+using System;
+using RenraVo.SimpleUi.Util;
+using UnityEngine;
+
+namespace RenraVo.SimpleUi.UI.Helper
+{
+    public class TransparentOverlay
+    {
+        /// <summary>
+        /// The default sort order of 200 draws above snackbars (1) and dialog overlays (2). The
+        /// close action is returned only on the main thread; otherwise the result is null.
+        /// </summary>
+        public static Action showOverlay(Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay, bool insertBottomCloseButton = true,
+           bool blockUserInput = true, int sortOrder = 200)
+        {
+            if (MainThread.isMainThread)
+            {
+                return showOverlayOnMainThread(fillOverlay,insertBottomCloseButton,blockUserInput,sortOrder);
+            }
+            //Main thread must be used since we want to interact with unitysengine
+            MainThread.InvokeAsync(() => {
+                showOverlayOnMainThread(fillOverlay, insertBottomCloseButton, blockUserInput, sortOrder);
+            });
+            return null;
+        }
+        private static Action showOverlayOnMainThread(Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay, bool insertBottomCloseButton = true,
+             bool blockUserInput = true, int sortOrder = 200)
+        {
+            // Reuses the screen named "TransparentOverlay" rather than adding a new one per call.
+            SimpleUiScreen uiScreen = SimpleUiScreen.getOrAddScreen("TransparentOverlay");
+            uiScreen.show((ui, f, target) =>
+            {
+                if (blockUserInput)
+                {
+                    //Block input to the rest of the app
+                    target.GetComponent<CanvasGroup>().blocksRaycasts = true;
+                }
+                target.GetComponent<Canvas>().sortingOrder = sortOrder;
+                f.colorButtonBg = Color.clear;
+                f.colorBg = Color.clear;
+                f.colorButtonText = Color.white;
+                f.colorTextPrimary = Color.white;
+                f.colorTextSecondary = Color.white;
+                // Black backdrop at 215/255, about 0.84 alpha.
+                var bg = new Color(0, 0, 0, 215f / 255f);
+                target.aEx_GetOrAddComponent<UnityEngine.UI.Image>().aEx_setColor(bg);
+                // Content goes into a middle-stretched container with padding 24. The close icon
+                // is added later in its own bottom panel on the target, outside this container.
+                var container = f.newDefaultVerticalContainer(target, f.defaultSpacing, 24);
+                f.initTransformStretchMiddle(container);
+                fillOverlay(ui, f, container);
+                if (insertBottomCloseButton)
+                {
+                    var bottom = target.aEx_addChild(f.newHorizontalPanel());
+                    f.initTransformStretchBottom(bottom);
+                    // The close icon closes the screen directly, with no fade-out.
+                    var closeBut = bottom.aEx_addChild(f.newIcon("RenraVo/SimpleUi/Icons/white/25179", a => { ui.saveAndCloseScreen(); }));
+                }
+
+            });
+
+            return () => { uiScreen.saveAndCloseScreen(); };
+        }
+    }
+}
