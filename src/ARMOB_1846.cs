@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CaldaDor.DataModel;
-using CaldaDor.Upload;
 using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;

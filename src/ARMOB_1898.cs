@@ -1,5 +1,4 @@
 using CaldaDor.DataModel;
-using CaldaDor.Upload;
 using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;

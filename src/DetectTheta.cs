@@ -19,7 +19,7 @@ public class DetectTheta : MonoBehaviour {
   private List<string> thetaPhotoFolders = new List<string> { "DCIM/100RICOH" };
   private Coroutine checkDrivesRoutine;
 
-  public static DetectTheta instance(bool createIfNull) {
+  public static DetectTheta instance(bool createIfNull = true) {
     return Singleton.instance<DetectTheta>(createIfNull);
   }
 

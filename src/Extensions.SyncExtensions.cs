@@ -156,7 +156,7 @@ public static class SyncExtensions
 				}
 				return true;
 			},
-			onTaskFailed: onError);
+			OnError: onError);
 		return true;
 	}
 
@@ -286,7 +286,7 @@ public static class SyncExtensions
         }
     }
 
-    public static void downloadSelectedAssetsProject(this Project p, TaskQueue<bool> downloadQueue, Action<Exception> onDownloadError,
+    public static void downloadSelectedAssetsProject(this Project p, TaskQueue<bool> downloadQueue, Action<Exception> onDownloadError = null,
         bool downloadLayoutOnly = false,
 		Action OnAssetsDownloaded = null)
     {

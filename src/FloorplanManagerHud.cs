@@ -15,7 +15,7 @@ using JalmeRia;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Commands;
 using RenraVo.SimpleUi.Controls;
-using RenraVo.SimpleUi.UI.DropdownExt;
+using static RenraVo.SimpleUi.UI.DropdownExt;
 using RenraVo.SimpleUi.Util;
 using RenraVo.SimpleUi.UI.Helper;
 using SimpleUi.UI;
@@ -156,7 +156,7 @@ public class FloorplanManagerHud : UiScreen {
 
     private void onEnable(SimpleUiScreen ui, SimpleUiFactory f)
     {
-        ConnectCamInfoUIV2.connectOscApi(ui);
+        ConnectCamInfoUIV2.connectOscApi(ui, null);
         hotspotDoneSprite = IO.loadAsset<Sprite>("CaldaDor/Icons/hotspot_check");
         Slide slideToShow = calcInitiallyShownFloorplan (slideContainer);
         

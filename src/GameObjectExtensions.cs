@@ -163,7 +163,7 @@ public static class GameObjectExtensions
     /// </summary>
     /// <param name="o">This GameObject</param>
     /// <param name="enableUiInteraction">If set to <c>false</c> this object and its childs won't receive any clicks or drag-events.</param>
-    public static void aEx_allowUiInteraction(this GameObject o, bool enableUiInteraction)
+    public static void aEx_allowUiInteraction(this GameObject o, bool enableUiInteraction = true)
     {
         var cg = o.aEx_GetOrAddComponent<CanvasGroup>();
         cg.blocksRaycasts = enableUiInteraction;
@@ -801,5 +801,85 @@ public static class GameObjectExtensions
         // Returns null when the object has no matching renderer or already has a collider.
         return null;
 
+    }
+    public static T GetOrAddComponent<T>(this GameObject source) where T : Component
+    {
+        return source.aEx_GetOrAddComponent<T>();
+    }
+
+    // Null-safe: false when there is no behaviour.
+    public static bool setEnabled(this Behaviour b, bool enabled = true)
+    {
+        if (b == null) return false;
+        b.enabled = enabled;
+        return true;
+    }
+
+    public static bool isEnabled(this Behaviour b)
+    {
+        return b != null && b.enabled;
+    }
+
+    // Enabled and on an active object.
+    public static bool aEx_isEnabled(this Behaviour b)
+    {
+        return b != null && b.isActiveAndEnabled;
+    }
+
+    // Null-safe: destroys the component's whole GameObject.
+    public static bool aEx_destroyGameObject(this Component c, bool destroyNextFrame = false)
+    {
+        return c != null && c.gameObject.aEx_destroy(destroyNextFrame);
+    }
+
+    // Null-safe Destroy of any engine object (textures, materials, ...).
+    public static bool destroy(this UnityEngine.Object o)
+    {
+        if (o == null) return false;
+        UnityEngine.Object.Destroy(o);
+        return true;
+    }
+
+    // Sets the color of the object's renderers' materials.
+    public static GameObject aEx_setColor(this GameObject go, Color color)
+    {
+        foreach (var r in go.GetComponentsInChildren<Renderer>()) r.material.color = color;
+        return go;
+    }
+
+    public static GameObject aEx_setShader(this GameObject go, string shaderName)
+    {
+        foreach (var r in go.GetComponentsInChildren<Renderer>()) r.aEx_setShader(shaderName);
+        return go;
+    }
+
+    public static Renderer aEx_setShader(this Renderer r, string shaderName)
+    {
+        var shader = Shader.Find(shaderName);
+        if (shader == null) Log.e("Shader not found: " + shaderName);
+        else r.material.shader = shader;
+        return r;
+    }
+
+    public static IEnumerable<GameObject> WhereChild(this Transform t, Func<GameObject, bool> callback)
+    {
+        var result = new List<GameObject>();
+        foreach (Transform c in t) if (callback(c.gameObject)) result.Add(c.gameObject);
+        return result;
+    }
+
+    public static void ForEachChild(this Transform t, Action<GameObject> callback)
+    {
+        var children = new List<GameObject>();
+        foreach (Transform c in t) children.Add(c.gameObject);
+        foreach (var c in children) callback(c);
+    }
+
+    // Bottom-left, top-left, top-right, bottom-right in world space.
+    public static Vector3[] getWorldCorners(this RectTransform rt)
+    {
+        var corners = new Vector3[4];
+        rt.GetWorldCorners(corners);
+        return corners;
     }
 }

@@ -46,8 +46,8 @@ public static class SyncProjectHelper
 
 			body.aEx_addChild(
 				fA.newTextCaption(
-					text: warningText,
-					alignment: TextAnchor.MiddleCenter, minWidth: 1f));
+					warningText,
+					alignment: TextAnchor.MiddleCenter, relativeWidth: 1f));
 
 			//Full download button
 			var downloadFullProj = fA.newHorizontalPanel(16, 16, TextAnchor.MiddleCenter);
@@ -103,10 +103,10 @@ public static class SyncProjectHelper
 			{
 				o_target.aEx_addChild(f.newTextCaption(
 					infoText, Color.white,
-					alignment: TextAnchor.MiddleCenter, minWidth: 1f, minHeight: -1f)
+					alignment: TextAnchor.MiddleCenter, relativeWidth: 1f, preferredHeight: -1f)
 				);
 
-			}, closeWhenClicked: true, hideDimmOverlay: true, fixedWidth: 200);
+			}, closeOnTouch: true, fullscreen: false);
 		});
 		return moreInfo;
 	}

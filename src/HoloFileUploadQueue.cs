@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using CaldaDor;
-using HoloUpload;
+using static HoloUpload;
 using @string = System.String;
 using UnityEngine.Events;
 using RenraVo.SimpleUi.Util;

@@ -1,5 +1,4 @@
-using HoloUpload;
-using Serialization;
+using static HoloUpload;
 using System.Collections.Generic;
 using CaldaDor;
 using CaldaDor.DataModel;
@@ -32,7 +31,7 @@ public class HoloUploadHelper: MonoBehaviour
 	/// <summary>
 	/// When createIfNull is false the lookup can return null.
 	/// </summary>
-	public static HoloUploadHelper instance(bool createIfNull) 
+	public static HoloUploadHelper instance(bool createIfNull = true)
 	{
 		return Singleton.instance<HoloUploadHelper>(createIfNull);
 	}

@@ -6,7 +6,7 @@ using CaldaDor.UI;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.Events;
-using HoloUpload;
+using static HoloUpload;
 using CaldaDor;
 
 public static class HoloUploadLogicV2

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UcHolobuilder.UI;
 using ZentaFen;
 using CaldaDor.DataModel;
 using CaldaDor.TestScripts;

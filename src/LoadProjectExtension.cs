@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using CyneZo;
 using CaldaDor;
-using CaldaDor.Commands;
-using CaldaDor.Commands.Plugins;
 using CaldaDor.Controller;
 using CaldaDor.DataModel;
 using CaldaDor.Photosphere;
-using CaldaDor.Webrequest;
 using CallaZa;
 using JalmeRia;
 using RenraVo.SimpleUi.Commands;
@@ -722,14 +719,14 @@ public static class LoadProjectExtension
                 oClick.forceBiggerHitbox = true;
             }
             oClick.onClick = new UnityEngine.Events.UnityAction<PointerEventData>((arg0) => command.Invoke());
-            oClick.triggerInStereoMode = n.command.shouldEnableOnClickInStereoMode();
+            oClick.triggerInStereoMode = Holobuilder.shouldEnableOnClickInStereoMode(n.command);
         }
         SpriteRenderer[] sprites = nodeObj.GetComponentsInChildren<SpriteRenderer>();
         foreach (SpriteRenderer s in sprites)
         {
             var oClick = s.gameObject.aEx_GetOrAddComponent<OnClickCommand>();
             oClick.onClick = new UnityEngine.Events.UnityAction<PointerEventData>(arg0 => command.Invoke());
-            oClick.triggerInStereoMode = n.command.shouldEnableOnClickInStereoMode();
+            oClick.triggerInStereoMode = Holobuilder.shouldEnableOnClickInStereoMode(n.command);
         }
         if (meshRenderer.Length == 0 && sprites.Length == 0)
         {
@@ -1046,7 +1043,7 @@ public static class LoadProjectExtension
         return self != null && "not_found_error".Equals(self.error);
     }
 
-    public static string getCompleteUrl(string url)
+    public static string getCompleteUrl(this string url)
     {
         Uri testUri;
         bool urlIsAbsoluteUri = Uri.TryCreate(url, UriKind.Absolute, out testUri)

@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
-using UcHolobuilder.UI;
 using ZentaFen;
-using UcHolobuilder;
 using CaldaDor.DataModel;
 using CaldaDor.TestScripts;
 using GalroLia;

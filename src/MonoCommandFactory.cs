@@ -7,9 +7,9 @@ using Object=UnityEngine.Object;
 
 public static class MonoCommandFactory {
     public static bool execOnNextUpdate( this Component self,
-        Action command, int repetitions = 1, int repPerSec = 1, float delayInSecBeforeFirstExecution = 0f ) {
+        Action command, int repetitions = 1, int repPerSec = 1, float waitSeconds = 0f ) {
 
-        return execOnNextUpdate( self.gameObject, command, repetitions, repPerSec, delayInSecBeforeFirstExecution, "Mono:" + self );
+        return execOnNextUpdate( self.gameObject, command, repetitions, repPerSec, waitSeconds, "Mono:" + self );
 
     }
     /// <summary>
@@ -17,11 +17,15 @@ public static class MonoCommandFactory {
     /// null command throws; in edit mode nothing is added and false is returned.
     /// </summary>
     public static bool execOnNextUpdate( this GameObject self,
-        Action command, int repetitions = 1, int repPerSec = 1, float delayInSecBeforeFirstExecution = 0f,
-        string debugTag=null ) {
+        Action command, int repetitions = 1, int repPerSec = 1, float waitSeconds = 0f,
+        string debugTag=null, int delaySteps = 0 ) {
 
         if (command == null) {
             throw new Exception( "Passed command was null" );
+        }
+        // Each delay step waits one more update.
+        if (delaySteps > 0) {
+            return execOnNextUpdate( self, () => execOnNextUpdate( self, command, repetitions, repPerSec, waitSeconds, debugTag, delaySteps - 1 ), 1, 1, 0f, debugTag );
         }
 
         if (RenraVo.SimpleUi.Util.SystemHelper.isExecutingScriptInEditMode(true)) {
@@ -30,7 +34,7 @@ public static class MonoCommandFactory {
 
         var mono = self.AddComponent<RenraVo.SimpleUi.Commands.PrivateMonoCommand>();
         mono.debugTag = debugTag;
-        return mono.setCommand( command, repetitions, repPerSec, delayInSecBeforeFirstExecution );
+        return mono.setCommand( command, repetitions, repPerSec, waitSeconds );
     }
 
     /// <summary>

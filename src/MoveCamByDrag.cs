@@ -1,4 +1,3 @@
-using Ubiq.Messaging;
 using UnityEngine;
 using UnityEngine.UI;
 

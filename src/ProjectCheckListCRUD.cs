@@ -9,7 +9,6 @@ using CaldaDor.DataModel;
 using UnityEngine;
 using UnityEngine.UI;
 
-using caldaDor;
 using CyneZo;
 
 /// <summary>

@@ -7,3 +7,14 @@ using UnityEngine;
 public interface UiScreen {
 	void createUi(RenraVo.SimpleUi.SimpleUiScreen ui, RenraVo.SimpleUi.SimpleUiFactory f, GameObject target);
 }
+
+public static class UiScreenExtensions {
+	// The name used in logs and analytics: the class name, or for a UiModifier the class that
+	// built it.
+	public static string getScreenName(this UiScreen screen) {
+		if (screen == null) {
+			return "null";
+		}
+		return screen is RenraVo.SimpleUi.UiModifier ? screen.ToString() : screen.GetType().Name;
+	}
+}

@@ -2,8 +2,6 @@ using CaldaDor;
 using CaldaDor.DataModel;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
-using CaldaDor.DataModel.DataModelExtensions;
-using CaldaDor.src.HoloManagerExtensions;
 
 /// <summary>
 /// Test scene: moves a bare project from pending upload to synced.

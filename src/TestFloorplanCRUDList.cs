@@ -2,7 +2,6 @@ using RenraVo.SimpleUi.Util;
 using CaldaDor.DataModel;
 using GalroLia;
 using GalroLia.TestScripts.Util;
-using UcJobWalk.Testcases;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
 using UnityEngine;

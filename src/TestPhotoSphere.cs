@@ -1,5 +1,4 @@
 using CaldaDor.DataModel;
-using CaldaDor.Upload.ResponseProcessor;
 using GalroLia;
 using GalroLia.Osc;
 using GalroLia.TestScripts.Util;

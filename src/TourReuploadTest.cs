@@ -1,19 +1,12 @@
 using ZentaFen;
 using CaldaDor;
 using CaldaDor.DataModel;
-using CaldaDor.navigator;
 using CaldaDor.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI.ListUi;
-using RenraVo.SimpleUi.UI.ListUi.editable;
 using RenraVo.SimpleUi.Util;
-using RenraVo.Util;
 using UnityEngine;
 using System.Linq;
-using CaldaDor.DataModel.DataModelExtensions;
-using UcJobWalkExtensions;
-using RenraVo.SimpleUi.Extensions;
-using CaldaDor.src.HoloManagerExtensions;
 using GalroLia.TestScripts.Util;
 
 /// <summary>

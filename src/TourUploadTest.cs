@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ZentaFen;
 using CaldaDor.Controller;
 using CaldaDor.DataModel;
-using CaldaDor.Holos.Interactive.Base;
 using CaldaDor.UI;
 using CaldaDor;
 using RenraVo;

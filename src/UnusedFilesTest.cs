@@ -1,9 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using RenraVo.SimpleUi.Util;
 using CaldaDor.DataModel;
 using CaldaDor.UI;
-using UcHolobuilder.UI;
-using UcHolobuilder;
 using UnityEngine;
 using ZentaFen;
 using GalroLia.TestScripts.Util;
@@ -23,7 +22,7 @@ public class UnusedFilesTest : MonoBehaviour {
 	public void Start() {
 
 		SlideContainer sc = new SlideContainer();
-		FileX floorplanPhoto = ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path);
+		FileX floorplanPhoto = ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path, null);
 
 		Debug.Log("floorplanPhoto=" + floorplanPhoto);
 		Project proj = new Project();
@@ -55,7 +54,7 @@ public class UnusedFilesTest : MonoBehaviour {
         firstRoomSlide.slideNodes.Add(secondTTChild);
 
 
-		TourManager.addAdditionalSheet(ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path), proj, sc, "2nd Master Sheet");
+		TourManager.addAdditionalSheet(ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path, null), proj, sc, "2nd Master Sheet");
 
 		// Index 1 relies on addAdditionalSheet having appended the second sheet after the first.
 		Slide secondMasterSheet = sc.getFloorplanSlides()[1];
@@ -128,7 +127,7 @@ public class UnusedFilesTest : MonoBehaviour {
 
 
 	private FileX getRandomPhoto() {
-		FileX p = ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path);
+		FileX p = ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path, null);
 		return p;
 	}
 

@@ -4,11 +4,7 @@ using CaldaDor.DataModel;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using System.Collections.Generic;
-using RenraVo.SimpleUi.UI.ListUi.editable;
-using CaldaDor.DataModel.DataModelExtensions;
-using CaldaDor.src.HoloManagerExtensions;
 using GalroLia.TestScripts.Util;
-using UcJobWalkExtensions;
 
 /// <summary>
 /// Test scene: builds a simple Gear360 project, uploads it and opens the resulting share link.

@@ -2,8 +2,6 @@ using System;
 using RenraVo.SimpleUi.Util;
 using CaldaDor.DataModel;
 using CaldaDor.UI;
-using UcHolobuilder.UI;
-using UcHolobuilder;
 using UnityEngine;
 using ZentaFen;
 using GalroLia.TestScripts.Util;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZentaFen;
 using CaldaDor;
-using CaldaDor.src.helper;
 using CaldaDor.DataModel;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;

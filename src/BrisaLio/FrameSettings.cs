@@ -16,7 +16,7 @@ namespace BrisaLio {
 		/// Both branches set encoded false and flip true; only channelCount differs, 1 for gray
 		/// images and 3 otherwise.
 		/// </summary>
-		public static FrameSettings newInstance(bool useGrayImg) {
+		public static FrameSettings newInstance(bool useGrayImg = false) {
 			FrameSettings frameSettings = new FrameSettings();
 			frameSettings.useGrayImg = useGrayImg;
 			if (frameSettings.useGrayImg) {

@@ -200,6 +200,37 @@ internal class NativeTracker
         return 0;
     }
 
+    // The marker tracker's pose; false (identity and zeros) when it has none.
+    internal static bool getFixedMarkerTrackerPose(out Quaternion fixedMarkerRot, out Vector3 fixedMarkerTranslationInOdometrySpace, out Quaternion markerRotInOdoemtrySpace, out Vector3 markerInCamPosFixedInOdoemtrySpace, out float odometrySpaceScale)
+    {
+        float[] camRot = new float[4], camPos = new float[3], markerRot = new float[4], markerPos = new float[3], scale = new float[1];
+        bool found = native_getMarkerTrackerPose(camRot, camPos, markerRot, markerPos, scale);
+        markerRotInOdoemtrySpace = found ? toQuaternion(markerRot) : Quaternion.identity;
+        Quaternion rotInMarkerSpace = markerRotInOdoemtrySpace;
+        fixedMarkerRot = found ? Util.MathCvHelper.calcMarkerWorldRot(Util.MathCvHelper.fixOdometryCamRot(toQuaternion(camRot)), ref rotInMarkerSpace) : Quaternion.identity;
+        fixedMarkerTranslationInOdometrySpace = toVector3(markerPos);
+        markerInCamPosFixedInOdoemtrySpace = toVector3(markerPos) - toVector3(camPos);
+        odometrySpaceScale = found ? scale[0] : 0;
+        return found;
+    }
+
+    // Marker and camera positions and the camera-to-marker ray in odometry space, and the marker's world rotation.
+    internal static bool getMarkerInMarkerSpaceAndCamInOdoemtrySpace(out Vector3 markerTranslation, out Vector3 camTranslation, out Vector3 markerInCamTranslation, out Quaternion markerRotation)
+    {
+        float[] camPos = new float[3], markerRay = new float[3], markerPos = new float[3], camRot = new float[4], markerRot = new float[4];
+        bool found = native_MarkerInmarkerSpaceAndCamInOdoemtrySpace(camPos, markerRay, markerPos, camRot, markerRot);
+        camTranslation = toVector3(camPos);
+        markerInCamTranslation = toVector3(markerRay);
+        markerTranslation = toVector3(markerPos);
+        Quaternion rotInMarkerSpace = found ? toQuaternion(markerRot) : Quaternion.identity;
+        markerRotation = found ? Util.MathCvHelper.calcMarkerWorldRot(Util.MathCvHelper.fixOdometryCamRot(toQuaternion(camRot)), ref rotInMarkerSpace) : Quaternion.identity;
+        return found;
+    }
+
+    static Vector3 toVector3(float[] a) { return new Vector3(a[0], a[1], a[2]); }
+
+    static Quaternion toQuaternion(float[] a) { return new Quaternion(a[0], a[1], a[2], a[3]); }
+
     public static void CallBackFunction(string str)
     {
         // Only logs when noCrash is false, and nothing in this file changes it from true.

@@ -4,13 +4,10 @@ using System;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using UnityEngine.Experimental.XR;
-using UcMarkerSource;
 using BrisaLio.MarkerListeners;
 using BrisaLio.Util;
 using UnityEngine.UI;
-using BrisaLio.Augmentation;
 using UcModelLoader;
-using BrisaLio.Camera;
 using GarroTra;
 using RenraVo.SimpleUi.Util;
 using ObteTia;  
@@ -124,7 +121,7 @@ namespace BrisaLio{
         /// </summary>
         /// <param name="createIfNull">If set to <c>true</c> create if null.</param>
         /// <returns>The instance in case the instance is (now) available, <c>null</c> else</returns>
-        public static OdometryTracker instance(bool createIfNull) {
+        public static OdometryTracker instance(bool createIfNull = true) {
             // With createIfNull false this returns null when UserHead has no tracker attached.
             if(createIfNull) {
                 return UserHead.gameObject.aEx_GetOrAddComponent<OdometryTracker>();

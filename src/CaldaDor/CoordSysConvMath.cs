@@ -1,8 +1,6 @@
 using CaldaDor.DataModel;
 using UnityEngine;
-using UcLua;
 using CaldaDor;
-using CaldaDor.Know.DataModels;
 using RenraVo.SimpleUi.Controls;
 
 namespace CaldaDor

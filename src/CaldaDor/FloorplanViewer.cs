@@ -4,10 +4,6 @@ using CaldaDor.DataModel;
 using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.UI;
 using RenraVo.SimpleUi.Util;
-using UcUnityTools;
-using UcUnityTools.Extensions;
-using UcUnityTools.GizmosUnity;
-using UcUnityTools.Util;
 using UnityEngine;
 
 namespace CaldaDor
@@ -30,7 +26,7 @@ namespace CaldaDor
         public void OnEnable()
         {
             // show the floorplan icon with sphere and camera icons
-            Zenterio.instance.showActiveFloorplan(gameObject);
+            Holobuilder.instance.showActiveFloorplan(gameObject);
 
             /// enable/disable menu controlled by this viewer
             gameObject.aEx_GetOrAddComponent<FlyingMenuController>().enabled = true;
@@ -42,7 +38,7 @@ namespace CaldaDor
             // closeFloorplan runs several times.
             zone.zoneLeft += () =>
             {
-                Zenterio.instance.closeFloorplan(gameObject);
+                Holobuilder.instance.closeFloorplan(gameObject);
             };
 
         }

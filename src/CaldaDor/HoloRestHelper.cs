@@ -1,21 +1,16 @@
 using HTTP;
-using HoloUpload;
+using static HoloUpload;
 using JsonFx.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using CaldaDor.DataModel;
-using CaldaDor.LoadHolo.Ui;
-using CaldaDor.LoadProject;
 using CallaZa;
 using JalmeRia;
-using RenraVo.Fireworks;
 using RenraVo.SimpleUi;
-using RenraVo.SimpleUi.ListMenu;
 using RenraVo.SimpleUi.UI.Helper;
 using RenraVo.SimpleUi.Util;
-using RenraVo.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
@@ -556,7 +551,7 @@ namespace CaldaDor {
 
         private static void ShowFreeTrialOverlay() {
             TransparentOverlay.showOverlay((ui, f, target) => {
-                GameObject text = target.aEx_addChild(f.newText("You are now in the free trial period.\n During your trial you can try out all features, including Time Travel and Multi Sheets.", factor:1));
+                GameObject text = target.aEx_addChild(f.newText("You are now in the free trial period.\n During your trial you can try out all features, including Time Travel and Multi Sheets.", 1));
                 f.initTransformStretchMiddle(text);
             });
         }
@@ -565,7 +560,7 @@ namespace CaldaDor {
         {
             TransparentOverlay.showOverlay((ui, f, target) =>
             {
-                GameObject text = target.aEx_addChild(f.newText("You are now in the free Multi Sheet Trial.\n During your trial you can create projects with multiple sheets.", factor: 1));
+                GameObject text = target.aEx_addChild(f.newText("You are now in the free Multi Sheet Trial.\n During your trial you can create projects with multiple sheets.", 1));
                 f.initTransformStretchMiddle(text);
             });
         }
@@ -610,8 +605,21 @@ namespace CaldaDor {
     [Obsolete("Remove this class, its only purpose is to provide a gameobject to listen to callbacks from the IntentFilter.cs")]
     public class LoginCallbackIntentHandler : MonoBehaviour {
 
-        public static LoginCallbackIntentHandler instance(bool createIfNull) {
+        public static LoginCallbackIntentHandler instance(bool createIfNull = true) {
             return Singleton.instance<LoginCallbackIntentHandler>(createIfNull);
+        }
+    }
+
+    public static class HoloRestExtensions {
+        // The base64 MD5 that the storage server reports for an upload ("x-goog-hash: crc32c=..., md5=..."), or null.
+        public static string getGoogleMD5hash(this UnityWebRequest www) {
+            var hash = www.GetResponseHeader("x-goog-hash");
+            if (hash == null) return null;
+            foreach (var part in hash.Split(',')) {
+                var p = part.Trim();
+                if (p.StartsWith("md5=")) return p.Substring(4);
+            }
+            return null;
         }
     }
 }

@@ -594,7 +594,7 @@ namespace CaldaDor
 				DialogBoxOverlay.showOverlay((ui, f, v) =>
 				{
 					v.aEx_addChild(f.newImage(fileToShow.path, imgHeight:imgHeight));
-				}, "Close", goToAttachTo:goToAttachTo);
+				}, "Close", goToAttachUiTo:goToAttachTo);
 				return true;
 			}
 

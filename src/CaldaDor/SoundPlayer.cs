@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using UcAbs.consent;
 using CaldaDor;
 using CallaZa;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
-using RenraVo.SimpleUi.Util.Log;
 using UnityEngine;
 using UnityEngine.Networking;
 

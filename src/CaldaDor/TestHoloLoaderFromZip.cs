@@ -1,5 +1,3 @@
-using UcAbs.consent;
-using UcAbs.exception;
 using UcAfterLife;
 using CaldaDor;
 using CaldaDor.DataModel;

@@ -39,7 +39,7 @@ namespace CyneZo {
 	private static Dictionary<int, string> customGoogleAnalyticsDimensions;
 
 	#region instance
-	public static AnalyticsHelper instance(bool createIfNull) {
+	public static AnalyticsHelper instance(bool createIfNull = true) {
 		return Singleton.instance<AnalyticsHelper>(createIfNull);
 	}
 	#endregion instance
@@ -59,7 +59,7 @@ namespace CyneZo {
 			}
 
 			MonoCommandFactory.execOnNextFrame(thys, delegate {
-			}, maxFrameCount:3, waitDurInSByFrameCount:1, maxDurationInS:3);
+			}, 3, 1f);
 
 			return (googleAnalytics != null);
 		}

@@ -10,9 +10,9 @@ using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using RenraVo.SimpleUi.UI.ListUi;
 using RenraVo.SimpleUi.Controls;
+using CaldaDor;
 using CaldaDor.UI;
 using CaldaDor.DataModel;
-using UiScreen = RenraVo.SimpleUi.UiScreen;
 namespace GalroLia {
     /// <summary>
     /// Screen for picking the floor-plan image that starts a new project or adds a sheet to an

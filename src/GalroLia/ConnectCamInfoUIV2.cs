@@ -6,13 +6,10 @@ using UnityEngine.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.UI;
-using RenraVo.SimpleUi.UI.ActionbarView;
-using RenraVo.SimpleUi.UI.DialogUtil;
 using RenraVo.SimpleUi.UI.Helper;
 using RenraVo.SimpleUi.Util;
 using GalroLia.Osc;
 using CaldaDor.DataModel;
-using CaldaDor.Upload;
 using JalmeRia;
 
 namespace GalroLia {
@@ -221,7 +218,7 @@ namespace GalroLia {
           if (!inetViaWifi) {
             InternetConnectionHelper.hasInternetViaPhoneNetwork(inetViaCellular => {
               if (inetViaCellular && !OscApi.instance().isConnectedToCamera()) {
-                TransparentOverlay.showOverlay(showWarningNoCellularNetworkAllowed, checkTransparentBlockerForClicks: true);
+                TransparentOverlay.showOverlay(showWarningNoCellularNetworkAllowed, closeOnTouch: true);
               }
             }, 2.5f);
           } else {
@@ -230,7 +227,7 @@ namespace GalroLia {
             checkIfInetViaCellular(ui);
           }
         }, 2.5f);
-      }, waitForSeconds: 5f);
+      }, waitSeconds: 5f);
     }
 
     private void showWarningNoCellularNetworkAllowed(SimpleUiScreen ui, SimpleUiFactory f, GameObject v) {

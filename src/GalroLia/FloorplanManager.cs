@@ -179,7 +179,7 @@ namespace GalroLia
             var uploadQueue = HoloUploadHelper.instance(true).getUploadQueue();
             // A warning dialog is shown only when uploads are queued; a null or empty queue goes
             // straight to the connect screen.
-            if (!(uploadQueue == null || !uploadQueue.Any()))
+            if (!(uploadQueue == null || !uploadQueue.hasPendingTasks()))
             {
                 var factory = Singleton.instance<SimpleUiFactory>(false);
                 DialogBoxOverlay.showOverlay((ui, df, go) =>

@@ -9,7 +9,6 @@ using UcGoogleDrive.UI;
 using UcGoogleDrive.Util;
 using ZentaFen;
 using CaldaDor.DataModel;
-using UcJobWalkNorbemex;
 using JalmeRia;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI.Helper;
@@ -47,7 +46,7 @@ namespace GalroLia
 			GameObject containerI = f.newDefaultVerticalContainer( target );
 
 			// Actionbar
-			GameObject actionbarI = containerI.aEx_addChild( f.newActionbar( ui, "Choose A Sheet" ,alignment: TextAnchor.MiddleLeft ) );
+			GameObject actionbarI = containerI.aEx_addChild( f.newActionbar( ui, "Choose A Sheet" ,titlePos: TextAnchor.MiddleLeft ) );
 			GameObject placeholder1I = containerI.aEx_addChild( f.newPlaceholder( 0.2f ) );
 
 			pleaseWaitGO = f.newTextCaption( JWConstants.GDrive_waitConnectGDrive );
@@ -57,7 +56,7 @@ namespace GalroLia
 			InternetConnectionHelper.hasInternetViaWifi(inetViaWifi => {
 				if( !inetViaWifi ) {
 					pleaseWaitGO.aEx_SetActive( false );
-					GameObject noWifiTextGO = f.newTextCaption( JWConstants.GDrive_waitInternetInfo, height: 20 );
+					GameObject noWifiTextGO = f.newTextCaption( JWConstants.GDrive_waitInternetInfo, 20 );
 					UIHelperClass.addRowOnVerticalPanel( f, containerI, noWifiTextGO );
 					containerI.aEx_addChild( f.newPlaceholder( 0.2f ) );
 
@@ -186,13 +185,13 @@ namespace GalroLia
 
 							// Conversion runs only when the write succeeds; on a failed write the
 							// download bar stays at 100 and nothing is converted.
-							if( FileX.WriteAllBytes( targetFile.path, data ) ) {
+							if( IO.saveToFile( targetFile, data ) ) {
 
 								FutureQueue<bool> conversionQueue = HoloUploadHelper.instance( true ).getConversionQueue();
 
 								RedirectHelper.ConvertDownloadedFile( ui, conversionQueue, targetFile, project,
 									slideContainer,
-									singleFile: true );
+									showPreview: true );
 
 								conversionQueue.start();
 							}
@@ -203,7 +202,7 @@ namespace GalroLia
 
 						RedirectHelper.ConvertDownloadedFile( ui, conversionQueue, targetFile, project,
 							slideContainer,
-							singleFile: true );
+							showPreview: true );
 
 						conversionQueue.start();
 					}
@@ -226,8 +225,8 @@ namespace GalroLia
 
 			RedirectHelper.ConvertDownloadedFile( ui, cqueue, targetFile, project,
 				slideContainer,
-				singleFile: false,
-				onConverted: convertedFile => { // this is for pdf, because only 1 file gonna be converted and added
+				showPreview: false,
+				OnSucc: convertedFile => { // this is for pdf, because only 1 file gonna be converted and added
 					ProgressScreen.showProgress( processingTaskName, 100, true, processingText );
 					if( onConverted != null ) {
 						onConverted( convertedFile );
@@ -267,7 +266,7 @@ namespace GalroLia
 
 								ProgressScreen.showProgress( downloadingTaskName, 100, true, downloadingText );
 
-								FileX.WriteAllBytes( targetFile.path, data );
+								IO.saveToFile( targetFile, data );
 
 								convertFileIfNeeded( ui, targetFile, convertedFile => {
 									addNewSheetOrProject( convertedFile );

@@ -2,8 +2,6 @@ using System;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.UI;
-using RenraVo.SimpleUi.UI.ActionbarView;
-using RenraVo.SimpleUi.UI.DialogUtil;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.Events;

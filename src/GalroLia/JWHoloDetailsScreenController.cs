@@ -1,6 +1,5 @@
 using System;
 using ZentaFen.Controller;
-using ZentaFen.UI;
 using CaldaDor.DataModel;
 using CaldaDor.UI;
 using RenraVo.SimpleUi;

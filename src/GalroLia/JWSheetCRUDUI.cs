@@ -131,9 +131,9 @@ namespace GalroLia {
         public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
 
             var listConfig = new CrudListFactory.CrudListConfig(
-                allowSelectingMultipleItems: true,
-                isCreationAllowed: false,
-                isRemovalAllowed: false);
+                allowMultiSelect: true,
+                allowCreate: false,
+                allowDelete: false);
             // The icon of every entry is tinted yellow whenever the entry's UI is updated.
             listConfig.onUiForItemUpdated = (i, name, descr, uiIcon) => {
                 uiIcon.color = JWConstants.yellow;

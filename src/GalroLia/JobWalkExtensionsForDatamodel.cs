@@ -14,7 +14,7 @@ namespace GalroLia
 		private const string nodeDisplayName="Go to Scene";
 
 		[Obsolete("this is for an old version, use floorplanDetails.getFloorplanNorthVector instead", true)]
-		public static UnityEngine.Vector2 getFloorplanNorthVector(this DataModel.SlideContainer tour){
+		public static UnityEngine.Vector2 getFloorplanNorthVector(this SlideContainer tour){
 			if (tour.floorplan == null || tour.floorplan.northDirections.isNullOrEmpty()) {
 				return new UnityEngine.Vector2 ();
 			} else {
@@ -22,11 +22,16 @@ namespace GalroLia
 			}
 		}
 
+		// Component-wise median of the vectors.
+		public static Vector2 getMedian(this List<Vector2> v) {
+			return new Vector2(v.Select(p => p.x).getMedian(), v.Select(p => p.y).getMedian());
+		}
+
 		/// <summary>
 		/// Returns the median of all stored north directions, or a zero vector when the floorplan
 		/// is null or has none, so callers must treat a zero vector as no north set.
 		/// </summary>
-		public static UnityEngine.Vector2 getFloorplanNorthVector(this DataModel.Floorplan floorplanDetails){
+		public static UnityEngine.Vector2 getFloorplanNorthVector(this Floorplan floorplanDetails){
 			if (floorplanDetails == null || floorplanDetails.northDirections.isNullOrEmpty()) {
 				return new UnityEngine.Vector2 ();
 			} else {
@@ -35,13 +40,13 @@ namespace GalroLia
 		}
 
 		[Obsolete("this is for an old version, use floorplanDetails.addFloorplanNorthVector instead", true)]
-		public static bool addFloorplanNorthVector(this DataModel.SlideContainer tour, UnityEngine.Vector2 northVec)
+		public static bool addFloorplanNorthVector(this SlideContainer tour, UnityEngine.Vector2 northVec)
 		{
 			if (northVec.Equals (Vector2.zero)) {
 				return false;
 			}
 			if (tour.floorplan == null) {
-				tour.floorplan = new DataModel.Floorplan ();
+				tour.floorplan = new Floorplan ();
 			}
 			if (tour.floorplan.northDirections == null) {
 				tour.floorplan.northDirections = new List<Vector2> ();
@@ -54,13 +59,13 @@ namespace GalroLia
 		/// A zero vector is rejected because getFloorplanNorthVector returns zero to mean no north
 		/// set. Returns true only when the vector was added.
 		/// </summary>
-		public static bool addFloorplanNorthVector(this DataModel.Floorplan floorplanDetails, UnityEngine.Vector2 northVec)
+		public static bool addFloorplanNorthVector(this Floorplan floorplanDetails, UnityEngine.Vector2 northVec)
 		{
 			if (northVec.Equals (Vector2.zero)) {
 				return false;
 			}
 			if (floorplanDetails == null) {
-				floorplanDetails = new DataModel.Floorplan ();
+				floorplanDetails = new Floorplan ();
 			}
 			if (floorplanDetails.northDirections == null) {
 				floorplanDetails.northDirections = new List<Vector2> ();
@@ -71,7 +76,7 @@ namespace GalroLia
 
 		//old version using FileX, use V2 instead
 		[Obsolete("use V2", true)]
-		public static void moveHoloFilesToCorrectFolder(this DataModel.Project proj, RenraVo.SimpleUi.Util.FileX correctTargetDir = null)
+		public static void moveHoloFilesToCorrectFolder(this CaldaDor.DataModel.Project proj, RenraVo.SimpleUi.Util.FileX correctTargetDir = null)
 		{
 			UnityEngine.Debug.Log("starting moveHoloFilesToCorrectFolder");
 			var tour = ZentaFen.TourManager.getSlideContainer(proj);
@@ -79,7 +84,7 @@ namespace GalroLia
 			if (correctTargetDir == null) {
 				correctTargetDir = proj.getProjectFolder();
 			}
-			List<DataModel.Slide> allSlides = tour.slides;
+			List<Slide> allSlides = tour.slides;
 			if (allSlides != null) {
 				moveSlidesElements (correctTargetDir, allSlides);
 			}
@@ -107,7 +112,7 @@ namespace GalroLia
 		/// True only when the project has a folder, a valid id and an existing unzipped slide
 		/// container.
 		/// </summary>
-		public static bool isInTheCorrectFolder(this DataModel.Project proj)
+		public static bool isInTheCorrectFolder(this CaldaDor.DataModel.Project proj)
 		{
 			if (proj.getProjectFolder () == null)
 				return false;
@@ -117,9 +122,9 @@ namespace GalroLia
 
 		//old version using FileX, use V2 instead
 		[Obsolete("use V2", true)]
-		static void moveSlidesElements(FileX correctTargetDir, List<DataModel.Slide> slides)
+		static void moveSlidesElements(FileX correctTargetDir, List<Slide> slides)
 		{
-			foreach (DataModel.Slide slide in slides) {
+			foreach (Slide slide in slides) {
 				moveEachSlideElement (correctTargetDir, slide);
 				if (slide.slideNodes.isNullOrEmpty () == false) {
 					moveSlidesElements (correctTargetDir, slide.slideNodes);
@@ -129,7 +134,7 @@ namespace GalroLia
 
 		//old version using FileX, use V2 instead
 		[Obsolete("use V2", true)]
-		static void moveEachSlideElement(FileX correctTargetDir, DataModel.Slide slide)
+		static void moveEachSlideElement(FileX correctTargetDir, Slide slide)
 		{
 			if (slide.slideType.Equals ("floorplan")) {
 				moveFloorplanSlideAssets (correctTargetDir, slide);
@@ -142,7 +147,7 @@ namespace GalroLia
 
 		//old version using FileX, use V2 instead
 		[Obsolete("use V2", true)]
-		static bool moveSlideMarkerV3IfNeeded(FileX correctTargetDir, DataModel.Slide slide)
+		static bool moveSlideMarkerV3IfNeeded(FileX correctTargetDir, Slide slide)
 		{
 			if (!slide.is360Slide ()) {
 				return false;
@@ -168,7 +173,7 @@ namespace GalroLia
 
 		//old version using FileX, use V2 instead
 		[Obsolete("use V2", true)]
-		private static void moveLocalThumbnail(DataModel.Slide slide, FileX sphereDir)
+		private static void moveLocalThumbnail(Slide slide, FileX sphereDir)
 		{
 			if (slide.localThumbnail.isNotNullAndExists ()) {
 				var correctFileLocation = new FileX (sphereDir, slide.localThumbnail.getFileName (), false);
@@ -181,7 +186,7 @@ namespace GalroLia
 
 		//old version using FileX, use V2 instead
 		[Obsolete("use V2", true)]
-		static void moveLocalSourcesOfSlice(FileX sphereDir, DataModel.SlicePack slice)
+		static void moveLocalSourcesOfSlice(FileX sphereDir, SlicePack slice)
 		{
 			// Sources are moved only when localSources matches sources one to one and the target
 			// folder exists; any entry that cannot be moved is skipped, but localSources is
@@ -207,10 +212,10 @@ namespace GalroLia
 
 		//old version using FileX, use V2 instead
 		[Obsolete("use V2", true)]
-		static void moveSlideObjectsIfNeeded(FileX correctTargetDir, DataModel.Slide slide)
+		static void moveSlideObjectsIfNeeded(FileX correctTargetDir, Slide slide)
 		{
 			if (slide.nodes.isNullOrEmpty () == false) {
-				foreach (DataModel.Node node in slide.nodes) {
+				foreach (Node node in slide.nodes) {
 					if (node.localSrc != null && node.localSrc.exists) {
 						string correctFileName = node.modelGUID + ".png";
 						var correctNodeFolder = new FileX (correctTargetDir, node.modelGUID, false).createDirIfNeeded ();
@@ -229,7 +234,7 @@ namespace GalroLia
 
 		//old version using FileX, use V2 instead
 		[Obsolete("use V2", true)]
-		private static void moveLocalPhotosIfNeeded(FileX correctTargetDir, DataModel.Slide slide)
+		private static void moveLocalPhotosIfNeeded(FileX correctTargetDir, Slide slide)
 		{
 			var local360Photos = slide.markerV3.getLocal360Photos ();
 			if (local360Photos.isNullOrEmpty () == false) {
@@ -261,7 +266,7 @@ namespace GalroLia
 
 		//old version using FileX, use V2 instead
 		[Obsolete("use V2", true)]
-		private static void moveFloorplanSlideAssets(FileX correctTargetDir, DataModel.Slide slide)
+		private static void moveFloorplanSlideAssets(FileX correctTargetDir, Slide slide)
 		{
 			if (slide.floorplanDetails.localPathToFloorplanImg != null && slide.floorplanDetails.localPathToFloorplanImg.exists) {
 				FileX uploadedFloorplanFilename = slide.floorplanDetails.getUploadedFloorplanFilename (correctTargetDir);
@@ -289,7 +294,7 @@ namespace GalroLia
 		}
 
 		[Obsolete("use project.getProjectFolder() instead", true)]
-		public static FileX getHoloXFolder(this CaldaDor.DataModel.SlideContainer t, CaldaDor.DataModel.Project p)
+		public static FileX getHoloXFolder(this SlideContainer t, CaldaDor.DataModel.Project p)
 		{
 			if (p != null) {
 				return p.getProjectFolder();
@@ -299,11 +304,11 @@ namespace GalroLia
 			}
 		}
 
-		public static FileX saveToJpg(this CaldaDor.DataModel.Slide slide, byte[] jpgBytes, FileX folder){
+		public static FileX saveToJpg(this Slide slide, byte[] jpgBytes, FileX folder){
 			// On the first capture for a slide, the local photo list is created and the marker
 			// gets its default attributes before its name is set below.
 			if (slide.markerV3.getLocal360Photos () == null) {
-				slide.setLocalPhotosForMarkerV3 (new List<CaldaDor.DataModel.LocalMarkerV3Photo> ());
+				slide.setLocalPhotosForMarkerV3 (new List<LocalMarkerV3Photo> ());
 				CaldaDor.HoloModelExtensions.setDefaultMarkerV3Attributes (slide.markerV3);
 			}
 			//Generate unique filename, image in correlated folder
@@ -322,7 +327,7 @@ namespace GalroLia
         /// True only when the marker has slices, every slice has at least one local source, and
         /// every local source file exists.
         /// </summary>
-        public static bool hasAllSlicesCreated(this DataModel.Slide slide)
+        public static bool hasAllSlicesCreated(this Slide slide)
         {
             if (slide.markerV3 == null || slide.markerV3.slices.isNullOrEmpty())
             {
@@ -349,7 +354,7 @@ namespace GalroLia
         /// Returns 0 when the node has no command or no command value, meaning the node links to no
         /// slide.
         /// </summary>
-        public static long getLinkedSlideIdFromGotoCommand(this DataModel.Node s)
+        public static long getLinkedSlideIdFromGotoCommand(this Node s)
         {
             if (s.command == null || s.command.value == null)
                 return 0;
@@ -358,19 +363,19 @@ namespace GalroLia
 
 
         [Obsolete("use addLinkV2", true)]
-        internal static bool addLink(this DataModel.Slide self, DataModel.Slide slideToLinkTo, UnityEngine.GameObject linkGo)
+        internal static bool addLink(this Slide self, Slide slideToLinkTo, UnityEngine.GameObject linkGo)
         {
             if (slideToLinkTo.sId == self.sId)
                 return false;
 
-            var goto_ = new DataModel.Node();
+            var goto_ = new Node();
 
-            goto_.command = CaldaDor.HoloCommand.newGotoCommand(slideToLinkTo.sId);
+            goto_.command = HoloCommand.newGotoCommand(slideToLinkTo.sId);
             goto_.linkedGameObjectRef = linkGo;
             goto_.SetUnityPosition(linkGo.transform.localPosition);
 
             if (self.nodes == null)
-                self.nodes = new List<DataModel.Node>();
+                self.nodes = new List<Node>();
             self.nodes.Add(goto_);
 
             return true;
@@ -380,19 +385,19 @@ namespace GalroLia
 		/// Builds a goto node pointing at slideToLinkTo, appends it to this slide's nodes and
 		/// returns it. nodeScale is used for x, y and z, with w fixed at 1.
 		/// </summary>
-		public static DataModel.Node addGotoSlideActionObject(this DataModel.Slide self, UnityEngine.Vector3 unityPos, DataModel.Slide slideToLinkTo, RenraVo.SimpleUi.Util.FileX projectFolder, float nodeScale=5)
+		public static Node addGotoSlideActionObject(this Slide self, UnityEngine.Vector3 unityPos, Slide slideToLinkTo, RenraVo.SimpleUi.Util.FileX projectFolder, float nodeScale=5)
 		{			
 			// The icon file is written into projectFolder here if it is not there yet.
 			var goto_ = newGotoSlideNode(unityPos, slideToLinkTo, projectFolder, nodeScale);
 			if (self.nodes == null)
-				self.nodes = new List<DataModel.Node>();
+				self.nodes = new List<Node>();
 			self.nodes.Add(goto_);
 			return goto_;
 		}
 
-		private static DataModel.Node newGotoSlideNode(UnityEngine.Vector3 unityPos, DataModel.Slide slideToLinkTo, RenraVo.SimpleUi.Util.FileX projectFolder, float nodeScale=5)
+		private static Node newGotoSlideNode(UnityEngine.Vector3 unityPos, Slide slideToLinkTo, RenraVo.SimpleUi.Util.FileX projectFolder, float nodeScale=5)
 		{
-			var goto_ = new DataModel.Node();
+			var goto_ = new Node();
 			// Marked as stored on the server because the icon is served from the fixed fileUrl and
 			// blob key below rather than uploaded from this device.
 			goto_.storedOnServer = true;
@@ -405,9 +410,9 @@ namespace GalroLia
 			goto_.modelSource = "dropped_2d_tool";
 			goto_.fileUrl = "/v1/file/serve?blob-key=AMIfv97LnfGBDp73Xb2hHyp905SmmLQYje7V2RVeW-LaCA02tU_27UF19EX2IiZTvHSx68riWadk3a6DYIsj3GsbdpAiSU9uKYgp6KcYfJ6zwk6iP2O1VTQHn26p3q7DYzVsfk01GnxrHNnWG2n9KpbnU9rW9cnq99QlYakxEQ7ANkKRgyFVgns";
 			// Each goto node gets a fresh id even though all of them share the same icon file.
-			goto_.modelGUID = DataModel.Node.generateNewNodeId();
+			goto_.modelGUID = Node.generateNewNodeId();
 			goto_.associatedBlobKey = "AMIfv97LnfGBDp73Xb2hHyp905SmmLQYje7V2RVeW-LaCA02tU_27UF19EX2IiZTvHSx68riWadk3a6DYIsj3GsbdpAiSU9uKYgp6KcYfJ6zwk6iP2O1VTQHn26p3q7DYzVsfk01GnxrHNnWG2n9KpbnU9rW9cnq99QlYakxEQ7ANkKRgyFVgns";
-			goto_.command = CaldaDor.HoloCommand.newGotoCommand(slideToLinkTo.sId);
+			goto_.command = HoloCommand.newGotoCommand(slideToLinkTo.sId);
 			return goto_;
 		}
 
@@ -429,7 +434,7 @@ namespace GalroLia
 		}
 
 		[Obsolete("Do not use node.linkedGameObjectRef will always null in jw", true)]
-        internal static void updateLinkPositions(this DataModel.Slide wp)
+        internal static void updateLinkPositions(this Slide wp)
         {
             if (wp.nodes == null)
                 return;
@@ -447,7 +452,7 @@ namespace GalroLia
         /// A slide may not link to itself or to a slide it already links to through a goto node, so
         /// each target appears at most once among this slide's goto links.
         /// </summary>
-        public static bool isAllowedToLinkToSlideX(this DataModel.Slide self, DataModel.Slide slideX)
+        public static bool isAllowedToLinkToSlideX(this Slide self, Slide slideX)
         {
             if (slideX == self)
                 return false;
@@ -466,17 +471,17 @@ namespace GalroLia
             return true;
         }
 
-        public static List<DataModel.Slide> listOfLinkableSlides(this DataModel.Slide s)
+        public static List<Slide> listOfLinkableSlides(this Slide s)
         {
 			// Searches every slide in the parent container, not only those on the same floorplan.
 			return s.parent.slides.Where (slideX => s.isAllowedToLinkToSlideX (slideX)).ToList ();
         }
 
 		[Obsolete("use V3 instead where it search only within the same floorplan", true)]
-		public static List<DataModel.Slide> listOfLinkableSlidesV2(this DataModel.Slide s)
+		public static List<Slide> listOfLinkableSlidesV2(this Slide s)
 		{
-			List<DataModel.Slide> r = new List<DataModel.Slide>();
-			foreach (DataModel.Slide slide in s.parent.slides)
+			List<Slide> r = new List<Slide>();
+			foreach (Slide slide in s.parent.slides)
 			{
 				if (slide.slideNodes.isNullOrEmpty ()) {
 					if (s.isAllowedToLinkToSlideX (slide)) {
@@ -496,12 +501,12 @@ namespace GalroLia
 		/// Called on a floorplan slide; returns its direct child slides that activeSlide may still
 		/// link to. A non-floorplan caller is only logged and its children are still checked.
 		/// </summary>
-		public static List<DataModel.Slide> listOfLinkableSlidesV3(this DataModel.Slide s, DataModel.Slide activeSlide)
+		public static List<Slide> listOfLinkableSlidesV3(this Slide s, Slide activeSlide)
 		{
 			if (s.isFloorplanSlide () == false) {
 				UnityEngine.Debug.LogError ("list of linkable slides must be called by a floorplan slide: " + s.slideType);
 			}
-			List<DataModel.Slide> r = new List<DataModel.Slide>();
+			List<Slide> r = new List<Slide>();
 			// A floorplan with no child slides gives an empty list, never null.
 			if (s.slideNodes.isNullOrEmpty()) {
 				return r;
@@ -515,7 +520,7 @@ namespace GalroLia
 			return r;
 		}
 
-		public static bool hasLocalPhotosToBeUploaded(this DataModel.SlideContainer t)
+		public static bool hasLocalPhotosToBeUploaded(this SlideContainer t)
 		{
 			// True when at least one slide, top-level or a direct child in slideNodes, has one or
 			// more local photos.
@@ -527,9 +532,9 @@ namespace GalroLia
 		/// used is hasOneOrMoreLocalPhotos. Only top-level slides and their direct children are
 		/// searched, not deeper levels.
 		/// </summary>
-		public static List<DataModel.Slide> getSlidesWithMoreThanOneLocalPhoto(this DataModel.SlideContainer t)
+		public static List<Slide> getSlidesWithMoreThanOneLocalPhoto(this SlideContainer t)
 		{
-			List<DataModel.Slide> r = new List<DataModel.Slide>();
+			List<Slide> r = new List<Slide>();
 			var slides = t.getSlides();
 			if (slides.isNullOrEmpty()) {
 				return r;
@@ -546,7 +551,7 @@ namespace GalroLia
 		/// Returns files on the device under the project folder that are not needed to work
 		/// offline. The set from getAllFilesOnDevice is changed in place and returned.
 		/// </summary>
-		public static HashSet<FileX> getUnusedFiles (this DataModel.SlideContainer slideContainer, DataModel.Project holoProject)
+		public static HashSet<FileX> getUnusedFiles (this SlideContainer slideContainer, CaldaDor.DataModel.Project holoProject)
 		{
 			HashSet<FileX> allFilesFound = holoProject.getAllFilesOnDevice ();
 			HashSet<FileX> allFilesNeeded = slideContainer.getAllFilesNeededToWorkOffline(holoProject.getProjectFolder());
@@ -555,7 +560,7 @@ namespace GalroLia
 			return allFilesFound;
 		}
 			
-		private static HashSet<FileX> getAllFilesOnDevice(this DataModel.Project holoProject)
+		private static HashSet<FileX> getAllFilesOnDevice(this CaldaDor.DataModel.Project holoProject)
 		{			
 			HashSet<FileX> allFilesFound = new HashSet<FileX>();
 			// Only direct children of the project folder with the "json" extension are skipped;

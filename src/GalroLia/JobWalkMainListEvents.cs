@@ -5,7 +5,6 @@ using ZentaFen;
 using ZentaFen.Controller;
 using CaldaDor;
 using CaldaDor.DataModel;
-using CaldaDor.Test;
 using GalroLia;
 using GalroLia.Osc;
 using GalroLia.UI;
@@ -114,7 +113,7 @@ namespace GalroLia
         private void OnChooseFloorplan(string intentData, SimpleUiScreen ui)
         {
             // The intent data is treated as a path and hinted as a directory.
-            FileX media = new FileX(intentData, isDirectoryhint:true);
+            FileX media = new FileX(intentData, true);
             ChooseFloorplanUI cfpUi = new ChooseFloorplanUI();
             cfpUi.chooseFloorplan(media, ui);
         }

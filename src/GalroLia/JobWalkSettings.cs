@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using SyroZa;
 using RenraVo.SimpleUi;
 using GarroTra;
 using JalmeRia;

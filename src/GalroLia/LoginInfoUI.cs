@@ -3,13 +3,12 @@ using System.Linq;
 using UnityEngine;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
-using RenraVo.SimpleUi.UI.ActionbarView;
+using CaldaDor;
 using CaldaDor.UI;
 using CaldaDor.DataModel;
 using JalmeRia;
 using ZentaFen;
 using ZentaFen.Controller;
-using CaldaDor.Upload;
 
 namespace GalroLia {
 
@@ -44,7 +43,7 @@ namespace GalroLia {
 
             Debug.Log("logged in user: " + holoUser.name);
 
-            JobWalkSettings.saveUserIsAllowedToCreateUnlistedProjects(holoUser.isAllowedToCreateUnlistedProjects());
+            JobWalkSettings.saveUserIsAllowedToCreateUnlistedProjects(holoUser.isAllowedToCreateUnlistedProjects(null));
 
             // The first argument restricts the availability check to Wi-Fi when the Wi-Fi-only
             // upload setting is on.

@@ -89,8 +89,8 @@ namespace GalroLia
             {
                 // The detector is removed before matching starts, so a second detection cannot
                 // start another copy run.
-                DetectTheta.instance(false).RemoveFromParent(false);
-                matchAndCopyPhotos(getToursForMatching(), new FileX(photoFolderPathString, isDirectoryhint: true));
+                DetectTheta.instance(false).destroy();
+                matchAndCopyPhotos(getToursForMatching(), new FileX(photoFolderPathString, true));
             };
         }
 

@@ -16,7 +16,7 @@ namespace GalroLia
         /// </summary>
         public static void takePhotoOscV2(SlideContainer slideContainer, Project project,
             Slide currentSlide, bool blockingProgress, Action OnPhotoTaken,
-            Action<Action> cancelRequestCmd, Action OnCancel, Action OnPhotoRetake)
+            Action<Action> cancelRequestCmd = null, Action OnCancel = null, Action OnPhotoRetake = null)
         {
             // The progress screen is shown before the request starts and always reaches 100 in
             // every result or error callback, so it never stays open.

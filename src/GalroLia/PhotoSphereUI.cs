@@ -10,7 +10,6 @@ using RenraVo.SimpleUi.UI.Helper;
 using RenraVo.SimpleUi.Util;
 using CaldaDor.Controller;
 using CaldaDor.DataModel;
-using CaldaDor.Extensions;
 using UcModelLoader;
 using UnityEngine;
 using UnityEngine.Events;
@@ -104,7 +103,7 @@ namespace GalroLia
                     {
                         v.aEx_addChild(f.newTextCaption("Please make sure your 360 camera is in photo mode",
                             JWConstants.white,
-                            align: TextAnchor.MiddleCenter));
+                            alignment: TextAnchor.MiddleCenter));
                         v.aEx_addChild(f.newButton("CANCEL", (a) =>
                         {
                             warningDialogUi.cancelAndCloseScreen();
@@ -112,7 +111,7 @@ namespace GalroLia
                             ui.cancelAndCloseScreen();
                         }));
 
-                    }, fullscreen: false, showBackButton: true, size: 200);
+                    }, fullscreen: false);
                 }
                 else
                 {
@@ -126,7 +125,7 @@ namespace GalroLia
                     {
                         v.aEx_addChild(f.newTextCaption("WiFi connection lost! Trying to reconnect...",
                             JWConstants.white,
-                            align: TextAnchor.MiddleCenter));
+                            alignment: TextAnchor.MiddleCenter));
                         v.aEx_addChild(f.newButton("CANCEL", (a) =>
                         {
                             warningDialogUi.cancelAndCloseScreen();
@@ -144,7 +143,7 @@ namespace GalroLia
                             takePhotoOsc(ui,f);
                         });
 
-                    }, fullscreen: false, showBackButton: true, size: 200);
+                    }, fullscreen: false);
                 }
             }, (cancelRequestCmd) => { currentOscCancelCmd = cancelRequestCmd; });
         }
@@ -581,7 +580,7 @@ namespace GalroLia
             headerGO = f.newActionbar(currentSlide.slideName, actionBar, ui);
             setupHeaderTextProperties();
 
-            defaultBackButtonRetakeToolbarGO = headerGO.aEx_addChild(f.newDefaultBackButton(ui, allowDeleteTourParent: false), false, true);
+            defaultBackButtonRetakeToolbarGO = headerGO.aEx_addChild(f.newDefaultBackButton(ui), false, true);
             MonoCommandFactory.execOnNextUpdate(target,
                 delegate { addInputTextOnHeader(headerGO, f, posInActionBar: 2, selectEditButtByDefault: false);});
             // The retake icon is offered only while a camera session exists.
@@ -771,7 +770,7 @@ namespace GalroLia
         /// </summary>
         private void onCancelCurrentOscRequest()
         {
-            OscApiHelper.updateProgress(100);
+            OscApiHelper.updateProgress(100, false);
             if(currentOscCancelCmd != null)
                 currentOscCancelCmd();
         }
@@ -926,7 +925,7 @@ namespace GalroLia
                     slideContainer.updateStatus(project);
                 }
                 showNodeInSphere(pittarg, f);
-            })), fullscreen: false);
+            })));
             destroyPrewievOnDisable = true;
         }
 

@@ -6,16 +6,13 @@ using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;
-using Ubiq.Messaging;
 using CyneZo;
 using RenraVo.SimpleUi.UI.ListUi;
-using RenraVo.SimpleUi.UI.DropdownExt;
-using SimpleUi.UI.SpinnerUi;
+using static RenraVo.SimpleUi.UI.DropdownExt;
 using CaldaDor.DataModel;
 using ZentaFen;
 using RenraVo.SimpleUi;
 using RenraVo;
-using RenraVo.SimpleUi.Util.FileListDialog;
 using CaldaDor;
 
 namespace GalroLia {

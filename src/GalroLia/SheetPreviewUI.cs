@@ -6,16 +6,13 @@ using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;
-using Ubiq.Messaging;
 using CyneZo;
 using RenraVo.SimpleUi.UI.ListUi;
-using RenraVo.SimpleUi.UI.DropdownExt;
-using SimpleUi.UI.SpinnerUi;
+using static RenraVo.SimpleUi.UI.DropdownExt;
 using CaldaDor.DataModel;
 using ZentaFen;
 using RenraVo.SimpleUi;
 using RenraVo;
-using RenraVo.SimpleUi.Util.FileListDialog;
 using CaldaDor;
 using ObteTia;
 
@@ -231,7 +228,7 @@ namespace GalroLia {
 			GameObject cancelConfirmButtons = target.aEx_addChild(f.newHorizontalPanel(TextAnchor.MiddleCenter));
 			f.initTransformStretchBottom(cancelConfirmButtons);
 
-			cancelConfirmButtons.aEx_addChild(f.newPlaceholder(alpha: 0.3f));
+			cancelConfirmButtons.aEx_addChild(f.newPlaceholder(0.3f));
 
 			cancelConfirmButtons.aEx_addChild(
 				f.newIcon("RenraVo/SimpleUi/Icons/white/25364",
@@ -257,7 +254,7 @@ namespace GalroLia {
 						}));
 					}));
 
-			cancelConfirmButtons.aEx_addChild(f.newPlaceholder(alpha: 0.3f));
+			cancelConfirmButtons.aEx_addChild(f.newPlaceholder(0.3f));
 
 			cancelConfirmButtons.SetActive(true);
 

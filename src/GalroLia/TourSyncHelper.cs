@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ZentaFen;
 using CaldaDor.DataModel;
+using CaldaDor;
 using CaldaDor.UI;
 using JalmeRia;
 using RenraVo.SimpleUi;

@@ -34,8 +34,8 @@ namespace GalroLia {
         public static GameObject getPleaseNoteGO(SimpleUiFactory f, string text) {
             GameObject vpfinaltour2 = f.newVerticalPanel();
 
-            vpfinaltour2.aEx_addChild(f.newTextCaption("Please note:", horizontalAlign: TextAnchor.MiddleLeft));
-            vpfinaltour2.aEx_addChild(f.newTextCaption(text, horizontalAlign: TextAnchor.MiddleLeft));
+            vpfinaltour2.aEx_addChild(f.newTextCaption("Please note:", alignment: TextAnchor.MiddleLeft));
+            vpfinaltour2.aEx_addChild(f.newTextCaption(text, alignment: TextAnchor.MiddleLeft));
             return vpfinaltour2;
         }
 

@@ -94,7 +94,7 @@ namespace GarroTra{
         /// With createIfNull false this returns null until UserHead reports a created background.
         /// With true the component is added when missing.
         /// </summary>
-        public  static ARBackground instance(bool createIfNull)
+        public  static ARBackground instance(bool createIfNull = true)
         {
             if (!createIfNull)
             {

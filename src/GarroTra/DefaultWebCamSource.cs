@@ -155,7 +155,7 @@ namespace GarroTra {
 		}
 
 		public Color32[] getColorPixels() {
-			return webcamTexture.GetPixels32();
+			return webcamTexture != null ? webcamTexture.GetPixels32() : null;
 		}
 
 		public void reset() {

@@ -48,7 +48,7 @@ namespace ObteTia {
         public float kFilter = 0.98f;
         public float predictionTimeInSec = 0.040f;
 
-        public static GyroControllerV3 instance(bool createIfNull) {
+        public static GyroControllerV3 instance(bool createIfNull = true) {
             if (!createIfNull) {
                 return GarroTra.UserHead.gameObject.GetComponent<GyroControllerV3>();
             }

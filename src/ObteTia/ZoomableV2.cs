@@ -17,7 +17,7 @@ namespace ObteTia {
     public float sensitivityZoomMouse = 8f;
     public float sensitivityZoomTouch = 0.08f;
 
-    public static ZoomableV2 instance(bool createIfNull) {
+    public static ZoomableV2 instance(bool createIfNull = true) {
       if (!createIfNull) return GarroTra.UserHead.mainCamera.GetComponent<ZoomableV2>();
       else return GarroTra.UserHead.mainCamera.aEx_GetOrAddComponent<ZoomableV2>();
     }

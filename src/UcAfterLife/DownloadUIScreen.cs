@@ -1,7 +1,6 @@
 using System;
 using CaldaDor;
 using CaldaDor.DataModel;
-using CaldaDor.HttpModel;
 using CaldaDor.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
@@ -47,7 +46,7 @@ namespace UcAfterLife
 
             GameObject horiPanel = f.newHorizontalPanel();
             //progres bar
-            GameObject progressBar = f.newProgressBar(colorUsed: f.colorAccent, progressValue: 5);
+            GameObject progressBar = f.newProgressBar(5, f.colorAccent);
             Slider slider = progressBar.GetOrAddComponent<Slider>();
             // The bar starts at 5 while the text says 0 %, so the bar is never drawn empty.
             slider.value = 5;
@@ -121,7 +120,7 @@ namespace UcAfterLife
                                 {
                                     IO.saveToJsonFile(proj._jwSlideContainer, scPath);
                                 });
-                                SyncExtensions.downloadFullAssetsProject(proj, sc, projectFolder, downloadQueue, null, onSuccess: () =>
+                                SyncExtensions.downloadFullAssetsProject(proj, sc, projectFolder, downloadQueue, null, OnAssetsDownloaded: () =>
                                 {
                                     HoloRestHelper.setProjToDownloadCompleted(remoteProject, (downloadCompletedProj) => {
                                         // Saving again keeps the local project JSON in step with

@@ -6,7 +6,6 @@ using CaldaDor.UI;
 using JalmeRia;
 using RenraVo.SimpleUi.UI.ListUi;
 using RenraVo.SimpleUi.Util;
-using RenraVo.SimpleUi.Util.Diagnostic;
 using UnityEngine;
 
 namespace ZentaFen {
@@ -207,6 +206,11 @@ namespace ZentaFen {
             // Replaces the pair in its place instead of removing and adding, so a selection made
             // with + or a status change stays valid.
             return projectsList.Replace(oldProjectPair, new Pair<Project, bool>(project, false));
+        }
+
+        // Same matching as getPairFromList.
+        static bool ContainsProjectV2(this FilterableList<Pair<Project, bool>> listProj, Project proj) {
+            return getPairFromList(listProj, proj) != null;
         }
 
         private static Pair<Project, bool> getPairFromList(FilterableList<Pair<Project, bool>> listProj,

@@ -3,9 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using CaldaDor.DataModel;
-using CaldaDor.Listeners;
+using CaldaDor;
 using CaldaDor.UI;
-using RenraVo.Helpers;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 
@@ -236,7 +235,7 @@ namespace ZentaFen
         {
             try
             {
-                Project proj = tourFile.loadProjDescFromFile();
+                Project proj = LoadProjectExtension.loadProjDescFromFile(tourFile);
                 if (proj != null)
                 {
                     if (!outputList.Contains(proj))

@@ -225,7 +225,7 @@ namespace BrisaLio.Util {
 		/// <summary>
 		/// Negates the x and z angles and keeps y: (10, 20, 30) becomes Euler(-10, 20, -30).
 		/// </summary>
-		public static Quaternion fixOdometryCamRot(Quaternion worldRotFromCpp) {
+		public static Quaternion fixOdometryCamRot(this Quaternion worldRotFromCpp) {
 			return invertRotationAxes(worldRotFromCpp, -1, 1, -1);
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CaldaDor.DataModel;
-using CaldaDor.DataSourceLogic;
 using RenraVo.SimpleUi.Util;
 
 namespace CaldaDor.TestScripts {

@@ -1,4 +1,4 @@
-using HoloUpload;
+using static HoloUpload;
 using CaldaDor.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;

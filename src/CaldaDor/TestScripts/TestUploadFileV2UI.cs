@@ -1,5 +1,5 @@
 using System;
-using HoloUpload;
+using static HoloUpload;
 using SimpleUi.UI;
 using CaldaDor.UI;
 using RenraVo.SimpleUi;

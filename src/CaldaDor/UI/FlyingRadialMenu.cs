@@ -2,23 +2,16 @@ using System.Collections.Generic;
 using RenraVo.SimpleUi.Util;
 using RenraVo.SimpleUi.UI.ListUi;
 using RenraVo.SimpleUi.Controls;
-using RenraVoWrapper;
 using JalmeRia;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.UI;
 using ZentaFen;
-using ZentaFen.DataModel;
 using ZentaFen.Controller;
 using CaldaDor;
 using CyneZo;
 using UnityEngine;
 using CaldaDor.Controller;
 using CaldaDor.DataModel;
-using UcImageDetection;
-using JalmeRia.Api.Controller;
-using JalmeRia.Api.Controller.RestObject;
-using JalmeRia.DataModel;
-using UcSimpleDatabase;
 
 namespace CaldaDor.UI
 {

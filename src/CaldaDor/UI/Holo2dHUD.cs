@@ -61,11 +61,11 @@ namespace CaldaDor.UI
                     if (slide == holobuilder.activeSlide)
                         indexOfSelectedSlide = i;
                 }
-                topBar.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/back", scale:0.1f, imageClick: (GameObject a) => {
+                topBar.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/back", 0.1f, (GameObject a) => {
                     holobuilder.switchToPreviousSlide();
                 }));
                 topBar.aEx_addChild(f.newDropdown(pairList, indexOfSelectedSlide, dropdownContr));
-                topBar.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/next", scale: 0.1f, imageClick: (GameObject a) => {
+                topBar.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/next", 0.1f, (GameObject a) => {
                     holobuilder.switchToNextSlide();
                 }));
             }
@@ -269,7 +269,7 @@ namespace CaldaDor.UI
         private static GameObject newCheckboxUiForModelGroup(SimpleUiFactory f, Node targetGroup, Slide activeSlide)
         {
             return f.newCheckbox(targetGroup.displayName, targetGroup.getGroupVisibility(), (bool newValue) => {
-                activeSlide.switchActiveGroupTo(targetGroup, onOff: newValue);
+                activeSlide.switchActiveGroupTo(targetGroup, layerEnabled: newValue);
                 // Returning true keeps the checkbox showing the value the user picked.
                 return true;
             });

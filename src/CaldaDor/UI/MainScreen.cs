@@ -14,6 +14,7 @@ using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using CaldaDor.DataModel;
+using SimpleUi.UI;
 
 namespace CaldaDor.UI {
     class MainScreen : MonoBehaviour, UiScreen {
@@ -78,7 +79,7 @@ namespace CaldaDor.UI {
                 Debug.Log("Path created:" + cachedHolosFolder.path);
             }
 
-            FileX zenterioFolder = IO.getFolderForUserFriendlyInteraction("Zenterio", isResource: false, create: true);
+            FileX zenterioFolder = IO.getFolderForUserFriendlyInteraction("Zenterio", false, true);
             this.scannedObjectsFolder = new FileX(zenterioFolder, "Scanned_3D_Objects", false);
             if (!scannedObjectsFolder.exists) {
                 scannedObjectsFolder.createDir();
@@ -331,8 +332,18 @@ namespace CaldaDor.UI {
                         // Every project is queued on one task queue over the shared download
                         // scheduler. A failure is logged per project and does not stop the others.
                         foreach (var p in projects) {
-                            p.downloadFullAssetsProject(new SlideContainer(), null, taskQueue, e => {
-                                Debug.LogException(e);
+                            // Each project goes where the viewer keeps it (see Holobuilder.showHoloProject):
+                            // its .holo and, unzipped, its slides and assets in the offline cache.
+                            var project = p;
+                            project.downloadZippedSlideContainerFile(cachedHolosFolder, holoFile => {
+                                var projectFolder = cachedHolosFolder.getChild("" + project.id, false);
+                                ZipHelper.unzip(holoFile, projectFolder);
+                                project.saveProjectToJson(projectFolder);
+                                var slides = projectFolder.getChild("slides.json").loadJsonFile<SlideContainer>();
+                                slides.updateToLatestDatamodel(project);
+                                project.downloadFullAssetsProject(slides, projectFolder, taskQueue, e => {
+                                    Debug.LogException(e);
+                                });
                             });
                         }
                     });
@@ -370,7 +381,7 @@ namespace CaldaDor.UI {
                 };
 
                 panel.aEx_addChild(qrUiF.newActionbar(ui, "QR Scanner"));
-                panel.aEx_addChild(qrUiF.newTextWithImage("RenraVo/SimpleUi/Icons/white/qrCode", "Point the camera on a QR Code of any holo project to open it. The QR code is shown in the share window of a holo.", padLeft: 8, padRight: 8));
+                panel.aEx_addChild(qrUiF.newTextWithImage("RenraVo/SimpleUi/Icons/white/qrCode", "Point the camera on a QR Code of any holo project to open it. The QR code is shown in the share window of a holo."));
 
                 // Scanning is switched on before the dialog is shown, and switched off again by
                 // the cancel listener above.
@@ -389,7 +400,7 @@ namespace CaldaDor.UI {
             }
             var c = f.newVerticalCard(target, ColorUtil.HexToColor("E4E4E442"));
             c.aEx_addChild(f.newTextWithImage("RenraVo/SimpleUi/Icons/white/toolbar/social24", 
-                            "You can Copy & Paste a zenterio.example link here as well:", padLeft: 8, padRight: 8));
+                            "You can Copy & Paste a zenterio.example link here as well:"));
             var urlBar = c.aEx_addChild(f.newHorizontalPanel());
             GameObject input = urlBar.aEx_addChild(f.newInputField("ZenteRio URL", 0.8f, string.Empty, url => {
                 loadHoloFromUrl(url);
@@ -573,7 +584,7 @@ namespace CaldaDor.UI {
                 }
                 else {
                     var imgArCam = IO.loadAsset<Texture2D>("CaldaDor/backgrounds/bg_1");
-                    var bg = new Photosphere.Photosphere().createPhotosphere(bgName, textureOnPhotosphere: imgArCam, heightSegments: 4, radius: 300f);
+                    var bg = new Photosphere.Photosphere().createPhotosphere(bgName, 4, 300f, imgArCam);
                     var renderer = bg.GetComponent<Renderer>();
                     renderer.aEx_setShader("Unlit/UnlitTextureAlwaysInBack");
                     VR_MAIN_SCENE.aEx_GetOrAddGOSingleton().aEx_addChild(bg);
@@ -615,7 +626,7 @@ namespace CaldaDor.UI {
         /// </summary>
         private GameObject newGoForUrl(SimpleUiFactory f, Downloader d, string projectUrl) {
             GameObject wrapper = new GameObject("3dUiWrapper for project " + projectUrl);
-            projectUrl.loadHoloFromUrl((project) => {
+            HoloRestHelper.loadHoloFromUrl(projectUrl, (project) => {
                 if (!project.thumbnailUrl.isNullOrEmpty()) {
                     wrapper.aEx_addChild(new3dUiForProject(f, d, project));
                 }
@@ -727,7 +738,7 @@ namespace CaldaDor.UI {
         /// callback, which reports null as a failure.
         /// </summary>
         private bool loadHoloFromUrl(string url) {
-            var urlValid = url.loadHoloFromUrl(loadedProject => {
+            var urlValid = HoloRestHelper.loadHoloFromUrl(url, loadedProject => {
                 if(loadedProject == null) {
                     Toast.show("Could not load Holo-Project from URL " + url);
                 } else {
@@ -753,7 +764,11 @@ namespace CaldaDor.UI {
             try {
                 EventBus.RemoveEventListener(this, "qrMarkerFound");
                 enableQrScanning(false);
-                EventBus.Broadcast(MainScreen.EVENT_SHOW_HIDE_MAIN_SCREEN, false);
+                // Without a headset the tour's HUD is shown on the main screen (newZenterioInstance),
+                // so only the VR start UI is hidden.
+                if (vrModeIsNowEnabled) {
+                    EventBus.Broadcast(MainScreen.EVENT_SHOW_HIDE_MAIN_SCREEN, false);
+                }
                 destroyVrMainSceneIfNeeded();
             }
             catch (Exception e) {
@@ -811,8 +826,14 @@ namespace CaldaDor.UI {
             });
         }
 
-        private static Zenterio newZenterioInstance(string holoName) {
-            return Zenterio.getOrAddInstance("holo "+holoName);
+        private static Holobuilder newZenterioInstance(string holoName) {
+            var h = Holobuilder.getOrAddInstance("holo "+holoName);
+            // The tour's 2D HUD goes onto the menu's screen, so the back key closes the tour and
+            // returns to the menu screen it was opened from.
+            if (h.ui == null) {
+                h.ui = MAIN_SCREEN.aEx_GetOrAddGOSingleton().aEx_GetOrAddChild("UI").aEx_GetOrAddComponent<SimpleUiScreen>();
+            }
+            return h;
         }
 
         [Obsolete("add test holos via addButtonToTestIntentFilters(..) instead")]

@@ -5,7 +5,7 @@ using CaldaDor.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Controls;
 using RenraVo.SimpleUi.Util;
-using RenraVo.SimpleUi.UI.DropdownExt;
+using static RenraVo.SimpleUi.UI.DropdownExt;
 using RenraVo.SimpleUi.UI.Helper;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,7 +22,7 @@ namespace CaldaDor.UI
     /// </summary>
     public class PlayerMode2dHUD : UiScreen
     {
-        private readonly Zenterio zenterio;
+        private readonly Holobuilder zenterio;
 
         private GameObject TThorizontalBar;
         private RemoteContr dropdownContrForSlide;
@@ -36,7 +36,7 @@ namespace CaldaDor.UI
         private GameObject floorplanHorizontalDropDown;
         private GameObject expandFloorplanIconFooter;
 
-        public PlayerMode2dHUD(Zenterio zenterio)
+        public PlayerMode2dHUD(Holobuilder zenterio)
         {
             this.zenterio = zenterio;
         }
@@ -50,7 +50,7 @@ namespace CaldaDor.UI
         {
             // The top bar is filled first so that the branding logo and placeholder are its
             // leading children.
-            topBar = target.aEx_addChild(f.newHorizontalPanel(8));
+            topBar = target.aEx_addChild(f.newHorizontalPanel(8, f.defaultSpacing));
 
             setupTopbarChildren(f, zenterio.activeSlide);
 
@@ -104,7 +104,7 @@ namespace CaldaDor.UI
                     {
                         // This local shadows the readonly field and reads the singleton; the field
                         // is used again only for the flying menu.
-                        var zenterio = Zenterio.instance;
+                        var zenterio = Holobuilder.instance;
                         var stereoMode = !zenterio.stereoMode;
                         zenterio.stereoMode = stereoMode;
 
@@ -232,7 +232,7 @@ namespace CaldaDor.UI
                             "Your projects are located in the Projects subfolder.\n To hand over both the project and the HoloViewer transfer the entire folder named “HoloViewer” and make sure that your project is in the Projects subfolder.The recipient will be able to view all projects that are contained in this folder.";
                         starget.aEx_addChild(f.newText(text1));
                         starget.aEx_addChild(f.newText(text2));
-                        var projectFolder = LoadProjectExtension.getProjectFolder(Zenterio.instance.project);
+                        var projectFolder = LoadProjectExtension.getProjectFolder(Holobuilder.instance.project);
                         // This shows the parent of the project folder, meaning the folder that
                         // holds all projects, not the current project itself.
                         var projectsFolder = projectFolder.parentDir;
@@ -404,7 +404,7 @@ namespace CaldaDor.UI
             {
                 // The logo is keyed by the sId of the first slide, so this needs at least one
                 // slide. It is added in a callback, so it can land after other top bar children.
-                Zenterio.instance.loadBrandingLogo(premium.branding, (int)zenterio.slideContainer.slides[0].sId,
+                Holobuilder.instance.loadBrandingLogo(premium.branding, (int)zenterio.slideContainer.slides[0].sId,
                     branding =>
                     {
                         topBar.aEx_addChild(f.newImage(branding.path, 0.24f, a =>
@@ -684,7 +684,7 @@ namespace CaldaDor.UI
 
         private static GameObject getFloorplanWrapper()
         {
-            return Zenterio.instance.gameObject.aEx_GetOrAddChild("Floorplan");
+            return Holobuilder.instance.gameObject.aEx_GetOrAddChild("Floorplan");
         }
 
         private static void activateFloorplanView(Slide floorplanSlide, GameObject footerIcon)

@@ -45,7 +45,7 @@ namespace CaldaDor.UI {
 		public void onOpenProjectClicked(SimpleUiScreen ui, Project project) {
 			// The shared Zenterio instance takes over the screen. The list UI is disabled before
 			// the project is shown.
-			Zenterio hm = Singleton.instance<Zenterio>();
+			Holobuilder hm = Singleton.instance<Holobuilder>();
 			hm.ui = ui;
 			ui.enabled = false;
 

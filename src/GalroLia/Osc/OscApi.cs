@@ -458,7 +458,7 @@ namespace GalroLia.Osc {
 		/// Returns the shared component from Singleton; it is created only when createIfNull is
 		/// true.
 		/// </summary>
-		public static OscApi instance(bool createIfNull) {
+		public static OscApi instance(bool createIfNull = true) {
             return Singleton.instance<OscApi>(createIfNull);
         }
 

@@ -149,7 +149,8 @@ namespace GalroLia.UI {
         /// logout rows use this.
         /// </summary>
         private static GameObject getLogOutPanel(SimpleUiScreen ui, SimpleUiFactory f, string textLogoutDropBox, UnityAction<GameObject> OnClicked) {
-            var logoutPanel = f.newHorizontalPanel(padTop: 24, padBottom: 16, childAlignment: TextAnchor.MiddleLeft);
+            var logoutPanel = f.newHorizontalPanel(TextAnchor.MiddleLeft);
+            var pad = logoutPanel.GetComponent<HorizontalLayoutGroup>().padding; pad.top = 24; pad.bottom = 16;
             addLogoutButton(f, logoutPanel);
 
             var txtCrushedLogout = f.newText(textLogoutDropBox, 1f);

@@ -130,7 +130,7 @@ namespace RenraVo.SimpleUi
         /// </summary>
         /// <param name="relativeWidth">How wide the placeholder in percent is calculated on the parent</param>
         /// <returns>the placeholder GameObject, can be added as child to an UI container</returns>
-        public GameObject newPlaceholder(float relativeWidth)
+        public GameObject newPlaceholder(float relativeWidth = 1)
         {
             return newPlaceholder(relativeWidth, defaultElementHeight);
         }
@@ -1484,10 +1484,10 @@ namespace RenraVo.SimpleUi
             return icon;
         }
 
-        public GameObject newImage(string imagePath, float relativeWidth, UnityAction<GameObject> command = null, float maxHeight = -1)
+        public GameObject newImage(string imagePath, float relativeWidth = 1, UnityAction<GameObject> command = null, float imgHeight = -1, int imageWidth = 0)
         {
             var image = new GameObject("Image");
-            setupAsImage(image, imagePath, relativeWidth, maxHeight);
+            setupAsImage(image, imagePath, relativeWidth, imgHeight, imageWidth);
             if (command != null)
             {
                 setOnClick(image, command);

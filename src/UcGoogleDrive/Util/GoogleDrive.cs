@@ -1,4 +1,4 @@
-using SimpleJSON;
+using CaldaDor.DataModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -356,8 +356,7 @@ namespace ZentaFen.Controller
             (view) =>
             {
                 controller.onOpenProjectClicked(ui, holo);
-            }
-            , iconScale: 1f);
+            });
 
             changeButtColorToColorPrimary(buttOpenInHoloPlayer, f.colorPrimary);
 
@@ -946,7 +945,7 @@ namespace ZentaFen.Controller
 
         private void addDescriptionInputTextV2(SimpleUiFactory f, GameObject v, UnityAction<string> onDescriptionChanged)
         {
-            v.aEx_addChild(f.newInputFieldMultiLine("Description", 1f, holo.description, onChanged: onDescriptionChanged));
+            v.aEx_addChild(f.newInputFieldMultiLine("Description", 1f, holo.description, null, onDescriptionChanged));
         }
 
         [Obsolete("use addDescriptionInputTextV2 instead")]

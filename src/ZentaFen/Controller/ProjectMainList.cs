@@ -86,7 +86,7 @@ namespace ZentaFen.Controller
             );
 
             var loginHorizontalPanel = f.newHorizontalPanel(
-                space: 24,
+                spacing: 24,
                 padding: 3,
                 alignment: TextAnchor.MiddleCenter
             );
@@ -94,14 +94,14 @@ namespace ZentaFen.Controller
             loginHorizontalPanel.aEx_addChild(
                 f.newText(
                     "You are not logged in",
-                    targetXXsizeRelativeToStretch: 1f
+                    relativeWidth: 1f
                 ), false, false
             );
 
             loginHorizontalPanel.aEx_addChild(f.newButton(
                     "LOGIN",
-                    targetXSizeRelativeToStretch: 0.4f,
-                    onClickListener: delegate
+                    relativeWidth: 0.4f,
+                    command: delegate
                     {
                         UserManager.Instance.getLoggedInUser(ui, user =>
                             {
@@ -211,7 +211,7 @@ namespace ZentaFen.Controller
             {
                 //we have no text no projects, let create one!
                 horizontalPanelTextNoProj = f.newHorizontalPanel(
-                    space: 24,
+                    spacing: 24,
                     padding: 3,
                     alignment: TextAnchor.MiddleCenter
                 );
@@ -220,7 +220,7 @@ namespace ZentaFen.Controller
 
                 horizontalPanelTextNoProj.aEx_addChild(f.newText(
                         textNoProjects,
-                        targetXXsizeRelativeToStretch: 1f
+                        relativeWidth: 1f
                     )
                 );
 
@@ -326,7 +326,7 @@ namespace ZentaFen.Controller
         {
             if (project.status.Equals(HoloStatus.PENDING_UPLOAD))
             {
-                ProjectStatusManager.setProjToPendingUpload(project);
+                ProjectStatusManager.setProjToPendingUpload(project, null);
             }
         }
 
@@ -467,9 +467,8 @@ namespace ZentaFen.Controller
                     toTarget.aEx_addChild(
                         toF.newTextCaption(
                             "Do you want to send debug information about this tour to our support via email?",
-                            widthMode: -1,
-                            align: TextAnchor.MiddleCenter,
-                            targetXXsizeRelativeToStretch: 1.0f
+                            alignment: TextAnchor.MiddleCenter,
+                            relativeWidth: 1.0f
                         )
                     );
                 },

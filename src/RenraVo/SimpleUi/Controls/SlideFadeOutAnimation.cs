@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using SimpleJSON;
 using RenraVo.SimpleUi.Util;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using System.Collections.Generic;
 using RenraVo.SimpleUi.Controls;
-using UcZenterioIntegration;
 
 namespace RenraVo.SimpleUi.Controls
 {

@@ -9,7 +9,7 @@ namespace RenraVo.SimpleUi.Util {
 	/// Images are jagged arrays with one array per row and three bytes (R, G, B) per pixel, so
 	/// width in pixels is row length / 3.
 	/// </summary>
-	class JpgHelper {
+	static class JpgHelper {
 		/// <summary>
 		/// The longest side, in pixels, that a picture may have before it is shrunk for use as a
 		/// texture.
@@ -37,7 +37,7 @@ namespace RenraVo.SimpleUi.Util {
 			return result;
 		}
 
-		public static void loadImageFile(FileX imageFile, Action<byte[][]> callback) {
+		public static void loadImageFile(this FileX imageFile, Action<byte[][]> callback) {
 			using (Stream input = File.Open(imageFile.path, FileMode.Open)) {
 				Jpeg jpeg = new Jpeg();
 				// ByteArrayLoader hands the rows to this delegate when the decode ends (EndWrite).
@@ -68,7 +68,7 @@ namespace RenraVo.SimpleUi.Util {
 		/// Creates the parent directory first if needed. The return value is always true and says
 		/// nothing about the write. The saved file reaches only OnSaved, which may be null.
 		/// </summary>
-		public static bool saveImageFileAsync(FileX targetFile, byte[][] img, UnityEngine.Events.UnityAction<FileX> OnSaved = null) {
+		public static bool saveImageFileAsync(this FileX targetFile, byte[][] img, UnityEngine.Events.UnityAction<FileX> OnSaved = null) {
 			new Future<FileX>().setTask(() => {
 				targetFile.parentDir.createDirIfNeeded();
 				MemoryStream output = new MemoryStream();

@@ -75,7 +75,7 @@ namespace RenraVo.SimpleUi.Util {
         public int getPercentageOfTaskDone() {
             // Running tasks are counted as done, so the percentage runs ahead of actual
             // completion. For example, 4 tasks with 1 completed and 1 running report 50.
-            int doneTasksCount = tasks.Filter((t) => { return t.IsCompleted || t.Status.Equals(TaskState.Running); }).Count();
+            int doneTasksCount = tasks.Filter((t) => { return t.IsCompleted || t.Status.Equals(TaskStatus.Running); }).Count();
             // Integer division rounds down, and an empty list reports 100.
             return tasks.Count == 0 ? 100 : (100 * doneTasksCount / tasks.Count);
         }

@@ -13,21 +13,23 @@ namespace RenraVo.SimpleUi.UI.Helper
         /// the overlay is queued and null is returned, so callers must handle null.
         /// </summary>
         public static Action showOverlay(Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay,
-          string primaryActionText, Action onPrimaryActionCallback,
-          string cancelText = "Cancel", Action onCancelCallback = null, int sortOrder = 2, GameObject goToAttachUiTo = null)
+          string actionBtnText = null, Action action = null,
+          string secBtnText = "Cancel", Action secAction = null, int sortOrder = 2, GameObject goToAttachUiTo = null, int btnCount = 2)
         {
+            // With one button only the action button is shown.
+            if (btnCount < 2) secBtnText = null;
             if(MainThread.isMainThread)
             {
                 return showOverlayOnMainThread(fillOverlay, 
-                primaryActionText, onPrimaryActionCallback,
-                cancelText, onCancelCallback, sortOrder, goToAttachUiTo);
+                actionBtnText, action,
+                secBtnText, secAction, sortOrder, goToAttachUiTo);
             } 
 
             MainThread.InvokeAsync(() =>
             {
                 showOverlayOnMainThread(fillOverlay,
-                 primaryActionText, onPrimaryActionCallback,
-                 cancelText, onCancelCallback, sortOrder, goToAttachUiTo);
+                 actionBtnText, action,
+                 secBtnText, secAction, sortOrder, goToAttachUiTo);
             });
             return null;
 

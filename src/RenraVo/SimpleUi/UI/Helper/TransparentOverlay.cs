@@ -9,22 +9,26 @@ namespace RenraVo.SimpleUi.UI.Helper
         /// <summary>
         /// The default sort order of 200 draws above snackbars (1) and dialog overlays (2). The
         /// close action is returned only on the main thread; otherwise the result is null.
+        /// closeOnTouch closes the overlay on a click anywhere on it, hideBackButton leaves out the
+        /// close icon, bottomPaddingInDP keeps the content above the bottom edge, and a
+        /// non-fullscreen overlay dims only the content box instead of the whole screen.
         /// </summary>
         public static Action showOverlay(Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay, bool insertBottomCloseButton = true,
-           bool blockUserInput = true, int sortOrder = 200)
+           bool blockUserInput = true, int sortOrder = 200, bool closeOnTouch = false, bool hideBackButton = false, float bottomPaddingInDP = 0, bool fullscreen = true)
         {
+            insertBottomCloseButton &= !hideBackButton;
             if (MainThread.isMainThread)
             {
-                return showOverlayOnMainThread(fillOverlay,insertBottomCloseButton,blockUserInput,sortOrder);
+                return showOverlayOnMainThread(fillOverlay,insertBottomCloseButton,blockUserInput,sortOrder, closeOnTouch, bottomPaddingInDP, fullscreen);
             }
             //Main thread must be used since we want to interact with unitysengine
             MainThread.InvokeAsync(() => {
-                showOverlayOnMainThread(fillOverlay, insertBottomCloseButton, blockUserInput, sortOrder);
+                showOverlayOnMainThread(fillOverlay, insertBottomCloseButton, blockUserInput, sortOrder, closeOnTouch, bottomPaddingInDP, fullscreen);
             });
             return null;
         }
-        private static Action showOverlayOnMainThread(Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay, bool insertBottomCloseButton = true,
-             bool blockUserInput = true, int sortOrder = 200)
+        private static Action showOverlayOnMainThread(Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay, bool insertBottomCloseButton,
+             bool blockUserInput, int sortOrder, bool closeOnTouch, float bottomPaddingInDP, bool fullscreen)
         {
             // Reuses the screen named "TransparentOverlay" rather than adding a new one per call.
             SimpleUiScreen uiScreen = SimpleUiScreen.getOrAddScreen("TransparentOverlay");
@@ -43,11 +47,21 @@ namespace RenraVo.SimpleUi.UI.Helper
                 f.colorTextSecondary = Color.white;
                 // Black backdrop at 215/255, about 0.84 alpha.
                 var bg = new Color(0, 0, 0, 215f / 255f);
-                target.aEx_GetOrAddComponent<UnityEngine.UI.Image>().aEx_setColor(bg);
+                var backdrop = target.aEx_GetOrAddComponent<UnityEngine.UI.Image>().aEx_setColor(bg);
                 // Content goes into a middle-stretched container with padding 24. The close icon
                 // is added later in its own bottom panel on the target, outside this container.
                 var container = f.newDefaultVerticalContainer(target, f.defaultSpacing, 24);
                 f.initTransformStretchMiddle(container);
+                container.GetComponent<UnityEngine.UI.LayoutGroup>().padding.bottom += (int) (bottomPaddingInDP / 1f.PixelToDp());
+                if (!fullscreen)
+                {
+                    backdrop.enabled = false;
+                    container.aEx_GetOrAddComponent<UnityEngine.UI.Image>().aEx_setColor(bg);
+                }
+                if (closeOnTouch)
+                {
+                    f.setOnClick(target, a => ui.saveAndCloseScreen(), false);
+                }
                 fillOverlay(ui, f, container);
                 if (insertBottomCloseButton)
                 {

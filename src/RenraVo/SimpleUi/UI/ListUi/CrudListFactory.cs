@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MaterialUI;
 using RenraVo.SimpleUi.Controls;
-using RenraVo.SimpleUi.Extras;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;
@@ -111,7 +110,7 @@ namespace RenraVo.SimpleUi.UI.ListUi {
 			Action<Pair<T, Boolean>> onClickListener = (item) => {
 				//uncheck other items aevtl.
 				if (!config.allowMultiSelect && item != null && item.second == true) { 
-					getSelectedPairs(items).ForEach(e => { uncheck(e,item); }); items.refreshList();
+					getSelectedPairs(items).ToList().ForEach(e => { uncheck(e,item); }); items.refreshList();
 				}
 				updateFooterVisibility(items, config);
 				// checkboxGo is captured by reference. It is still null when this lambda is built
@@ -199,7 +198,7 @@ namespace RenraVo.SimpleUi.UI.ListUi {
 				// Toggles all items together: when all are checked, all are unchecked, and
 				// otherwise all become checked. With 3 of 5 checked, one click checks all 5.
 				bool newState = !areAllChecked(items);
-				items.ForEach(i => i.setSecond(newState));
+				items.ToList().ForEach(i => i.setSecond(newState));
 				items.refreshList();
 				onItemClickedAction(null);
 			}, true);
@@ -280,6 +279,12 @@ namespace RenraVo.SimpleUi.UI.ListUi {
 				this.allowCreate = allowCreate;
 				this.allowDelete = allowDelete; 
 			}   
+			// The same settings for another list: a header and footers belong to one list only.
+			internal CrudListConfig copyWithoutUi() {
+				var copy = (CrudListConfig) MemberwiseClone();
+				copy.header = copy.nonSelectFooter = copy.singleSelectFooter = copy.multiSelectFooter = null;
+				return copy;
+			}
 			public GameObject setupFooterUi(GameObject footer,SimpleUiFactory f) {
 				// The transparent background is given only to footers that have children, and a
 				// null footer goes on to the SetActive call below.

@@ -73,7 +73,7 @@ namespace RenraVo.SimpleUi.UI.ListUi {
 
                 GameObjectExtensions.aEx_addChild(footer, f.newPlaceholder(0.8f));
                 GameObject pickButton = footer.aEx_addChild(f.newButton("Pick this folder",
-                    action: (go => {
+                    command: (go => {
                         // Picks the folder this screen shows, not a selected child, so it works
                         // even when the folder is empty.
                         onItemPicked(this.folderToDisplay, ui);

@@ -71,7 +71,7 @@ namespace RenraVo.SimpleUi.UI.ListUi {
         public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
             // The child list is built once here; later changes go through FilterableList so the
             // CrudList can refresh itself.
-            target.aEx_addChild(CrudListFactory.newCrudList(f, ui, this, currentItem.getAllChildren(), currentItem.getTitle(), config));
+            target.aEx_addChild(CrudListFactory.newCrudList(f, ui, this, currentItem.getAllChildren(), currentItem.getTitle(), config.copyWithoutUi()));
         }
 
         //we do not need the parameter but we have to provide it because defined in crudlistevents

@@ -67,6 +67,7 @@ namespace RenraVo.SimpleUi.UI.ListUi
                 return pooledObject;
             };
 
+            list.getItemCount = () => items.Count;
             list.onNowScrollingDown = () => items.onNowScrollingDown.InvokeIfNotNull();
             list.onNowScrollingUp = () => items.onNowScrollingUp.InvokeIfNotNull();
 

@@ -1,7 +1,6 @@
 using RenraVo.SimpleUi.Util;
 using CaldaDor.DataModel;
 using CaldaDor.Controller;
-using CaldaDor.Interfaces;
 
 namespace Assets.Scripts.UcJobWalk.TestScripts.UploadTestRunnerScripts
 {

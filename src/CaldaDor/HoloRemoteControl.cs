@@ -1,0 +1,7 @@
+namespace CaldaDor
+{
+	// What a tour viewer offers to be steered from outside (Holobuilder implements it).
+	public interface HoloRemoteControl
+	{
+	}
+}

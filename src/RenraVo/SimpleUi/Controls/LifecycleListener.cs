@@ -1,0 +1,39 @@
+using System;
+using UnityEngine;
+
+namespace RenraVo.SimpleUi.Controls {
+    // Calls back when its object starts, is enabled (resumed), disabled (paused) and destroyed.
+    public class LifecycleListener : MonoBehaviour {
+        private Action onResume, onPause, onDestroy, onStart;
+        private bool started;
+        public Action taskOnEnable;
+
+        // onResume (and onStart after Start) also run at once when that state is already reached.
+        public void setup(Action onResume = null, Action onPause = null, Action onDestroy = null, Action onStart = null) {
+            this.onResume = onResume;
+            this.onPause = onPause;
+            this.onDestroy = onDestroy;
+            this.onStart = onStart;
+            if (isActiveAndEnabled && onResume != null) onResume();
+            if (started && onStart != null) onStart();
+        }
+
+        private void Start() {
+            started = true;
+            if (onStart != null) onStart();
+        }
+
+        private void OnEnable() {
+            if (onResume != null) onResume();
+            if (taskOnEnable != null) taskOnEnable();
+        }
+
+        private void OnDisable() {
+            if (onPause != null) onPause();
+        }
+
+        private void OnDestroy() {
+            if (onDestroy != null) onDestroy();
+        }
+    }
+}

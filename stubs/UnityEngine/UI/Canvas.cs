@@ -1,0 +1,90 @@
+// Stand-in for the Unity engine: Canvas, CanvasGroup, CanvasRenderer, Font and the text enums.
+using System;
+using System.Collections.Generic;
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum VerticalWrapMode { Truncate, Overflow }
+    [Flags] public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public bool pixelPerfect { get; set; }
+        public bool overrideSorting { get; set; }
+        public bool overridePixelPerfect { get; set; }
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public int targetDisplay { get; set; }
+        public float referencePixelsPerUnit { get; set; } = 100f;
+        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
+        private float m_Scale = 1f;
+        public float scaleFactor
+        {
+            get { var s = GetComponent<UnityEngine.UI.CanvasScaler>(); return s != null && s.enabled && isRootCanvas ? s.CurrentScale() : m_Scale; }
+            set { m_Scale = value > 0f ? value : 1f; }
+        }
+        public bool isRootCanvas { get { var p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }
+        public Canvas rootCanvas
+        {
+            get { Canvas r = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) r = c; } return r; }
+        }
+        public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+        // Walks this object and its parents' groups as Unity combines them.
+        internal static void Combined(GameObject go, out float alpha, out bool interactable, out bool blocks)
+        {
+            alpha = 1f; interactable = true; blocks = true;
+            for (var t = go != null ? go.transform : null; t != null; t = t.parent)
+            {
+                bool stop = false;
+                foreach (var g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.enabled) continue;
+                    alpha *= g.alpha; interactable &= g.interactable; blocks &= g.blocksRaycasts;
+                    if (g.ignoreParentGroups) stop = true;
+                }
+                if (stop) break;
+            }
+        }
+    }
+
+    public class CanvasRenderer : Component
+    {
+        private Color m_Color = Color.white;
+        private float m_Alpha = 1f;
+        public bool cull { get; set; }
+        public void SetColor(Color c) { m_Color = c; }
+        public Color GetColor() { return m_Color; }
+        public void SetAlpha(float a) { m_Alpha = a; }
+        public float GetAlpha() { return m_Alpha; }
+        public void Clear() { }
+    }
+
+    public class Font : Object
+    {
+        public Font() { }
+        public Font(string name) { this.name = name; }
+        public int fontSize { get; set; } = 14;
+        public bool dynamic { get { return true; } }
+        public int lineHeight { get { return (int)(fontSize * 1.15f); } }
+        public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname) { fontSize = size }; }
+        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) { return new Font(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "Arial") { fontSize = size }; }
+        public static string[] GetOSInstalledFontNames() { return new[] { "Arial" }; }
+    }
+}
