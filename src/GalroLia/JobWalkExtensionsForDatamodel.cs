@@ -520,6 +520,60 @@ namespace GalroLia
 			return r;
 		}
 
+		// The marker's local photos still to upload, oldest first; null before the first capture.
+		public static List<LocalMarkerV3Photo> getLocal360Photos(this MarkerV3 m)
+		{
+			return m == null ? null : m.local360PhotosToUpload;
+		}
+
+		// Drops the newest local photo of the waypoint and deletes its file (a retake).
+		public static bool removeLatestLocal360Photo(this Slide slide)
+		{
+			var photos = slide.markerV3.getLocal360Photos ();
+			if (photos.isNullOrEmpty ()) {
+				return false;
+			}
+			var latest = photos [photos.Count - 1];
+			photos.RemoveAt (photos.Count - 1);
+			if (latest.localPhotoFile.isNotNullAndExists ()) {
+				latest.localPhotoFile.delete (true);
+			}
+			return true;
+		}
+
+		// A photo taken on this device or slices already made or uploaded.
+		public static bool hasOneOrMorePhotos(this Slide slide)
+		{
+			return slide.markerV3 != null && (!slide.markerV3.local360PhotosToUpload.isNullOrEmpty () || !slide.markerV3.slices.isNullOrEmpty ());
+		}
+
+		// Hours between the waypoint's capture time and t, either way round.
+		public static double calcTimeDiffInHTo(this Slide slide, DateTime t)
+		{
+			return Math.Abs ((t.ToUniversalTime () - slide.getTimeStampUtc ()).TotalHours);
+		}
+
+		public static void SetUnityPosition(this Node node, Vector3 unityPos)
+		{
+			node.position = CoordSysConvMath.fromUnityToWebPos (unityPos);
+		}
+
+		// Removes the node (e.g. a link) from the slide.
+		public static bool removeFromContainer(this Node node, SlideContainer container, Slide slide)
+		{
+			return slide.nodes != null && slide.nodes.Remove (node);
+		}
+
+		public static bool isUnlistedProject(this CaldaDor.DataModel.Project p)
+		{
+			return CaldaDor.DataModel.Project.ACCESS_LEVEL_UNLISTED.Equals (p.accessLevel);
+		}
+
+		public static bool isPublicProject(this CaldaDor.DataModel.Project p)
+		{
+			return CaldaDor.DataModel.Project.ACCESS_LEVEL_PUBLIC.Equals (p.accessLevel);
+		}
+
 		public static bool hasLocalPhotosToBeUploaded(this SlideContainer t)
 		{
 			// True when at least one slide, top-level or a direct child in slideNodes, has one or

@@ -12,7 +12,6 @@ using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading;
 using UnityEngine;
-using Log = RenraVo.SimpleUi.Util.Log;
 #pragma warning disable 612
 
 namespace GalroLia.Osc {

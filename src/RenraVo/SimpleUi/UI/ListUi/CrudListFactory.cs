@@ -110,7 +110,7 @@ namespace RenraVo.SimpleUi.UI.ListUi {
 			Action<Pair<T, Boolean>> onClickListener = (item) => {
 				//uncheck other items aevtl.
 				if (!config.allowMultiSelect && item != null && item.second == true) { 
-					getSelectedPairs(items).ToList().ForEach(e => { uncheck(e,item); }); items.refreshList();
+					getSelectedPairs(items).ForEach(e => { uncheck(e,item); }); items.refreshList();
 				}
 				updateFooterVisibility(items, config);
 				// checkboxGo is captured by reference. It is still null when this lambda is built
@@ -198,7 +198,7 @@ namespace RenraVo.SimpleUi.UI.ListUi {
 				// Toggles all items together: when all are checked, all are unchecked, and
 				// otherwise all become checked. With 3 of 5 checked, one click checks all 5.
 				bool newState = !areAllChecked(items);
-				items.ToList().ForEach(i => i.setSecond(newState));
+				items.ForEach(i => i.setSecond(newState));
 				items.refreshList();
 				onItemClickedAction(null);
 			}, true);

@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using UnityStub;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+// Base of the tests: a fresh engine and data folder for each test, and frames in virtual time.
+public abstract class AppTest : IDisposable
+{
+    protected readonly string dataPath;
+
+    protected AppTest()
+    {
+        dataPath = Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dataPath);
+        Environment.SetEnvironmentVariable("STUB_DATA_PATH", dataPath);
+        Engine.Reset();
+    }
+
+    public virtual void Dispose()
+    {
+        Engine.Reset();
+        try { Directory.Delete(dataPath, true); } catch (IOException) { }
+    }
+
+    protected static void Frames(int count = 1, float dt = 1f / 30f)
+    {
+        for (int i = 0; i < count; i++) Engine.Step(dt);
+    }
+
+    // Runs frames (letting background threads work between them) until the condition holds.
+    protected static bool RunUntil(Func<bool> done, float seconds = 20f)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!done())
+        {
+            if (DateTime.UtcNow > end) return false;
+            Engine.Step(1f / 30f);
+            Thread.Sleep(5);
+        }
+        return true;
+    }
+
+    protected static void PressKey(KeyCode key)
+    {
+        InputFeed.Key(key, true);
+        Frames();
+        InputFeed.Key(key, false);
+        Frames();
+    }
+}
