@@ -64,15 +64,15 @@ public static class HoloManagerExtensions
             }
         }
         else if (resp.error != null && resp.error.Equals("no_meet_plan_was_found") 
-            && proj.creatorId == CaldaDor.UI.UserManager.Instance.loggedInUser.userId) {
+            && proj.creatorId == CaldaDor.UserManager.Instance.loggedInUser.userId) {
             extraErrorMessage = "Your ZenteRio Account is inactive! Please activate your account";
         }
         else if (resp.error != null && resp.error.Equals("no_meet_plan_was_found") 
-            && proj.creatorId != CaldaDor.UI.UserManager.Instance.loggedInUser.userId) {
+            && proj.creatorId != CaldaDor.UserManager.Instance.loggedInUser.userId) {
             extraErrorMessage = "This project does no longer have collaboration capabilities. \nPlease contact the owner to upgrade it again.";
         }
         else if (resp != null && resp.error.isNotNullOrEmpty() && resp.error.Equals("not_enough_sqrft_error")) {
-            if (CaldaDor.UI.UserManager.Instance.loggedInUser.isOwnerOf(proj)) {
+            if (CaldaDor.UserManager.Instance.loggedInUser.isOwnerOf(proj)) {
                 extraErrorMessage = "Upload error! You don't have a plan with enough square feet. \nPlease upgrade to a collaboration plan to upload your changes.";
             } else {
                 extraErrorMessage = "This project does no longer have collaboration capabilities. \nPlease contact the owner to upgrade it again";

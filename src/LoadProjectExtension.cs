@@ -118,7 +118,7 @@ public static class LoadProjectExtension
         }
         if (!self.thumbnailUrl.isNullOrEmpty())
         {
-            new Downloader().downloadThumnailForProject(self, projectCacheFolder);
+            HoloRestHelper.downloadThumnailForProject(new Downloader(), self, projectCacheFolder, null);
         }
 
         var holoUrl = self.fileUrl;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using RenraVo.SimpleUi.Util;
 using System.Linq;
-using CaldaDor.UI.Jobwalk;
 using GalroLia.TestScripts.Util;
 using UnityEngine;
 
@@ -94,10 +93,10 @@ public static class MergingHelperExtensions
 
         /* save changes*/
         var str = string.Concat(UploadTestsHelper.getFolderContainingAllTestAssets(), "/TT_sampleclient");
-        var mergingFolder = new FileX(str, isDir: true);
+        var mergingFolder = new FileX(str, true);
         // The output path is fixed, so each call overwrites manipulated_avg.json in
         // TT_sampleclient.
-        var manipulated = new FileX(mergingFolder, "manipulated_avg.json", isDir: true);
+        var manipulated = new FileX(mergingFolder, "manipulated_avg.json", true);
         IO.saveToJsonFile(mainSlideContainer, manipulated);
     }
     /// <summary>
@@ -174,7 +173,7 @@ public static class MergingHelperExtensions
         fpSlideToMerge.slideNodes.ForEach((notImported) =>
         {
             //note: previous implement using fpSlideToMerge.slideNodes.allAssetsUploaded(false). which would failed because HoloUploadLogicV2.allAssetsUploaded require download links. However, in this stage, no download link was already accquired. So the right implementation should something like that "HoloUploadLogicV2.allAssetsUploaded(notImported, false)"
-            if (HoloUploadLogicV2.allAssetsUploaded(notImported, downloadLinkRequired: false))
+            if (HoloUploadLogicV2.allAssetsUploaded(notImported, false))
             {
                 var fpItem = notImported.getFloorplanItem();
                 if (fpItem != null)
@@ -201,7 +200,7 @@ public static class MergingHelperExtensions
         slideContainerToMerge.slides[0].slideNodes.ForEach((notImported) =>
         {
             //note: previous implement using fpSlideToMerge.slideNodes.allAssetsUploaded(false). which would failed because HoloUploadLogicV2.allAssetsUploaded require download links. However, in this stage, no download link was already accquired. So the right implementation should something like that "HoloUploadLogicV2.allAssetsUploaded(notImported, false)"
-            if (HoloUploadLogicV2.allAssetsUploaded(notImported, downloadLinkRequired: false))
+            if (HoloUploadLogicV2.allAssetsUploaded(notImported, false))
             {
                 var fpItem = notImported.getFloorplanItem();
                 if (fpItem != null)
@@ -258,7 +257,7 @@ public static class MergingHelperExtensions
                 /*bring targeted wp to the main list*/
                 var slideForIdInP14 = slideContainerToMerge.getSlideForId(nnSlideDist[0].first.sId);
 
-                if (slideForIdInP14 != null && HoloUploadLogicV2.allAssetsUploaded(slideForIdInP14, downloadLinkRequired: false))
+                if (slideForIdInP14 != null && HoloUploadLogicV2.allAssetsUploaded(slideForIdInP14, false))
                 {
                     if (slideForIdInP14.slideName != slideOnMainFloorplan.slideName)
                     {
@@ -311,7 +310,7 @@ public static class MergingHelperExtensions
     /// </summary>
     /// <param name="floorplanToMergeSingleSlide"></param>
     /// <param name="mainSlide"></param>
-    public static void mergeEachWPFoundV2(
+    public static void mergeEachWPFoundV2(this
            SlideContainer mainSlideContainer,
            SlideContainer slideContainerToMerge, Slide floorplanToMergeSingleSlide,
            Slide mainSlide, float activeDistMethod)
@@ -376,7 +375,7 @@ public static class MergingHelperExtensions
             var imported = slideContainerToMerge.getNextAvailableSlideOfNN(nnSlideDist);
 
             // Unlike the leftover path, this path requires download links.
-            if (imported != null && HoloUploadLogicV2.allAssetsUploaded(imported, downloadLinkRequired: true))
+            if (imported != null && HoloUploadLogicV2.allAssetsUploaded(imported, true))
             {
                 var importedFp = imported.getFloorplanItem();
                 // The parent is set to the source container before the slide is attached under the

@@ -64,6 +64,13 @@ public class FloorplanSize {
     public FloorplanSize() { }
 }
 
+/// <summary>
+/// Something placed at a position on a sheet.
+/// </summary>
+public interface IQuadTreeObject {
+    Vector2 GetPosition();
+}
+
 [Serializable]
 public class FloorplanItem : IQuadTreeObject, IEquatable<FloorplanItem> {
     public long sId;
@@ -80,6 +87,10 @@ public class FloorplanItem : IQuadTreeObject, IEquatable<FloorplanItem> {
 
     public Vector2 GetPosition() {
         return new Vector2(x, y);
+    }
+
+    public Float4 GetPositionF4() {
+        return new Float4(x, y, 0f, 0f);
     }
 
     public override string ToString() {

@@ -13,11 +13,14 @@ public abstract class AppTest : IDisposable
 
     protected AppTest()
     {
+        Environment.SetEnvironmentVariable("STUB_REPO_ROOT", Path.GetDirectoryName(Path.GetDirectoryName(SourceFile())));
         dataPath = Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dataPath);
         Environment.SetEnvironmentVariable("STUB_DATA_PATH", dataPath);
         Engine.Reset();
     }
+
+    static string SourceFile([System.Runtime.CompilerServices.CallerFilePath] string path = null) => path;
 
     public virtual void Dispose()
     {

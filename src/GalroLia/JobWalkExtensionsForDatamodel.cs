@@ -309,7 +309,7 @@ namespace GalroLia
 			// gets its default attributes before its name is set below.
 			if (slide.markerV3.getLocal360Photos () == null) {
 				slide.setLocalPhotosForMarkerV3 (new List<LocalMarkerV3Photo> ());
-				CaldaDor.HoloModelExtensions.setDefaultMarkerV3Attributes (slide.markerV3);
+				HoloModelExtensions.setDefaultMarkerV3Attributes (slide.markerV3);
 			}
 			//Generate unique filename, image in correlated folder
 			string fileName = "img" + DateTime.Now.toUnixTimestamp () + ".jpg";
@@ -562,16 +562,6 @@ namespace GalroLia
 		public static bool removeFromContainer(this Node node, SlideContainer container, Slide slide)
 		{
 			return slide.nodes != null && slide.nodes.Remove (node);
-		}
-
-		public static bool isUnlistedProject(this CaldaDor.DataModel.Project p)
-		{
-			return CaldaDor.DataModel.Project.ACCESS_LEVEL_UNLISTED.Equals (p.accessLevel);
-		}
-
-		public static bool isPublicProject(this CaldaDor.DataModel.Project p)
-		{
-			return CaldaDor.DataModel.Project.ACCESS_LEVEL_PUBLIC.Equals (p.accessLevel);
 		}
 
 		public static bool hasLocalPhotosToBeUploaded(this SlideContainer t)

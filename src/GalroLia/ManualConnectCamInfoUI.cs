@@ -109,10 +109,10 @@ namespace GalroLia
         List<SlideContainer> getToursForMatching()
         {
             var allTours = new List<SlideContainer>();
-            // Only tours whose status ranks below newOnDevice are offered for matching; the list
+            // Only tours still new on the device (before pending upload) are offered for matching; the list
             // is empty when no tour qualifies.
             ZentaFen.ProjectStatusManager.getTours()
-                .Where(t => t.first.status < ProjectStatus.newOnDevice)
+                .Where(t => t.first.status < HoloStatus.PENDING_UPLOAD)
                 .ToList()
                 .ForEach(p =>
                 {

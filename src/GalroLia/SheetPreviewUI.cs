@@ -58,7 +58,7 @@ namespace GalroLia {
 			t.resizeTextForBestFit = true;
 			t.resizeTextMaxSize = t.fontSize;
 			t.resizeTextMinSize = 8;
-			t.text = fileToShow.getFileName();
+			t.text = pickedFloorplanName;
 
 			GameObject floorplanImgPreview = getFloorPlanPreviewSingleton().aEx_addChild(new GameObject(
 				"FloorplanImagePreview"));
@@ -79,7 +79,7 @@ namespace GalroLia {
 					pickedFloorplanName = text;
 
 				});
-				inputField.text = fileToShow.getFileName();
+				inputField.text = pickedFloorplanName;
 				header.aEx_addChild(f.newIcon("RenraVo/SimpleUi/Icons/white/toolbar/25359", (a) => {
 					inputField.Select();
 					inputField.ActivateInputField();

@@ -21,6 +21,7 @@ namespace GalroLia {
             GameObject vertical = f.newDefaultVerticalContainer(target);
             vertical.aEx_addChild(f.newActionbar(ui, "Take photo of your sheet"));
             cam = new WebCamTexture(1920, 1080);
+            cam.Play();
             vertical.aEx_addChild(f.newRawImage(cam, 1f));
             vertical.aEx_addChild(f.newButton("TAKE PHOTO", 0.6f, JWConstants.accentColor, a => takePhoto(ui)));
             target.aEx_GetOrAddComponent<LifecycleListener>().setup(() => cam.Play(), () => cam.Stop(), () => cam.Stop());

@@ -7,8 +7,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 public static class Program
 {
@@ -20,14 +18,20 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: UnityPlayer START [args]   (START: a MonoBehaviour class or Namespace.Class.Method)");
+            Console.Error.WriteLine("usage: UnityPlayer START [args]   (START: a MonoBehaviour class, classes joined by +, or Namespace.Class.Method)");
             return 2;
         }
         var app = typeof(IntentFilter).Assembly;
         var start = args[0];
-        var type = app.GetType(start);
-        if (type != null && typeof(MonoBehaviour).IsAssignableFrom(type))
-            new GameObject(type.Name).AddComponent(type);
+        // Classes joined by '+' go on one object, as a scene object holds several scripts; they wake up together.
+        var types = start.Split('+').Select(n => app.GetType(n)).ToArray();
+        if (types.All(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t)))
+        {
+            var go = new GameObject(types[0].Name);
+            go.SetActive(false);
+            foreach (var t in types) go.AddComponent(t);
+            go.SetActive(true);
+        }
         else
         {
             int dot = start.LastIndexOf('.');
@@ -76,17 +80,11 @@ public static class Program
             case "print": case "screen": Print(); break;
             case "wait": waitUntil = now + double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture); break;
             case "click": UnityStub.Pointer.Click(Target(parts[1])); break;
-            case "type":
-                var input = Target(parts[1]).GetComponent<InputField>();
-                input.text = parts.Length > 2 ? parts[2] : "";
-                input.onEndEdit.Invoke(input.text);
-                break;
-            case "choose":
-                Target(parts[1]).GetComponent<Dropdown>().value = int.Parse(parts[2]);
-                break;
+            case "type": UnityStub.Pointer.Type(Target(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
+            case "choose": UnityStub.Pointer.Choose(Target(parts[1]), int.Parse(parts[2])); break;
             case "drag":
                 var d = parts[2].Split(' ');
-                var from = ScreenPoint(Target(parts[1]));
+                var from = UnityStub.Pointer.CenterOf(Target(parts[1]));
                 UnityStub.Pointer.Drag(Target(parts[1]), from, from + new Vector2(float.Parse(d[0]), float.Parse(d[1])), 5);
                 break;
             case "key":
@@ -108,53 +106,15 @@ public static class Program
 
     static GameObject Target(string n) => numbered[int.Parse(n)];
 
-    static Vector2 ScreenPoint(GameObject go)
-    {
-        var rt = go.GetComponent<RectTransform>();
-        if (rt == null) return new Vector2(Screen.width / 2f, Screen.height / 2f);
-        var corners = new Vector3[4];
-        rt.GetWorldCorners(corners);
-        return (corners[0] + corners[2]) / 2f;
-    }
-
-    // The active UI: every canvas, top sort order last, as an indented tree of what a user sees and can touch.
+    // The active UI: every canvas, top sort order last, as a numbered, indented tree.
     static void Print()
     {
-        numbered = new List<GameObject>();
-        var canvases = UnityEngine.Object.FindObjectsOfType<Canvas>().Where(c => c.gameObject.activeInHierarchy && (c.transform.parent == null || c.transform.parent.GetComponentInParent<Canvas>() == null))
-            .OrderBy(c => c.sortingOrder).ToList();
-        foreach (var canvas in canvases) Print(canvas.transform, 0);
-        if (canvases.Count == 0) Console.WriteLine("(no UI)");
+        var nodes = UnityStub.UiTree.List();
+        numbered = nodes.Select(n => n.GameObject).ToList();
+        for (int i = 0; i < nodes.Count; i++)
+            Console.WriteLine(new string(' ', nodes[i].Depth * 2) + i + ": " + Kind(nodes[i].Kind) + UnityStub.UiTree.Describe(nodes[i]).Replace("\n", " / "));
+        if (nodes.Count == 0) Console.WriteLine("(no UI)");
     }
 
-    static void Print(Transform t, int depth)
-    {
-        if (!t.gameObject.activeInHierarchy) return;
-        var go = t.gameObject;
-        string line = null;
-        var group = go.GetComponentInParent<CanvasGroup>();
-        bool faded = group != null && group.alpha <= 0f;
-        if (faded) return;
-        if (go.GetComponent<InputField>() is InputField input) line = "[input] \"" + input.text + "\"" + (input.text == "" && input.placeholder is Text ph ? " (" + ph.text + ")" : "");
-        else if (go.GetComponent<Dropdown>() is Dropdown dd) line = "[dropdown] " + string.Join(" | ", dd.options.Select((o, i) => (i == dd.value ? "*" : "") + i + ":" + o.text));
-        else if (go.GetComponent<Toggle>() is Toggle toggle) line = "[" + (toggle.isOn ? "x" : " ") + "] " + Texts(go);
-        else if (go.GetComponent<Button>() is Button button) line = "[button" + (button.interactable ? "" : ", off") + "] " + Texts(go);
-        else if (go.GetComponents<Component>().Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IDragHandler) && !HasControls(t)) line = "[touch] " + Texts(go);
-        bool leaf = line != null;
-        if (line == null && go.GetComponent<Text>() is Text text && text.enabled && !string.IsNullOrWhiteSpace(text.text)) line = "\"" + text.text.Replace("\n", " / ") + "\"";
-        else if (line == null && go.GetComponent<Image>() is Image image && image.enabled && image.sprite != null && !string.IsNullOrEmpty(image.sprite.name)) line = "<" + image.sprite.name + ">";
-        if (line != null)
-        {
-            string number = leaf ? numbered.Count + ": " : "";
-            if (leaf) numbered.Add(go);
-            Console.WriteLine(new string(' ', depth * 2) + number + line);
-        }
-        if (leaf && !(go.GetComponent<ScrollRect>() != null)) { foreach (Transform child in t) if (HasControls(child)) Print(child, depth + 1); return; }
-        foreach (Transform child in t) Print(child, depth + (line != null ? 1 : 0));
-    }
-
-    static bool HasControls(Transform t) => t.GetComponentsInChildren<Selectable>().Length > 0;
-
-    static string Texts(GameObject go) => string.Join(" ", go.GetComponentsInChildren<Text>().Where(x => x.enabled && !string.IsNullOrWhiteSpace(x.text)).Select(x => x.text.Replace("\n", " / ")).Take(3))
-        + (go.GetComponentsInChildren<Image>().Select(i => i.sprite).FirstOrDefault(s => s != null && !string.IsNullOrEmpty(s.name)) is Sprite s2 ? " <" + s2.name + ">" : "");
+    static string Kind(UnityStub.UiKind k) => k == UnityStub.UiKind.Text ? "" : k == UnityStub.UiKind.PointerTarget ? "[touch] " : "[" + k.ToString().ToLowerInvariant() + "] ";
 }

@@ -5,7 +5,7 @@ namespace CaldaDor.Controller
 {
     class KeyboardInputControl : MonoBehaviour
     {
-        private Zenterio zenterio;
+        private Holobuilder zenterio;
 
         public KeyboardInputControl()
         {
@@ -14,9 +14,9 @@ namespace CaldaDor.Controller
 
         public void OnEnable()
         {
-            // This relies on a Zenterio component on the same object; without one, Update throws
+            // This relies on a Holobuilder component on the same object; without one, Update throws
             // on the first arrow key press.
-            zenterio = GetComponent<Zenterio>(); 
+            zenterio = GetComponent<Holobuilder>(); 
         }
 
         public void Update()

@@ -155,9 +155,9 @@ namespace CaldaDor.DataModel {
 public static class SlicingExtensions {
     
     public static System.Boolean isValidToSlice(this Slide slide) {
-        System.Boolean isValidToSlice = CaldaDor.DataModel.HoloModelExtensions.is360Slide(slide);
+        System.Boolean isValidToSlice = HoloModelExtensions.is360Slide(slide);
         isValidToSlice &= slide.markerV3 != null;
-        isValidToSlice &= CaldaDor.DataModel.HoloModelExtensions.hasOneOrMoreLocalPhotos(slide);
+        isValidToSlice &= HoloModelExtensions.hasOneOrMoreLocalPhotos(slide);
         return isValidToSlice;
     }
 
@@ -318,7 +318,7 @@ public static class SlicingExtensions {
     }
 
     [System.Obsolete("use markerV3.sliceMarkerV3 instead", true)]
-    public static void sliceMarkerV3(this CaldaDor.DataModel.Slide slideToSlice) {
+    public static void sliceMarkerV3(this Slide slideToSlice) {
         if (!slideToSlice.markerV3.slices.isNullOrEmpty()) {
             return;
         }
@@ -377,7 +377,7 @@ namespace CaldaDor.Controller {
     
     public static class UpdateModelVisitors {
 
-        public static System.Boolean fixMultipleHotspotsPointingToSameSlide(this CaldaDor.DataModel.SlideContainer self) {
+        public static System.Boolean fixMultipleHotspotsPointingToSameSlide(this SlideContainer self) {
             System.Boolean modelWasModified = false;
             try {
                 VisitorSlideContainerWalker.visit(self, new System.Func<System.Object, System.Boolean>((System.Object elem) => {
@@ -395,7 +395,7 @@ namespace CaldaDor.Controller {
                             }
                         }
                         if (!duplicateHotspots.isNullOrEmpty()) {
-                            CollectionExtensions.RemoveAll(floorplan.hotspotsV2, duplicateHotspots);
+                            global::CollectionExtensions.RemoveAll(floorplan.hotspotsV2, duplicateHotspots);
                             modelWasModified = true;
                         }
                     }
@@ -408,7 +408,7 @@ namespace CaldaDor.Controller {
             return modelWasModified;
         }
 
-        public static System.Boolean fixDuplicateFloorplanChildrenSlides(this CaldaDor.DataModel.SlideContainer self) {
+        public static System.Boolean fixDuplicateFloorplanChildrenSlides(this SlideContainer self) {
             System.Boolean modelWasModified = false;
             try {
                 VisitorSlideContainerWalker.visit(self, new System.Func<System.Object, System.Boolean>((System.Object elem) => {
@@ -425,7 +425,7 @@ namespace CaldaDor.Controller {
                             }
                         }
                         if (!duplicateSlides.isNullOrEmpty()) {
-                            CollectionExtensions.RemoveAll(slide.slideNodes, duplicateSlides);
+                            global::CollectionExtensions.RemoveAll(slide.slideNodes, duplicateSlides);
                             modelWasModified = true;
                         }
                     }
@@ -438,7 +438,7 @@ namespace CaldaDor.Controller {
             return modelWasModified;
         }
 
-        public static System.Boolean fixNonExistingLocalFileNames(this CaldaDor.DataModel.SlideContainer self) {
+        public static System.Boolean fixNonExistingLocalFileNames(this SlideContainer self) {
             System.Boolean modelWasModified = false;
             VisitorSlideContainerWalker.visit(self, new System.Func<System.Object, System.Boolean>((System.Object elem) => {
                 try {
@@ -478,7 +478,7 @@ namespace CaldaDor.Controller {
             return modelWasModified;
         }
 
-        public static System.Boolean fixFloorplanLocalFileNames(this CaldaDor.DataModel.SlideContainer self) {
+        public static System.Boolean fixFloorplanLocalFileNames(this SlideContainer self) {
             System.Boolean modelWasModified = false;
             VisitorSlideContainerWalker.visit(self, new System.Func<System.Object, System.Boolean>((System.Object elem) => {
                 try {
@@ -497,12 +497,12 @@ namespace CaldaDor.Controller {
             return modelWasModified;
         }
 
-        public static System.Boolean fixNullSlides(this CaldaDor.DataModel.SlideContainer self) {
+        public static System.Boolean fixNullSlides(this SlideContainer self) {
             if (self.slides.isNullOrEmpty()) {
                 return false;
             }
             System.Boolean modelWasModified = false;
-            System.Int32 removedSlidesFromMainList = self.slides.RemoveAll(new System.Predicate<CaldaDor.DataModel.Slide>((Slide childSlide) => childSlide == null));
+            System.Int32 removedSlidesFromMainList = self.slides.RemoveAll(new System.Predicate<Slide>((Slide childSlide) => childSlide == null));
             if (removedSlidesFromMainList > 0) {
                 modelWasModified = true;
             }
@@ -519,11 +519,11 @@ namespace CaldaDor.Controller {
             return modelWasModified;
         }
 
-        public static System.Boolean fixEmptySlides(this CaldaDor.DataModel.SlideContainer self) {
+        public static System.Boolean fixEmptySlides(this SlideContainer self) {
             if (self.slides.isNullOrEmpty()) {
                 return false;
             }
-            System.Collections.Generic.List<CaldaDor.DataModel.Slide> slidesToRemove = new System.Collections.Generic.List<CaldaDor.DataModel.Slide>();
+            System.Collections.Generic.List<Slide> slidesToRemove = new System.Collections.Generic.List<Slide>();
             VisitorSlideContainerWalker.visit(self, new System.Func<System.Object, System.Boolean>((System.Object elem) => {
                 Slide slide = elem as Slide;
                 if (slide != null && slide.is360Slide()) {
@@ -536,13 +536,13 @@ namespace CaldaDor.Controller {
                 }
                 return true;
             }));
-            slidesToRemove.ForEach(new System.Action<CaldaDor.DataModel.Slide>((Slide slide) => {
+            slidesToRemove.ForEach(new System.Action<Slide>((Slide slide) => {
                 slide.removeSlideFromHolo();
             }));
             return !slidesToRemove.isNullOrEmpty();
         }
 
-        public static System.Boolean fixMarkerSelectionCanceledSlides(this CaldaDor.DataModel.SlideContainer self) {
+        public static System.Boolean fixMarkerSelectionCanceledSlides(this SlideContainer self) {
             if (self.slides.isNullOrEmpty()) {
                 return false;
             }
@@ -563,7 +563,7 @@ namespace CaldaDor.Controller {
             return modelWasModified;
         }
 
-        public static void fixBaseJsons(this CaldaDor.DataModel.SlideContainer self, CaldaDor.DataModel.Project proj) {
+        public static void fixBaseJsons(this SlideContainer self, CaldaDor.DataModel.Project proj) {
             if (!proj.isStatusSynced()) {
                 return;
             }
@@ -575,7 +575,7 @@ namespace CaldaDor.Controller {
             }
         }
 
-        public static System.Boolean fixBrokenUrls(this CaldaDor.DataModel.SlideContainer self) {
+        public static System.Boolean fixBrokenUrls(this SlideContainer self) {
             if (self == null || self.slides.isNullOrEmpty()) {
                 return false;
             }

@@ -338,6 +338,20 @@ namespace CaldaDor.DataModel
                 CollectionExtensions.isNullOrEmpty(user.subscrRoles);
         }
 
+        /// <summary>
+        /// The user created the project, or the server names them its owner.
+        /// </summary>
+        public static bool isOwnerOf(this HoloUser user, Project p)
+        {
+            if (user == null || p == null || StringExtensions.isNullOrEmpty(user.userId))
+            {
+                return false;
+            }
+            var rights = p.currentUserRights;
+            return user.userId == p.creatorId ||
+                   (rights != null && rights.userId == user.userId && rights.permissions != null && rights.permissions.Contains(Project.PERMISSION_OWNER));
+        }
+
         internal static bool hasCollabPlan(this HoloUser user)
         {
             // A null project forces the user-role path even for collab tours.

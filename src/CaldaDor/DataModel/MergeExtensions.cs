@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CaldaDor.Controller;
 using RenraVo.SimpleUi;
-using RenraVo.SimpleUi.Services;
-using RenraVo.SimpleUi.SlideNodes;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using CaldaDor.DataModel;
@@ -1503,13 +1501,12 @@ namespace CaldaDor.DataModel
             {
                 return new DifferenceString("Thumbnail changed", "New thumbnail image");
             }
-            // != here compares the references of these fields unless their types define the
-            // operator.
-            if (a.savedCamRot != b.savedCamRot)
+            // Compared by value, since the versions come from separate json files.
+            if (a.savedCamRot == null ? b.savedCamRot != null : !a.savedCamRot.Equals(b.savedCamRot))
             {
                 return new DifferenceString("Default view changed", "Default view changed");
             }
-            if (a.camera != b.camera)
+            if (a.camera == null ? b.camera != null : !a.camera.Equals(b.camera))
             {
                 return new DifferenceString("Default view changed", "Default view changed");
             }

@@ -1,6 +1,5 @@
 using System;
 using CaldaDor.DataModel;
-using CaldaDor.LocalMediaLoad;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;

@@ -38,6 +38,8 @@ namespace CaldaDor.UI {
         /// started on the UI component.
         /// </summary>
         public static void displayMainScreen() {
+            // init SimpleUi (as the capture app's start does)
+            MainThread.getInstance();
             GameObject mainScreenGo = MAIN_SCREEN.aEx_GetOrAddGOSingleton();
             mainScreenGo.aEx_SetActive(true);
             mainScreenGo.aEx_GetOrAddComponent<ShowHideEventListener>().eventName =
@@ -306,8 +308,10 @@ namespace CaldaDor.UI {
                     projects.AddRange(r.data.data);
 
                     // A fresh placeholder is appended after the new items, so the list can keep
-                    // growing one page at a time.
-                    addNewPlaceholderProject(projects, offset);
+                    // growing one page at a time; an empty page is the end of the gallery.
+                    if (r.data.data.Count > 0) {
+                        addNewPlaceholderProject(projects, offset);
+                    }
 
                     // The list UI is told to redraw, because items were added to the list behind
                     // its back.

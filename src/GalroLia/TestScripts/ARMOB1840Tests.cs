@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CaldaDor.Controller;
 using CaldaDor.DataModel;
-using CaldaDor.Holos.Caching;
 using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;

@@ -2,10 +2,8 @@ using System.Threading.Tasks.Schedulers;
 using CaldaDor;
 using CaldaDor.DataModel;
 using RenraVo.SimpleUi.Util;
-using RenraVo.Util;
 using UnityEngine;
 using GalroLia.TestScripts.Util;
-using UcJobWalkExtensions;
 
 namespace GalroLia.TestScripts
 {

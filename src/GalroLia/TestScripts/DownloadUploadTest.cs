@@ -3,13 +3,9 @@ using CaldaDor;
 using CaldaDor.DataModel;
 using CaldaDor.UI;
 using RenraVo.SimpleUi.Util;
-using RenraVo.Util;
 using UnityEngine;
 using GalroLia.TestScripts.Util;
 using System;
-using CaldaDor.DataModel.DataModelExtensions;
-using CaldaDor.src.HoloManagerExtensions;
-using UcJobWalkExtensions;
 
 namespace GalroLia.TestScripts
 {

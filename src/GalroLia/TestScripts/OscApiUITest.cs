@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using CaldaDor.UI.Walk;
 using RenraVo.SimpleUi.Util;
 using GalroLia.Osc;
 using RenraVo.SimpleUi;
@@ -41,7 +40,7 @@ namespace GalroLia.TestScripts
                 );
 
             var panel = container.aEx_addChild(
-               f.newVerticalPanel(spaceing: 3f, elapsing: 64)
+               f.newVerticalPanel(spacing: 3f, padding: 64)
                );
 
             panel.aEx_addChild(

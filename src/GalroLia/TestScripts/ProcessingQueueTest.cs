@@ -4,19 +4,13 @@ using System.Linq;
 using System.Threading.Tasks.Schedulers;
 using ZentaFen;
 using CaldaDor;
-using CaldaDor.src.helper;
 using CaldaDor.DataModel;
 using CaldaDor.UI;
 using RenraVo.SimpleUi;
 using RenraVo.SimpleUi.Util;
-using RenraVo.Util;
 using UnityEngine;
 using GalroLia.TestScripts.Util;
-using CaldaDor.DataModel.DataModelExtensions;
-using CaldaDor.src.HoloManagerExtensions;
 using CaldaDor.TestScripts;
-using RenraVo.SimpleUi.UI.ListUi.editable;
-using UcJobWalkExtensions;
 
 namespace GalroLia.TestScripts {
     /// <summary>

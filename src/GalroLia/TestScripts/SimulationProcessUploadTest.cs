@@ -1,6 +1,5 @@
 using ZentaFen;
 using CaldaDor;
-using CaldaDor.src.helper;
 using CaldaDor.DataModel;
 using CaldaDor.UI;
 using RenraVo.SimpleUi.Util;
@@ -9,10 +8,6 @@ using GalroLia.TestScripts.Util;
 using CaldaDor.TestScripts;
 using System.Collections.Generic;
 using RenraVo.SimpleUi;
-using RenraVo.SimpleUi.UI.ListUi.editable;
-using CaldaDor.DataModel.DataModelExtensions;
-using CaldaDor.src.HoloManagerExtensions;
-using UcJobWalkExtensions;
 
 namespace GalroLia.TestScripts
 {

@@ -2,15 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using ZentaFen;
 using CaldaDor;
-using CaldaDor.src.helper;
 using CaldaDor.DataModel;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using GalroLia.TestScripts.Util;
-using RenraVo.SimpleUi.UI.ListUi.editable;
-using CaldaDor.DataModel.DataModelExtensions;
-using CaldaDor.src.HoloManagerExtensions;
-using UcJobWalkExtensions;
 
 namespace GalroLia.TestScripts
 {

@@ -150,7 +150,7 @@ namespace GalroLia.UI {
         /// </summary>
         private static GameObject getLogOutPanel(SimpleUiScreen ui, SimpleUiFactory f, string textLogoutDropBox, UnityAction<GameObject> OnClicked) {
             var logoutPanel = f.newHorizontalPanel(TextAnchor.MiddleLeft);
-            var pad = logoutPanel.GetComponent<HorizontalLayoutGroup>().padding; pad.top = 24; pad.bottom = 16;
+            UIHelperClass.setTopBottomPaddingHorPanel(logoutPanel, 24, 16);
             addLogoutButton(f, logoutPanel);
 
             var txtCrushedLogout = f.newText(textLogoutDropBox, 1f);

@@ -363,7 +363,7 @@ namespace RenraVo.SimpleUi
 
         public void Update()
         {
-            if (Input.GetKeyUp(KeyCode.Escape) && isInFrontForBackKey())
+            if (Input.GetKeyUp(KeyCode.Escape))
             {
                 cancelAndCloseScreen();
             }
@@ -377,41 +377,6 @@ namespace RenraVo.SimpleUi
                     EventBus.Broadcast(EVENT_SHOW_MAC_OS_OPTIONS_SCREEN);
                 }
             }
-        }
-
-        /// <summary>
-        /// When false, the back key passes this screen by, e.g. for toasts and hints.
-        /// </summary>
-        public bool handlesBackKey = true;
-
-        private static int lastBackKeyFrame = -1;
-
-        /// <summary>
-        /// The back key closes only the screen drawn in front (highest canvas sorting order), once
-        /// per frame, so an overlay closes without the screens behind it.
-        /// </summary>
-        private bool isInFrontForBackKey()
-        {
-            if (lastBackKeyFrame == Time.frameCount || sortOrderForBackKey(this) == int.MinValue)
-            {
-                return false;
-            }
-            foreach (var other in FindObjectsOfType<SimpleUiScreen>())
-            {
-                if (other != this && sortOrderForBackKey(other) > sortOrderForBackKey(this))
-                {
-                    return false;
-                }
-            }
-            lastBackKeyFrame = Time.frameCount;
-            return true;
-        }
-
-        private static int sortOrderForBackKey(SimpleUiScreen s)
-        {
-            var ui = s.isActiveAndEnabled && s.handlesBackKey ? s.getCurrentUi() : null;
-            var canvas = ui != null && ui.activeInHierarchy ? ui.GetComponent<Canvas>() : null;
-            return canvas == null ? int.MinValue : canvas.sortingOrder;
         }
 
         /// <summary>

@@ -3,9 +3,7 @@ using UnityEngine;
 
 namespace RenraVo.SimpleUi
 {
-    /// <summary>
-    /// A screen whose UI is built by the given callback.
-    /// </summary>
+    // A screen whose UI is built by the given callback.
     public class UiModifier : UiScreen
     {
         private readonly Action<SimpleUiScreen, SimpleUiFactory, GameObject> generateUi;

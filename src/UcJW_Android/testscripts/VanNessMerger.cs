@@ -1,10 +1,8 @@
 using System.Linq;
 using CaldaDor.DataModel;
-using CaldaDor.DataModel.Floorplan;
 using GalroLia.TestScripts;
 using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi.Util;
-using RenraVo.HoloModelCore;
 using UnityEngine;
 
 namespace UcJW_Android.testscripts

@@ -31,8 +31,9 @@ namespace UnityStub
                 if (s_root != null) return s_root;
                 var env = Environment.GetEnvironmentVariable("STUB_REPO_ROOT");
                 if (!string.IsNullOrEmpty(env)) return s_root = Path.GetFullPath(env);
-                for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-                    if (File.Exists(Path.Combine(d.FullName, "src", "Assembly-CSharp.csproj"))) return s_root = d.FullName;
+                foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+                    for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
+                        if (File.Exists(Path.Combine(d.FullName, "src", "Assembly-CSharp.csproj"))) return s_root = d.FullName;
                 return s_root = Directory.GetCurrentDirectory();
             }
         }

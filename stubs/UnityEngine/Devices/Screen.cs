@@ -19,9 +19,6 @@ namespace UnityEngine
 
     public static class SleepTimeout { public const int NeverSleep = -1, SystemSetting = -2; }
 
-    // The device's vibrator: a desktop has none.
-    public static class Handheld { public static void Vibrate() { } }
-
     public static class SystemInfo
     {
         public static int systemMemorySize { get { return 16000; } }

@@ -11,7 +11,7 @@ namespace UnityEngine
 
     public class WebCamTexture : Texture
     {
-        static Color32[] image; static int imgW, imgH; static bool loaded;
+        static Color32[] image; static int imgW, imgH; static string loadedPath = "\0";
         public static WebCamDevice[] devices { get { return new[] { new WebCamDevice { name = "Stub Camera", isFrontFacing = false } }; } }
 
         Color32[] frame;
@@ -38,9 +38,10 @@ namespace UnityEngine
 
         static void LoadImage()
         {
-            if (loaded) return;
-            loaded = true;
+            // Read again when the setting names another file.
             var path = Environment.GetEnvironmentVariable("STUB_WEBCAM_IMAGE");
+            if (path == loadedPath) return;
+            loadedPath = path; image = null;
             if (string.IsNullOrEmpty(path) || !System.IO.File.Exists(path)) return;
             using (var bmp = Texture2D.Decode(System.IO.File.ReadAllBytes(path)))
                 if (bmp != null) { imgW = bmp.Width; imgH = bmp.Height; image = Texture2D.Pixels(bmp); }

@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: Canvas, CanvasGroup, CanvasRenderer, Font and the text enums.
-using System;
-using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -8,23 +6,15 @@ namespace UnityEngine
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
-    [Flags] public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
 
     [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
         public bool pixelPerfect { get; set; }
         public bool overrideSorting { get; set; }
-        public bool overridePixelPerfect { get; set; }
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int targetDisplay { get; set; }
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
         private float m_Scale = 1f;
         public float scaleFactor
         {
@@ -36,8 +26,6 @@ namespace UnityEngine
         {
             get { Canvas r = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) r = c; } return r; }
         }
-        public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
-        public static void ForceUpdateCanvases() { }
     }
 
     public class CanvasGroup : Behaviour
@@ -68,23 +56,15 @@ namespace UnityEngine
     {
         private Color m_Color = Color.white;
         private float m_Alpha = 1f;
-        public bool cull { get; set; }
         public void SetColor(Color c) { m_Color = c; }
         public Color GetColor() { return m_Color; }
         public void SetAlpha(float a) { m_Alpha = a; }
         public float GetAlpha() { return m_Alpha; }
-        public void Clear() { }
     }
 
     public class Font : Object
     {
         public Font() { }
         public Font(string name) { this.name = name; }
-        public int fontSize { get; set; } = 14;
-        public bool dynamic { get { return true; } }
-        public int lineHeight { get { return (int)(fontSize * 1.15f); } }
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname) { fontSize = size }; }
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) { return new Font(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "Arial") { fontSize = size }; }
-        public static string[] GetOSInstalledFontNames() { return new[] { "Arial" }; }
     }
 }

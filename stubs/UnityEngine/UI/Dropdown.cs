@@ -9,10 +9,7 @@ namespace UnityEngine.UI
     {
         [Serializable] public class OptionData
         {
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
             public string text { get; set; }
             public Sprite image { get; set; }
         }
@@ -23,10 +20,7 @@ namespace UnityEngine.UI
         private GameObject m_List, m_Blocker;
         public RectTransform template { get; set; }
         public Text captionText { get; set; }
-        public Image captionImage { get; set; }
         public Text itemText { get; set; }
-        public Image itemImage { get; set; }
-        public float alphaFadeSpeed { get; set; } = 0.15f;
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
         public int value { get { return m_Value; } set { Set(value, true); } }
@@ -38,17 +32,11 @@ namespace UnityEngine.UI
             RefreshShownValue();
             if (notify) onValueChanged.Invoke(m_Value);
         }
-        public bool IsExpanded { get { return m_List != null; } }
         public void RefreshShownValue()
         {
             var d = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value] : null;
             if (captionText != null) captionText.text = d != null && d.text != null ? d.text : "";
-            if (captionImage != null) { captionImage.sprite = d != null ? d.image : null; captionImage.enabled = captionImage.sprite != null; }
         }
-        public void AddOptions(List<OptionData> o) { m_Options.AddRange(o); RefreshShownValue(); }
-        public void AddOptions(List<string> o) { foreach (var s in o) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> o) { foreach (var s in o) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
         protected override void Awake() { if (template != null) template.gameObject.SetActive(false); }
         protected override void Start() { RefreshShownValue(); }
         protected override void OnDisable() { Hide(); }

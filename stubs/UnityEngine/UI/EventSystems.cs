@@ -12,10 +12,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
-        protected virtual void OnRectTransformDimensionsChange() { }
-        protected virtual void OnTransformParentChanged() { }
-        protected virtual void OnCanvasGroupChanged() { }
-        public bool IsDestroyed() { return this == null; }
     }
 
     public class BaseEventData
@@ -24,48 +20,30 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
         public bool used { get; private set; }
         public void Use() { used = true; }
-        public void Reset() { used = false; }
         public GameObject selectedObject { get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; } set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value); } }
-        public BaseInputModule currentInputModule { get { return null; } }
     }
-    public enum MoveDirection { Left, Up, Right, Down, None }
-    public class AxisEventData : BaseEventData
-    {
-        public AxisEventData(EventSystem es) : base(es) { }
-        public Vector2 moveVector;
-        public MoveDirection moveDir;
-    }
+    public class AxisEventData : BaseEventData { public AxisEventData(EventSystem es) : base(es) { } }
     public struct RaycastResult
     {
         public GameObject gameObject;
         public BaseRaycaster module;
         public float distance, index;
-        public int depth, sortingLayer, sortingOrder;
-        public Vector3 worldPosition, worldNormal;
+        public Vector3 worldPosition;
         public Vector2 screenPosition;
-        public bool isValid { get { return gameObject != null; } }
-        public void Clear() { this = default(RaycastResult); }
     }
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left, Right, Middle }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
         public PointerEventData(EventSystem es) : base(es) { }
-        public GameObject pointerEnter, lastPress, rawPointerPress, pointerDrag;
-        private GameObject m_Press;
-        public GameObject pointerPress { get { return m_Press; } set { if (m_Press != value) { lastPress = m_Press; m_Press = value; } } }
+        public GameObject pointerEnter, pointerPress, rawPointerPress, pointerDrag;
         public RaycastResult pointerCurrentRaycast, pointerPressRaycast;
         public List<GameObject> hovered = new List<GameObject>();
-        public bool eligibleForClick, dragging, useDragThreshold = true;
+        public bool eligibleForClick, dragging;
         public int pointerId, clickCount;
         public float clickTime;
         public Vector2 position, delta, pressPosition, scrollDelta;
         public InputButton button;
         public Vector3 worldPosition { get { return pointerCurrentRaycast.worldPosition; } }
-        public Camera enterEventCamera { get { return null; } }
-        public Camera pressEventCamera { get { return null; } }
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-        public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
     }
 
     public interface IEventSystemHandler { }
@@ -78,7 +56,6 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
@@ -87,10 +64,10 @@ namespace UnityEngine.EventSystems
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
 
-    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected, Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel }
+    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Scroll, UpdateSelected, Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel }
 
     public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler,
-        IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IDropHandler, IScrollHandler,
+        IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler,
         IUpdateSelectedHandler, ISelectHandler, IDeselectHandler, IMoveHandler, ISubmitHandler, ICancelHandler
     {
         [Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
@@ -111,7 +88,6 @@ namespace UnityEngine.EventSystems
         public virtual void OnBeginDrag(PointerEventData d) { Fire(EventTriggerType.BeginDrag, d); }
         public virtual void OnDrag(PointerEventData d) { Fire(EventTriggerType.Drag, d); }
         public virtual void OnEndDrag(PointerEventData d) { Fire(EventTriggerType.EndDrag, d); }
-        public virtual void OnDrop(PointerEventData d) { Fire(EventTriggerType.Drop, d); }
         public virtual void OnScroll(PointerEventData d) { Fire(EventTriggerType.Scroll, d); }
         public virtual void OnUpdateSelected(BaseEventData d) { Fire(EventTriggerType.UpdateSelected, d); }
         public virtual void OnSelect(BaseEventData d) { Fire(EventTriggerType.Select, d); }
@@ -133,7 +109,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IBeginDragHandler> beginDragHandler { get { return (h, d) => h.OnBeginDrag((PointerEventData)d); } }
         public static EventFunction<IDragHandler> dragHandler { get { return (h, d) => h.OnDrag((PointerEventData)d); } }
         public static EventFunction<IEndDragHandler> endDragHandler { get { return (h, d) => h.OnEndDrag((PointerEventData)d); } }
-        public static EventFunction<IDropHandler> dropHandler { get { return (h, d) => h.OnDrop((PointerEventData)d); } }
         public static EventFunction<IScrollHandler> scrollHandler { get { return (h, d) => h.OnScroll((PointerEventData)d); } }
         public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get { return (h, d) => h.OnUpdateSelected(d); } }
         public static EventFunction<ISelectHandler> selectHandler { get { return (h, d) => h.OnSelect(d); } }
@@ -177,21 +152,10 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public abstract class BaseRaycaster : UIBehaviour
-    {
-        public virtual Camera eventCamera { get { return null; } }
-        public virtual void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
-    }
-    public class PhysicsRaycaster : BaseRaycaster
-    {
-        public LayerMask eventMask;
-    }
+    public abstract class BaseRaycaster : UIBehaviour { }
+    public class PhysicsRaycaster : BaseRaycaster { }
     public abstract class BaseInputModule : UIBehaviour { }
-    public class PointerInputModule : BaseInputModule { }
-    public class StandaloneInputModule : PointerInputModule
-    {
-        public string horizontalAxis = "Horizontal", verticalAxis = "Vertical", submitButton = "Submit", cancelButton = "Cancel";
-    }
+    public class StandaloneInputModule : BaseInputModule { }
 
     public class EventSystem : UIBehaviour
     {
@@ -202,9 +166,6 @@ namespace UnityEngine.EventSystems
             get { if (s_Current == null) s_Current = systems.Find(s => s != null && s.isActiveAndEnabled); return s_Current; }
             set { s_Current = value; }
         }
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 10;
-        public GameObject firstSelectedGameObject;
         private GameObject m_Selected;
         public GameObject currentSelectedGameObject { get { return m_Selected; } }
         public bool alreadySelecting { get; private set; }

@@ -5,16 +5,14 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler, IUpdateSelectedHandler
+    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
         public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class EndEditEvent : UnityEvent<string> { }
 
         private string m_Text = "";
         private Text m_TextComponent;
@@ -22,25 +20,10 @@ namespace UnityEngine.UI
         private ContentType m_ContentType;
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public OnValidateInput onValidateInput { get; set; }
         public LineType lineType { get; set; }
         public InputType inputType { get; set; }
         public CharacterValidation characterValidation { get; set; }
-        public int characterLimit { get; set; }
-        public bool readOnly { get; set; }
-        public bool shouldHideMobileInput { get; set; }
-        public char asteriskChar { get; set; } = '*';
-        public Color selectionColor { get; set; } = new Color(0.66f, 0.81f, 1f, 0.75f);
-        public Color caretColor { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-        public bool customCaretColor { get; set; }
-        public float caretBlinkRate { get; set; } = 0.85f;
-        public int caretWidth { get; set; } = 1;
-        public int caretPosition { get; set; }
-        public int selectionAnchorPosition { get; set; }
-        public int selectionFocusPosition { get; set; }
         public bool isFocused { get; private set; }
-        public bool wasCanceled { get; private set; }
-        public bool multiLine { get { return lineType != LineType.SingleLine; } }
         public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public ContentType contentType
@@ -65,7 +48,6 @@ namespace UnityEngine.UI
             }
         }
         public string text { get { return m_Text; } set { SetText(value, true); } }
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         private void SetText(string value, bool notify)
         {
@@ -75,20 +57,17 @@ namespace UnityEngine.UI
             foreach (char ch in value)
             {
                 if (lineType == LineType.SingleLine && (ch == '\n' || ch == '\r')) continue;
-                char c = characterValidation == CharacterValidation.None && onValidateInput == null ? ch : Validate(sb.ToString(), sb.Length, ch);
+                char c = Validate(sb.ToString(), sb.Length, ch);
                 if (c != '\0') sb.Append(c);
             }
             var t = sb.ToString();
-            if (characterLimit > 0 && t.Length > characterLimit) t = t.Substring(0, characterLimit);
             if (t == m_Text) { UpdateLabel(); return; }
             m_Text = t;
-            caretPosition = selectionAnchorPosition = selectionFocusPosition = Math.Min(caretPosition, t.Length);
             UpdateLabel();
             if (notify) onValueChanged.Invoke(m_Text);
         }
         private char Validate(string t, int pos, char ch)
         {
-            if (onValidateInput != null) return onValidateInput(t, pos, ch);
             switch (characterValidation)
             {
                 case CharacterValidation.Integer: return char.IsDigit(ch) || (ch == '-' && pos == 0 && !t.Contains("-")) ? ch : '\0';
@@ -101,29 +80,26 @@ namespace UnityEngine.UI
         // Typing as a user would: the old text is replaced (focus selects all), each key is validated and reported.
         public void TypeReplacing(string s)
         {
-            if (readOnly) return;
             var old = m_Text; m_Text = ""; bool any = false;
             foreach (char ch in s ?? "")
             {
-                if (characterLimit > 0 && m_Text.Length >= characterLimit) break;
                 if (lineType == LineType.SingleLine && (ch == '\n' || ch == '\r')) continue;
-                char c = characterValidation == CharacterValidation.None && onValidateInput == null ? ch : Validate(m_Text, m_Text.Length, ch);
+                char c = Validate(m_Text, m_Text.Length, ch);
                 if (c == '\0') continue;
-                m_Text += c; any = true; caretPosition = selectionAnchorPosition = selectionFocusPosition = m_Text.Length;
+                m_Text += c; any = true;
                 UpdateLabel(); onValueChanged.Invoke(m_Text);
             }
             if (!any) { UpdateLabel(); if (old.Length > 0) onValueChanged.Invoke(m_Text); }
         }
-        public void ForceLabelUpdate() { UpdateLabel(); }
         protected void UpdateLabel()
         {
             if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
-            if (m_TextComponent != null) m_TextComponent.text = inputType == InputType.Password ? new string(asteriskChar, m_Text.Length) : m_Text;
+            if (m_TextComponent != null) m_TextComponent.text = inputType == InputType.Password ? new string('*', m_Text.Length) : m_Text;
         }
         public void ActivateInputField()
         {
             if (m_TextComponent == null || !IsActive() || !IsInteractable()) return;
-            if (!isFocused) { isFocused = true; wasCanceled = false; selectionAnchorPosition = 0; caretPosition = selectionFocusPosition = m_Text.Length; }
+            isFocused = true;
         }
         public void DeactivateInputField()
         {
@@ -131,14 +107,11 @@ namespace UnityEngine.UI
             isFocused = false;
             onEndEdit.Invoke(m_Text);
         }
-        public void MoveTextEnd(bool shift) { caretPosition = selectionFocusPosition = m_Text.Length; if (!shift) selectionAnchorPosition = caretPosition; }
-        public void MoveTextStart(bool shift) { caretPosition = selectionFocusPosition = 0; if (!shift) selectionAnchorPosition = 0; }
         protected override void Start() { UpdateLabel(); }
         protected override void OnDisable() { DeactivateInputField(); }
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
         public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable() && !isFocused) ActivateInputField(); }
-        public virtual void OnUpdateSelected(BaseEventData eventData) { }
     }
 }

@@ -5,9 +5,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
 
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Pivot = new Vector2(0.5f, 0.5f);
         private Vector2 m_Pos, m_Size = new Vector2(100f, 100f);
@@ -38,7 +35,6 @@ namespace UnityEngine
         {
             get { var s = Size(); return new Rect(-m_Pivot.x * s.x, -m_Pivot.y * s.y, s.x, s.y); }
         }
-        public Object drivenByObject { get; set; }
 
         private RectTransform ParentRT { get { return parent as RectTransform; } }
         private Canvas RootCanvasHere
@@ -101,17 +97,6 @@ namespace UnityEngine
             float ps = p == null ? 0f : p.rect.size[i];
             var s = m_Size; s[i] = size - ps * (m_AnchorMax[i] - m_AnchorMin[i]); sizeDelta = s;
         }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int i = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1f : 0f;
-            Pull();
-            var amin = m_AnchorMin; var amax = m_AnchorMax; amin[i] = a; amax[i] = a; m_AnchorMin = amin; m_AnchorMax = amax;
-            var s = m_Size; s[i] = size; m_Size = s;
-            var pos = m_Pos; pos[i] = end ? -inset - size * (1f - m_Pivot[i]) : inset + size * m_Pivot[i]; m_Pos = pos;
-            Push();
-        }
         public void GetLocalCorners(Vector3[] corners)
         {
             var r = rect;
@@ -160,12 +145,6 @@ namespace UnityEngine
             Vector3 w;
             if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out w)) return false;
             localPoint = rect.InverseTransformPoint(w); return true;
-        }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return RectangleContainsScreenPoint(rect, screenPoint, null); }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            Vector2 lp;
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out lp) && rect.rect.Contains(lp);
         }
     }
 }

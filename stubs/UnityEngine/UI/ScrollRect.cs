@@ -15,7 +15,6 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
         public bool inertia { get; set; } = true;
         public float decelerationRate { get; set; } = 0.135f;
         public float scrollSensitivity { get; set; } = 1f;
@@ -25,8 +24,6 @@ namespace UnityEngine.UI
         public Scrollbar verticalScrollbar { get; set; }
         public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public float horizontalScrollbarSpacing { get; set; }
-        public float verticalScrollbarSpacing { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         public Vector2 velocity { get; set; }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
@@ -142,6 +139,5 @@ namespace UnityEngine.UI
             }
         }
         protected override void OnDisable() { m_Dragging = false; velocity = Vector2.zero; }
-        public virtual bool IsDragging() { return m_Dragging; }
     }
 }

@@ -19,7 +19,6 @@ namespace UnityEngine.UI
             }
         }
     }
-    [Serializable] public struct SpriteState { public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite; }
     [Serializable] public struct Navigation
     {
         [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
@@ -38,12 +37,7 @@ namespace UnityEngine.UI
         public Graphic targetGraphic { get; set; }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; Tint(); } }
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
-        public SpriteState spriteState { get; set; }
-        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
         public bool interactable { get { return m_Interactable; } set { if (m_Interactable == value) return; m_Interactable = value; Tint(); } }
-        protected bool isPointerInside { get; private set; }
-        protected bool isPointerDown { get; private set; }
-        protected bool hasSelection { get; private set; }
         public virtual bool IsInteractable()
         {
             float a; bool i, b;
@@ -68,13 +62,12 @@ namespace UnityEngine.UI
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
             if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            isPointerDown = true;
         }
-        public virtual void OnPointerUp(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false; }
-        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
-        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; }
-        public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
-        public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
+        public virtual void OnPointerEnter(PointerEventData eventData) { }
+        public virtual void OnPointerExit(PointerEventData eventData) { }
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -89,9 +82,7 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition { None, Fade }
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
         private Graphic m_Graphic;
         public Graphic graphic { get { return m_Graphic; } set { m_Graphic = value; Show(); } }
         public ToggleEvent onValueChanged = new ToggleEvent();
@@ -151,28 +142,25 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
+    public class Slider : Selectable, IDragHandler
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         private float m_Min, m_Max = 1f, m_Value;
-        private bool m_Whole;
         private RectTransform m_Fill, m_Handle;
         private Direction m_Direction;
         public SliderEvent onValueChanged = new SliderEvent();
         public float minValue { get { return m_Min; } set { m_Min = value; Set(m_Value, true); } }
         public float maxValue { get { return m_Max; } set { m_Max = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get { return m_Whole; } set { m_Whole = value; Set(m_Value, true); } }
         public Direction direction { get { return m_Direction; } set { m_Direction = value; Show(); } }
         public RectTransform fillRect { get { return m_Fill; } set { m_Fill = value; Show(); } }
         public RectTransform handleRect { get { return m_Handle; } set { m_Handle = value; Show(); } }
-        public virtual float value { get { return m_Whole ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
+        public virtual float value { get { return m_Value; } set { Set(value, true); } }
         public float normalizedValue { get { return Mathf.Approximately(m_Min, m_Max) ? 0f : Mathf.InverseLerp(m_Min, m_Max, value); } set { this.value = Mathf.Lerp(m_Min, m_Max, value); } }
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
         protected virtual void Set(float input, bool sendCallback)
         {
             float v = Mathf.Clamp(input, Mathf.Min(m_Min, m_Max), Mathf.Max(m_Min, m_Max));
-            if (m_Whole) v = Mathf.Round(v);
             if (m_Value == v) { Show(); return; }
             m_Value = v; Show();
             if (sendCallback) onValueChanged.Invoke(v);
@@ -195,7 +183,6 @@ namespace UnityEngine.UI
                 m_Handle.anchorMin = mn; m_Handle.anchorMax = mx;
             }
         }
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
         public virtual void OnDrag(PointerEventData eventData)
         {
             if (!IsActive() || !IsInteractable()) return;
@@ -207,14 +194,13 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler
+    public class Scrollbar : Selectable, IDragHandler
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public class ScrollEvent : UnityEvent<float> { }
         private float m_Value, m_Size = 0.2f;
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
-        public int numberOfSteps { get; set; }
         public ScrollEvent onValueChanged = new ScrollEvent();
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
         public float value { get { return m_Value; } set { Set(value, true); } }
@@ -222,13 +208,10 @@ namespace UnityEngine.UI
         private void Set(float input, bool notify)
         {
             float v = Mathf.Clamp01(input);
-            if (numberOfSteps > 1) v = Mathf.Round(v * (numberOfSteps - 1)) / (numberOfSteps - 1);
             if (v == m_Value) return;
             m_Value = v;
             if (notify) onValueChanged.Invoke(v);
         }
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
-        public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData)
         {
             var rt = transform as RectTransform;

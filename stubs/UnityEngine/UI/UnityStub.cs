@@ -96,9 +96,10 @@ namespace UnityStub
         public static bool Type(GameObject target, string text)
         {
             var f = target != null ? target.GetComponentInParent<InputField>() : null;
-            if (f == null || !Reachable(f.gameObject) || !f.IsInteractable() || f.readOnly) return false;
+            if (f == null || !Reachable(f.gameObject) || !f.IsInteractable()) return false;
             Click(f.gameObject);
             f.ActivateInputField();
+            if (!f.isFocused) return false;
             f.TypeReplacing(text);
             f.DeactivateInputField();
             if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == f.gameObject) EventSystem.current.SetSelectedGameObject(null);
@@ -145,7 +146,8 @@ namespace UnityStub
         private static void Walk(Transform t, int depth, bool inControl, List<UiNode> l)
         {
             var go = t.gameObject;
-            if (!go.activeInHierarchy) return;
+            var cv = go.GetComponent<Canvas>();
+            if (!go.activeInHierarchy || (cv != null && !cv.enabled)) return;
             float a; bool i, b; CanvasGroup.Combined(go, out a, out i, out b);
             if (a <= 0f) return;
             UiKind? k = KindOf(go, inControl);

@@ -1,13 +1,10 @@
 using System;
 using RenraVo.SimpleUi.Util;
 using CaldaDor.UI;
-using UcHolobuilder.UI;
-using UcHolobuilder;
 using UnityEngine;
 using ZentaFen;
 using CaldaDor.DataModel;
 using CaldaDor;
-using UcHolobuilder.DataModel;
 using Ionic.Zip;
 using CaldaDor.TestScripts;
 using RenraVo.SimpleUi;

@@ -9,7 +9,6 @@ namespace GalroLia.TestScripts.Util {
     using CaldaDor.DataModel;
     using RenraVo.SimpleUi.Util;
     using UnityEngine;
-    using RenraVo.SimpleUi.Extensions;
     using Debug = UnityEngine.Debug;
 
     /// <summary>

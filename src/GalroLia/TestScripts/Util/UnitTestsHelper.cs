@@ -2,23 +2,17 @@ using System.Linq;
 using ZentaFen;
 using CaldaDor.Controller;
 using CaldaDor.DataModel;
-using RenraVo.SimpleUi.Extensions;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using JsonFx.Json;
-using JsonFx.Model;
 using JsonFx.Serialization;
 using JsonFx.Serialization.Resolvers;
-using CaldaDor.View;
 using UnityEditor;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using CallaZa;
-using RenraVo.Modals;
 using Ionic.Zip;
 using Ionic.Zlib;
-using CaldaDor.DataModel.HoloControl;
-using zxing.common;
 
 namespace GalroLia.TestScripts.Util {
     public static class UnitTestsHelper {

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Threading;
 using ZentaFen;
 using CaldaDor.DataModel;
-using CaldaDor.View;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using Object = UnityEngine.Object;
-using RenraVo.SimpleUi.Extensions;
 using CallaZa;
 using GalroLia.TestScripts;
 
@@ -126,7 +124,7 @@ namespace GalroLia.TestScripts.Util {
                             downloadedFileSize.Add(downloadedFile.sizeInBytes);
                             downloadedFile.aEx_delete(true);
                             downloaded = true;
-                        }, 10);
+                        });
 
                         // Blocks this queue task until the download callback fires; if it never
                         // fires the task never finishes.

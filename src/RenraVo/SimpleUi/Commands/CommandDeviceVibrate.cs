@@ -10,14 +10,13 @@ namespace RenraVo.SimpleUi.Commands {
 		}
 
         /// <summary>
-        /// Vibrates the device; in the editor each call also shows a 1.5-second toast as a visible
-        /// hint.
+        /// In the editor each call shows a 1.5-second toast as a visible hint; outside the editor
+        /// this body does nothing.
         /// </summary>
         internal static void vibrateOnce() {
             if (SimpleUi.Util.SystemHelper.isRunningInUnityEditor()) {
                 global::SimpleUi.UI.Toast.show("*Vibration*", 16, 1.5f);
             }
-            Handheld.Vibrate();
         }
         internal static void vibrateTwice() {
             vibrateOnce();

@@ -3,9 +3,7 @@ using UnityEngine;
 
 namespace RenraVo.SimpleUi.Controls
 {
-    /// <summary>
-    /// Calls onSizeChange whenever the size of this object's rect changes.
-    /// </summary>
+    // Calls onSizeChange whenever the size of this object's rect changes.
     public class RectSizeListener : MonoBehaviour
     {
         public Action onSizeChange;

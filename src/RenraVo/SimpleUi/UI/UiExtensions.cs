@@ -4,10 +4,8 @@ using RenraVo.SimpleUi.Util;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// Size, anchor and position helpers for RectTransforms. The init methods set anchors and pivot
-/// and put the rect at its anchors; callers set sizes and offsets afterwards.
-/// </summary>
+// Size, anchor and position helpers for RectTransforms. The init methods set anchors and pivot and
+// put the rect at its anchors; callers set sizes and offsets afterwards.
 public static class RectTransformExtensions
 {
     public static float GetWidth(this RectTransform rt)
@@ -115,24 +113,18 @@ public static class RectTransformExtensions
         return t;
     }
 
-    /// <summary>
-    /// Calls onChange whenever the size of the rect changes.
-    /// </summary>
+    // Calls onChange whenever the size of the rect changes.
     public static void setOnRectTransformDimensionsChangeListener(this RectTransform rt, Action onChange)
     {
         rt.gameObject.aEx_GetOrAddComponent<RectSizeListener>().onSizeChange = onChange;
     }
 }
 
-/// <summary>
-/// Helpers for UI components.
-/// </summary>
+// Helpers for UI components.
 public static class UiExtensions
 {
-    /// <summary>
-    /// Removes the component from its GameObject: at once, or at the end of the frame when
-    /// destroyNextFrame is set.
-    /// </summary>
+    // Removes the component from its GameObject: at once, or at the end of the frame when
+    // destroyNextFrame is set.
     public static bool aEx_RemoveFromParent(this Component c, bool destroyNextFrame = false)
     {
         if (c == null)
@@ -175,9 +167,7 @@ public static class UiExtensions
         return img;
     }
 
-    /// <summary>
-    /// Gives every UI graphic below go a material with the named shader.
-    /// </summary>
+    // Gives every UI graphic below go a material with the named shader.
     public static GameObject aEx_setImageShader(this GameObject go, string shaderName)
     {
         var shader = Shader.Find(shaderName);
@@ -211,9 +201,7 @@ public static class UiExtensions
 
 public static class DisplayMetricsExtensions
 {
-    /// <summary>
-    /// Screen pixels to density-independent pixels (1 dp is 1 px at 160 dpi).
-    /// </summary>
+    // Screen pixels to density-independent pixels (1 dp is 1 px at 160 dpi).
     public static float PixelToDp(this float pixels)
     {
         float dpi = Screen.dpi > 0 ? Screen.dpi : 160;

@@ -12,7 +12,7 @@ using UnityEngine;
 namespace RenraVo.SimpleUi.Util {
     // A file or folder path with the file operations the app needs; equal when the full paths are.
     public class FileX {
-        public readonly string path;
+        public string path;
 
         public FileX(string path, bool initMissingParentFolders = false) {
             if (path == null) throw new ArgumentNullException("path");

@@ -32,6 +32,11 @@ namespace RenraVo.SimpleUi.Util {
             this.execOnNextUpdate(action, 1, 1, seconds);
         }
 
+        // A MainThread object placed in the scene is the instance.
+        private void Awake() {
+            if (instance == null) instance = this;
+        }
+
         private void OnDestroy() {
             if (instance == this) instance = null;
         }

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
+using CaldaDor;
 using CaldaDor.DataModel;
 using CaldaDor.UI;
 using GalroLia.TestScripts;
 using GalroLia.TestScripts.Util;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
-
-using static UcJW_Android.testscripts.UploadProcessManagerExtension;
 
 namespace UcJW_Android.testscripts.PreCompileOnly
 {

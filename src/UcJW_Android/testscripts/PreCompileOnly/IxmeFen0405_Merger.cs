@@ -1,17 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using CaldaDor.DataModel;
-using CaldaDor.DataModel.Extensions;
-using CaldaDor.DataModel.Floorplan;
 using CaldaDor.UI;
 using GalroLia.TestScripts;
 using GalroLia.TestScripts.Util;
-using RenraVo.HoloModelCore;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
 
 using static GalroLia.TestScripts.Util.MergeTestsHelper;
-using static UcJW_Android.testscripts.UploadProcessManagerExtension;
 
 namespace UcJW_Android.testscripts.PreCompileOnly
 {
@@ -47,7 +43,7 @@ namespace UcJW_Android.testscripts.PreCompileOnly
 
             // load slidecontainers to be merged
             slideContainersToBeMerged = new List<SlideContainer>();
-            listingsToMergeIn.getAllSlidesJsonInChildren(slideContainersToBeMerged, "slides.json");
+            MergeTestsHelper.getAllSlidesJsonInChildren(listingsToMergeIn, slideContainersToBeMerged, "slides.json");
 
             // merge
             var fpSlide_MainSlide = mainSlideContainer.slides[0];
@@ -83,13 +79,13 @@ namespace UcJW_Android.testscripts.PreCompileOnly
 
             // Only minDist is passed on; median, average and distMethod are computed for logging
             // and do not change the merge.
-            mainSlideContainer.mergeEachWPFoundV2(slideContainerToMerge, fpSlideToMerge, fpSlide_MainSlide, minDist);
+            MergingHelperExtensions.mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, fpSlideToMerge, fpSlide_MainSlide, minDist);
 
             // Nodes still left on the incoming floorplan after matching are attached as leftovers.
             if (fpSlideToMerge.slideNodes != null && fpSlideToMerge.slideNodes.Count > 0)
             {
                 Debug.LogError("<<<<<<<<<<<< slideToMerge left: " + fpSlideToMerge.slideNodes.Count);
-                fpSlideToMerge.addLeftOverWPsV2(fpSlide_MainSlide);
+                MergingHelperExtensions.addLeftOverWPsV2(fpSlideToMerge, fpSlide_MainSlide);
             }
         }
     }

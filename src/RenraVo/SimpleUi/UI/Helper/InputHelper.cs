@@ -4,15 +4,11 @@ using UnityEngine.EventSystems;
 
 namespace RenraVo.SimpleUi.Util
 {
-    /// <summary>
-    /// Finds and clicks UI and scene objects at a screen position through the EventSystem.
-    /// </summary>
+    // Finds and clicks UI and scene objects at a screen position through the EventSystem.
     public class InputHelper
     {
-        /// <summary>
-        /// Returns the EventSystem, creating one with a standalone input module if the scene has
-        /// none; without it no pointer input reaches the UI.
-        /// </summary>
+        // Returns the EventSystem, creating one with a standalone input module if the scene has
+        // none; without it no pointer input reaches the UI.
         public static EventSystem getOrAddEventSystem()
         {
             var es = EventSystem.current;
@@ -30,9 +26,7 @@ namespace RenraVo.SimpleUi.Util
             return es;
         }
 
-        /// <summary>
-        /// The topmost object at screenPos that reacts to clicks, or null.
-        /// </summary>
+        // The topmost object at screenPos that reacts to clicks, or null.
         public GameObject getClickableObjectAt(Vector2 screenPos)
         {
             foreach (var hit in raycast(screenPos))
@@ -46,9 +40,7 @@ namespace RenraVo.SimpleUi.Util
             return null;
         }
 
-        /// <summary>
-        /// Sends pointer down, up and click to the topmost clickable object at screenPos.
-        /// </summary>
+        // Sends pointer down, up and click to the topmost clickable object at screenPos.
         public bool simulateClick(Vector2 screenPos)
         {
             foreach (var hit in raycast(screenPos))

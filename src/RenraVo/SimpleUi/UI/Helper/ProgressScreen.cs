@@ -5,11 +5,9 @@ using UnityEngine.UI;
 
 namespace RenraVo.SimpleUi.Util
 {
-    /// <summary>
-    /// Progress overlay for running tasks. Each task reports its percent under its own key; at 100
-    /// it is done. The overlay shows while any task runs, with their mean progress and the latest
-    /// text, and blocks input while a task asks for it.
-    /// </summary>
+    // Progress overlay for running tasks. Each task reports its percent under its own key; at 100
+    // it is done. The overlay shows while any task runs, with their mean progress and the latest
+    // text, and blocks input while a task asks for it.
     public class ProgressScreen : UiScreen
     {
         private class TaskState
@@ -71,8 +69,6 @@ namespace RenraVo.SimpleUi.Util
             screen.label.text = lastText ?? "Please wait...";
             bool blocking = tasks.Values.Any(t => t.blocking);
             screen.canvasGroup.blocksRaycasts = blocking;
-            // The back key waits for blocking tasks and passes by otherwise.
-            ui.handlesBackKey = blocking;
             screen.backdrop.color = new Color(0, 0, 0, blocking ? 0.3f : 0);
         }
 

@@ -6,10 +6,8 @@ using UnityEngine.UI;
 
 namespace SimpleUi.UI
 {
-    /// <summary>
-    /// Short messages shown one after another at the bottom of the screen, each for its duration.
-    /// They do not take input.
-    /// </summary>
+    // Short messages shown one after another at the bottom of the screen, each for its duration.
+    // They do not take input.
     public static class Toast
     {
         private static readonly Queue<KeyValuePair<string, Vector2>> pending = new Queue<KeyValuePair<string, Vector2>>();
@@ -36,7 +34,6 @@ namespace SimpleUi.UI
             var toast = pending.Dequeue();
             var go = Singleton.aEx_GetOrAddGOSingleton("Toasts").aEx_addChild(new GameObject("Toast"));
             current = go.AddComponent<SimpleUiScreen>();
-            current.handlesBackKey = false;
             current.show((ui, f, target) =>
             {
                 target.GetComponent<Canvas>().sortingOrder = 500;

@@ -3,9 +3,7 @@ using RenraVo.SimpleUi.Util;
 
 namespace RenraVo.SimpleUi.UI.ListUi
 {
-    /// <summary>
-    /// A file or folder that FileBrowserUiV2 can list, open and change.
-    /// </summary>
+    // A file or folder that FileBrowserUiV2 can list, open and change.
     public interface IFileItem : CrudListItem
     {
         bool createNewChild(SimpleUiScreen ui);

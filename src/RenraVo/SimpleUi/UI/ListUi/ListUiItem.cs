@@ -3,19 +3,15 @@ using UnityEngine;
 
 namespace RenraVo.SimpleUi.UI.ListUi
 {
-    /// <summary>
-    /// Builds or refreshes the row of one list item. reusableObj is null for a new row; otherwise
-    /// it is a pooled row that must be filled with item and returned. Implementations need a public
-    /// parameterless constructor, as the lists create them through Activator.
-    /// </summary>
+    // Builds or refreshes the row of one list item. reusableObj is null for a new row; otherwise it
+    // is a pooled row that must be filled with item and returned. Implementations need a public
+    // parameterless constructor, as the lists create them through Activator.
     public interface ListUiItem<T>
     {
         GameObject setupUi(GameObject reusableObj, SimpleUiScreen ui, SimpleUiFactory f, T item);
     }
 
-    /// <summary>
-    /// What a CrudList row shows of an item.
-    /// </summary>
+    // What a CrudList row shows of an item.
     public interface CrudListItem
     {
         string getIconPath();
@@ -23,9 +19,7 @@ namespace RenraVo.SimpleUi.UI.ListUi
         string getSubtext();
     }
 
-    /// <summary>
-    /// Callbacks of a CrudList; each returns whether the request was handled.
-    /// </summary>
+    // Callbacks of a CrudList; each returns whether the request was handled.
     public interface CrudListEvents<T>
     {
         bool onAddRequest(SimpleUiScreen ui, FilterableList<T> items);

@@ -5,26 +5,18 @@ using UnityEngine.UI;
 
 namespace RenraVo.SimpleUi.UI.ListUi
 {
-    /// <summary>
-    /// A vertical scroll view that keeps rows only for the items in and around the visible area
-    /// and fills pooled rows with other items as the user scrolls. A spacer above the rows stands
-    /// in for the items scrolled past.
-    /// </summary>
+    // A vertical scroll view that keeps rows only for the items in and around the visible area and
+    // fills pooled rows with other items as the user scrolls. A spacer above the rows stands in for
+    // the items scrolled past.
     public class PooledScrollRectV2 : ScrollRect
     {
-        /// <summary>
-        /// (index, pooled row or null) to the filled row; null when there is no item at index.
-        /// </summary>
+        // (index, pooled row or null) to the filled row; null when there is no item at index.
         public Func<int, GameObject, GameObject> getListItemCallback;
-        /// <summary>
-        /// Number of items; when null, rows are filled until the callback returns null.
-        /// </summary>
+        // Number of items; when null, rows are filled until the callback returns null.
         public Func<int> getItemCount;
         public Action onNowScrollingDown;
         public Action onNowScrollingUp;
-        /// <summary>
-        /// Rows kept when the view has no size yet.
-        /// </summary>
+        // Rows kept when the view has no size yet.
         public int rowsWhenSizeUnknown = 20;
 
         private readonly List<GameObject> rows = new List<GameObject>();
@@ -36,10 +28,8 @@ namespace RenraVo.SimpleUi.UI.ListUi
         private float lastContentY;
         private int lastDirection;
 
-        /// <summary>
-        /// Refills all rows after the items changed. oldToNewIndex maps old positions to new ones
-        /// (-1 for removed items); pos 0 scrolls back to the start.
-        /// </summary>
+        // Refills all rows after the items changed. oldToNewIndex maps old positions to new ones
+        // (-1 for removed items); pos 0 scrolls back to the start.
         public void refreshListUi(Dictionary<int, int> oldToNewIndex, int pos)
         {
             if (pos == 0 && content != null)

@@ -5,9 +5,7 @@ using UnityEngine;
 
 namespace RenraVo.SimpleUi.UI.Transitions
 {
-    /// <summary>
-    /// Fades the new screen in over its CanvasGroup alpha, then hides the old one.
-    /// </summary>
+    // Fades the new screen in over its CanvasGroup alpha, then hides the old one.
     public class DefaultFadeInTransition : MonoBehaviour, IFadeInTransition
     {
         public float durationInS = 0.2f;
@@ -18,9 +16,7 @@ namespace RenraVo.SimpleUi.UI.Transitions
         }
     }
 
-    /// <summary>
-    /// Fades the closed screen out over its CanvasGroup alpha, then lets the screen destroy it.
-    /// </summary>
+    // Fades the closed screen out over its CanvasGroup alpha, then lets the screen destroy it.
     public class DefaultFadeOutTransition : MonoBehaviour, IFadeOutTransition
     {
         public float durationInS = 0.2f;
