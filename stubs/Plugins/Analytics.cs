@@ -90,10 +90,9 @@ namespace SA.Analytics.Google
 
     public class Manager : MonoBehaviour
     {
-        public static Client Client { get; private set; }
+        public static Client Client { get; private set; } = new Client();
         public static string LoadedLevelName { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
 
-        public void Awake() { if (Client == null) Client = new Client(); }
     }
 }
 

@@ -286,12 +286,12 @@ namespace CaldaDor.UI {
 
         private void addNewPlaceholderProject(List<Project> projects, int offset) {
             // Pages are chained through placeholders. With offset 0 the label reads "Loading holo
-            // 0 - 12..." and reaching it loads from offset 12. The next placeholder then reads "12
-            // - 24" and loads from 24, and so on.
+            // 0 - 12..." and reaching it loads from offset 0. The next placeholder then reads "12
+            // - 24" and loads from 12, and so on.
             Project placeholderProject = new Project() { name = "Loading holo " + offset + " - " + (offset + nrOfProjectsPerExplorePage) + "..." };
             // The placeholder carries its own load action, so the next page is requested only when
             // the list scrolls to this item.
-            placeholderProject.onItemInListReached = createLoadMoreProjectsAction(projects, offset + nrOfProjectsPerExplorePage, placeholderProject);
+            placeholderProject.onItemInListReached = createLoadMoreProjectsAction(projects, offset, placeholderProject);
             projects.Add((placeholderProject));
         }
 
@@ -308,9 +308,9 @@ namespace CaldaDor.UI {
                     projects.AddRange(r.data.data);
 
                     // A fresh placeholder is appended after the new items, so the list can keep
-                    // growing one page at a time; an empty page is the end of the gallery.
-                    if (r.data.data.Count > 0) {
-                        addNewPlaceholderProject(projects, offset);
+                    // growing one page at a time; a page shorter than asked for is the last one.
+                    if (r.data.data.Count >= nrOfProjectsPerExplorePage) {
+                        addNewPlaceholderProject(projects, offset + nrOfProjectsPerExplorePage);
                     }
 
                     // The list UI is told to redraw, because items were added to the list behind
