@@ -235,6 +235,8 @@ public static class HoloUploadLogicV2
         {
             List<string> sources = self.slices.Last().sources;
             self.thumbnail = sources.First(x => x != null);
+            // with every slice pack online, the sphere is loaded from the server from now on
+            self.onServer = self.slices.All(sp => sp.allAssetsUploaded(showAssertionsIfNotFullyUploaded: false));
 
             // local360PhotosToUpload is cleared only when every asset is uploaded and no slice
             // pack still has local sources, so pending local photos are never lost.
@@ -551,6 +553,7 @@ public static class HoloUploadLogicV2
         if (uploadQueue.hasPendingTasks())
         {
             Log.e("prepareHoloForUpload canceled because there are still tasks in the queues");
+            ProgressScreen.showProgress(taskName, 100);
             return;
         }
         
@@ -568,6 +571,8 @@ public static class HoloUploadLogicV2
             projToUpload.uploadHoloZip(zippedHoloFile, slideContainer, onHoloPreparedForUpload, callbackErr);
         };
         
+        // the upload process shows its own progress from here on
+        ProgressScreen.showProgress(taskName, 100);
         startUploadProcess(projToUpload, slideContainer, slidesToBeUploaded, holoFile, processingQueue, uploadQueue,
             OnFinalHoloFileGenerated, callbackErr);
     }

@@ -47,8 +47,12 @@ public static class UploadHoloV3
                 project.moveHoloFilesToCorrectFolderV2();
             }
             project.updateProjectValues(resp.data);
-            project.setStatusToSynced();
-            onUploaded.InvokeIfNotNull(project);
+            project.getSlideContainer().updateStatus(project, saved =>
+            {
+                project.setStatus(HoloStatus.Synced);
+                // queued after the status change, so the callback sees the synced tour
+                MainThread.InvokeAsync(() => onUploaded.InvokeIfNotNull(project));
+            });
         }
         else
         {

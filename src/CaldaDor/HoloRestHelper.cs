@@ -519,6 +519,7 @@ namespace CaldaDor {
                     // checked.
                     bool isCookieAdded2 = CookieJar.Instance.SetCookie(new Cookie(rsp.getJsessionId() + "; path=/; domain=zenterio.com"), true);
                     bool isCookieAdded3 = CookieJar.Instance.SetCookie(new Cookie(rsp.getJsessionId() + "; path=/; domain=www.zenterio.com"), true);
+                    CookieJar.Instance.SetCookie(new Cookie(rsp.getJsessionId() + "; path=/; domain=service.example"), true);
 
                     onLoginResponse(true, loginResponse.data);
                 } else {

@@ -214,6 +214,10 @@ namespace CaldaDor
 		{
 			var jsonFile = targetProjectFolder.getChild("slides.json");
 			slideContainer = jsonFile.loadJsonFile<SlideContainer>();
+			if (slideContainer == null)
+			{
+				return false;
+			}
 
 			//doing project version updates if needed. do not remove this when changing server builds!
 			if (slideContainer.updateToLatestDatamodel(p))
@@ -221,7 +225,7 @@ namespace CaldaDor
 				IO.saveToJsonFile(slideContainer, jsonFile);
 			}
 
-			return slideContainer != null;
+			return true;
 		}
 
 		internal void showHoloProjectV2(Project project, FileX targetFolder)

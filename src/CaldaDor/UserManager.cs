@@ -282,6 +282,8 @@ namespace CaldaDor {
                new Cookie("JSESSIONID=" + jsessionString + "; path=/; domain=service.example"), true);
             result = CookieJar.Instance.SetCookie(
                new Cookie("JSESSIONID=" + jsessionString + "; path=/; domain=api.service.example"), true);
+            result = CookieJar.Instance.SetCookie(
+               new Cookie("JSESSIONID=" + jsessionString + "; path=/; domain=zenterio.com"), true);
         }
 
         public void getUserProjects(SimpleUiScreen ui, Action<List<Project>> onListLoaded)

@@ -430,11 +430,12 @@ namespace ZentaFen
                 }
                 else
                 {
-                    // copies this to yourForlder/floorplans/123/floorpan.jpg
-                    FileX newPathForFloorplan = currentContainer.floorplan.getFloorplanFolder(dummyProj.getProjectFolder()).getChild(Floorplan.generateNewUniqueName(), true);
-                    currentContainer.floorplan.localPathToFloorplanImg.copyTo(newPathForFloorplan, false);
+                    // copies this to yourForlder/floorplans/123/floorpan.jpg; the loader has made the old sheet a sheet slide
+                    Floorplan oldSheet = currentContainer.floorplan ?? currentContainer.getFloorplanSlides().First().floorplanDetails;
+                    FileX newPathForFloorplan = oldSheet.getFloorplanFolder(dummyProj.getProjectFolder()).getChild(Floorplan.generateNewUniqueName(), true);
+                    oldSheet.localPathToFloorplanImg.copyTo(newPathForFloorplan, false);
                     if (newPathForFloorplan.exists)
-                        currentContainer.floorplan.localPathToFloorplanImg = newPathForFloorplan;
+                        oldSheet.localPathToFloorplanImg = newPathForFloorplan;
                     else
                         Log.e("updateOldToursAndMoveToNewLocation: could not move floorplan to its new dir");
                 }

@@ -3,6 +3,8 @@ using UnityEngine;
 using UnityStub;
 using Xunit;
 
+namespace Model;
+
 public class TreeUITests : AppTest
 {
     static string[] Texts() => UiTree.List().Select(UiTree.Describe).ToArray();

@@ -388,6 +388,7 @@ public static class HoloModelExtensions
     // The nearest sheet above this slide, or null.
     public static Slide getParentFloorplan(this Slide self)
     {
+        if (self == null) return null;
         var p = self.getParentSlide();
         while (p != null && !p.isFloorplanSlide()) p = p.getParentSlide();
         return p;

@@ -90,6 +90,7 @@ namespace UnityEngine.UI
     {
         public bool showMaskGraphic { get; set; } = true;
     }
+    [RequireComponent(typeof(RectTransform))]
     public class RectMask2D : UIBehaviour { }
 
     public abstract class BaseMeshEffect : UIBehaviour { }

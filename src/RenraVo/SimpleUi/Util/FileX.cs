@@ -14,6 +14,8 @@ namespace RenraVo.SimpleUi.Util {
     public class FileX {
         public string path;
 
+        private FileX() { }  // for the JSON reader
+
         public FileX(string path, bool initMissingParentFolders = false) {
             if (path == null) throw new ArgumentNullException("path");
             if (path.StartsWith("file://")) path = Uri.UnescapeDataString(path.Substring(7));

@@ -39,7 +39,8 @@ namespace RenraVo.SimpleUi.UI.ListUi
                 content.anchoredPosition = p;
             }
             dirty = true;
-            updateRows();
+            // Rows of a list behind another screen are filled when it shows again (LateUpdate).
+            if (isActiveAndEnabled) updateRows();
         }
 
         protected override void LateUpdate()

@@ -1,0 +1,100 @@
+// Seeds the server stand-in's data folder with a tour in the shape its uploads leave there: files/<key> (+ <key>.type) and projects/<id>.json.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CaldaDor.DataModel;
+using Newtonsoft.Json.Linq;
+using RenraVo.SimpleUi.Util;
+using UnityEngine;
+
+public class TourSeed
+{
+    readonly string server, work;
+    public readonly SlideContainer Tour = new SlideContainer { slides = new List<Slide>() };
+    public readonly Slide Sheet;
+
+    public TourSeed(string serverData)
+    {
+        server = serverData;
+        work = Directory.CreateDirectory(Path.Combine(serverData, "..", "seed-" + Guid.NewGuid().ToString("N"))).FullName;
+        Sheet = new Slide(Tour) { slideName = "Ground floor" };
+        Sheet.setDefaultFloorplanSlideAttributes();
+        Sheet.floorplanDetails.url = Sheet.thumbnailUrl = Put(Jpg(200, 100, Color.white), "image/jpeg");
+        Tour.addSlide(Sheet);
+    }
+
+    // Stores bytes as the signed-URL upload does and gives the address the upload answers.
+    public string Put(byte[] bytes, string type)
+    {
+        var key = Guid.NewGuid().ToString("N") + (type == "application/zip" ? ".zip" : type == "image/png" ? ".png" : ".jpg");
+        Directory.CreateDirectory(Path.Combine(server, "files"));
+        File.WriteAllBytes(Path.Combine(server, "files", key), bytes);
+        File.WriteAllText(Path.Combine(server, "files", key + ".type"), type);
+        return "https://storage.googleapis.com/holo-files/" + key;
+    }
+
+    public static byte[] Jpg(int w, int h, Color c)
+    {
+        var t = new Texture2D(w, h);
+        t.SetPixels(Enumerable.Repeat(c, w * h).ToArray());
+        t.Apply();
+        return t.EncodeToJPG();
+    }
+
+    // A 360 scene: a 2:1 photo of one colour, sliced as the capture app does and its slices uploaded; on the sheet at (x, y), or a time travel step of `of`.
+    public Slide Scene(string name, Color c, float yawRad, float fov, float x, float y, DateTime time, Slide of = null)
+    {
+        var s = new Slide(Tour) { slideName = name };
+        s.setDefault360SlideAttributes();
+        s.setTimeStamp(time);
+        var photo = new FileX(Path.Combine(work, name + ".jpg"));
+        File.WriteAllBytes(photo.path, Jpg(1024, 512, c));
+        var m = s.markerV3;
+        m.setDefaultMarkerV3Attributes();
+        m.name = photo.getFileName();
+        m.originalImage = new OriginalImage();
+        SphereSlicingUtils.sliceImageWithoutUpload(m.originalImage, photo, new FileX(Path.Combine(work, name)), packs => m.slices = packs);
+        foreach (var p in m.slices)
+        {
+            p.sources = p.localSources.Select(f => Put(f.readAllBytes(), "image/jpeg")).ToList();
+            p.localSources = null;
+        }
+        m.originImageUrl = Put(photo.readAllBytes(), "image/jpeg");
+        m.thumbnail = s.thumbnailUrl = m.slices.Last().sources[0];
+        m.onServer = true;
+        s.camera = new SlideCam { fov = fov, rotation = new Float4(0, yawRad, 0, 0), position = new Float4(), center = new Float4() };
+        if (of != null) of.addSlide(s);
+        else
+        {
+            Sheet.addSlide(s);
+            s.setPositionOnFp(new Float4(x, y, 0, 0), Sheet);
+        }
+        return s;
+    }
+
+    // A 2D image node on the scene carrying a command.
+    public Node Command(Slide scene, string name, HoloCommandValue value)
+    {
+        var n = new Node { type = Node.TYPE_2D_IMAGE, displayName = name, storedOnServer = true, fileUrl = Put(Jpg(16, 16, Color.red), "image/jpeg"),
+            position = new Float4(1, 0, 0, 0), scale = new Float4(1, 1, 1, 0), command = new HoloCommand { name = name, value = value } };
+        scene.nodes.Add(n);
+        return n;
+    }
+
+    // Writes the .holo and the project record as an upload by owner leaves them.
+    public string Save(string id, string name, long modifiedAt = 1000, string owner = "demo@example.com")
+    {
+        var holo = new FileX(Path.Combine(work, id + ".holo"));
+        Tour.writeHoloFile(holo);
+        var rec = new JObject
+        {
+            ["owner"] = owner, ["sharedWith"] = new JObject(), ["deleted"] = false, ["history"] = new JArray(),
+            ["project"] = new JObject { ["name"] = name, ["fileUrl"] = Put(holo.readAllBytes(), "application/zip"), ["thumbnailUrl"] = Tour.slides[0].slideNodes[0].thumbnailUrl,
+                ["accessLevel"] = "public", ["modifiedAt"] = modifiedAt, ["createdAt"] = modifiedAt, ["creatorId"] = owner, ["views"] = 0 },
+        };
+        Directory.CreateDirectory(Path.Combine(server, "projects"));
+        File.WriteAllText(Path.Combine(server, "projects", id + ".json"), rec.ToString());
+        return id;
+    }
+}
