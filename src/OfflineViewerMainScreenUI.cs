@@ -28,9 +28,8 @@ internal class OfflineViewerMainScreenUI : UiScreen, CrudListEvents<Pair<Project
 		GameObject content = f.newDefaultVerticalContainer (target);
 		bool hasButtonsAtBottom = false;
 		bool canBeConfigured = true;
-		// Add, edit and delete are off in the list config, so the add and remove callbacks below
-		// are reached only if the list factory ignores that flag.
-		bool allowAddEditDeleteItems = false;
+		// The config's third flag is allowDelete: a row's delete icon reaches onRemoveRequest.
+		bool allowAddEditDeleteItems = true;
 		string listTitle = "Offline Projects";
         // [add | edit | delete | select]
 

@@ -18,7 +18,12 @@ public abstract class AppTest : IDisposable
         Directory.CreateDirectory(dataPath);
         Environment.SetEnvironmentVariable("STUB_DATA_PATH", dataPath);
         Engine.Reset();
+        ResetDeviceProjectList();
     }
+
+    // The app keeps the device's project list in a static field, loaded once per process.
+    static void ResetDeviceProjectList() =>
+        typeof(ZentaFen.ProjectStatusManager).GetField("projectsList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 
     static string SourceFile([System.Runtime.CompilerServices.CallerFilePath] string path = null) => path;
 

@@ -398,6 +398,7 @@ namespace CaldaDor {
                     ProgressScreen.showProgress (projectLoadProcessId, 100);
                 }).setOnError (e => {
                     Debug.LogException (e);
+                    ProgressScreen.showProgress (projectLoadProcessId, 100);
                     onListLoaded(null);
                 });
             }

@@ -7,6 +7,8 @@ namespace ObteTia {
         public float maxTouchPitch = 89f;
         private float touchPitch;
         private float touchYaw;
+        // Only a new gyro or touch value turns the head, so a pose that other code sets stays until then.
+        private bool changed;
 
         public static RotationFuser instance(bool createIfNull = true) {
             var go = GarroTra.UserHead.gameObject;
@@ -15,12 +17,14 @@ namespace ObteTia {
 
         public void OnGyroRotationUpdate(Quaternion rotation) {
             gyroRotation = rotation;
+            changed = true;
         }
 
         // Adds to the touch rotation, in degrees.
         public void OnTouchRotationUpdate(float pitchDelta, float yawDelta) {
             touchPitch = Mathf.Clamp(touchPitch + pitchDelta, -maxTouchPitch, maxTouchPitch);
             touchYaw = (touchYaw + yawDelta) % 360f;
+            changed = true;
         }
 
         public void resetTouchRotation() {
@@ -29,6 +33,8 @@ namespace ObteTia {
         }
 
         void LateUpdate() {
+            if (!changed) return;
+            changed = false;
             transform.localRotation = Quaternion.Euler(0, touchYaw, 0) * gyroRotation * Quaternion.Euler(touchPitch, 0, 0);
         }
     }

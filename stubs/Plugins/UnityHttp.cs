@@ -120,14 +120,17 @@ namespace HTTP
     {
         const string PrefsKey = "HTTP.CookieJar";
         static CookieJar s_instance;
+        static string s_path;
         readonly List<Cookie> cookies = new List<Cookie>();
 
+        // Kept in PlayerPrefs, so a new data folder (STUB_DATA_PATH) gives its own jar.
         public static CookieJar Instance
         {
             get
             {
-                if (s_instance == null)
+                if (s_instance == null || s_path != Application.persistentDataPath)
                 {
+                    s_path = Application.persistentDataPath;
                     var jar = new CookieJar();
                     foreach (var line in PlayerPrefs.GetString(PrefsKey, "").Split('\n'))
                         if (line.Length > 0) jar.cookies.Add(new Cookie(line));

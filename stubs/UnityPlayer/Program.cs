@@ -79,7 +79,15 @@ public static class Program
             case "quit": return false;
             case "print": case "screen": Print(); break;
             case "wait": waitUntil = now + double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture); break;
-            case "click": UnityStub.Pointer.Click(Target(parts[1])); break;
+            case "click":
+                var go = Target(parts[1]);
+                if (go.transform is RectTransform) UnityStub.Pointer.Click(go); else UnityStub.Pointer.TapAt(OnScreen(go));
+                break;
+            case "tap": case "press": case "move":
+                var p = new Vector2(float.Parse(parts[1]), float.Parse(parts[2]));
+                if (parts[0] == "tap") UnityStub.Pointer.TapAt(p); else if (parts[0] == "press") UnityStub.Pointer.PressAt(p); else UnityStub.Pointer.MoveTo(p);
+                break;
+            case "release": UnityStub.Pointer.ReleaseAt(Input.mousePosition); break;
             case "type": UnityStub.Pointer.Type(Target(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
             case "choose": UnityStub.Pointer.Choose(Target(parts[1]), int.Parse(parts[2])); break;
             case "drag":
@@ -99,7 +107,7 @@ public static class Program
                 else filter.SendMessage("OnIntentFilter", command.Substring(7).Trim());
                 break;
             case "clipboard": GUIUtility.systemCopyBuffer = command.Substring(10); break;
-            default: Console.WriteLine("commands: print, click N, type N TEXT, choose N K, drag N DX DY, key NAME, intent DATA, clipboard TEXT, wait SECONDS, quit"); break;
+            default: Console.WriteLine("commands: print, click N, type N TEXT, choose N K, drag N DX DY, tap X Y, press X Y, move X Y, release, key NAME, intent DATA, clipboard TEXT, wait SECONDS, quit"); break;
         }
         return true;
     }
@@ -114,7 +122,19 @@ public static class Program
         for (int i = 0; i < nodes.Count; i++)
             Console.WriteLine(new string(' ', nodes[i].Depth * 2) + i + ": " + Kind(nodes[i].Kind) + UnityStub.UiTree.Describe(nodes[i]).Replace("\n", " / "));
         if (nodes.Count == 0) Console.WriteLine("(no UI)");
+        // Objects in the scene that take pointer events, where the main camera shows them (screen pixels).
+        var cam = Camera.main;
+        foreach (var c in cam == null ? new Collider[0] : UnityEngine.Object.FindObjectsOfType<Collider>())
+        {
+            if (!c.enabled || !c.gameObject.activeInHierarchy || c.GetComponent<UnityEngine.EventSystems.IEventSystemHandler>() == null) continue;
+            var s = cam.WorldToScreenPoint(c.bounds.center);
+            if (s.z <= 0 || s.x < 0 || s.y < 0 || s.x > Screen.width || s.y > Screen.height) continue;
+            numbered.Add(c.gameObject);
+            var size = cam.WorldToScreenPoint(c.bounds.max) - cam.WorldToScreenPoint(c.bounds.min);
+            Console.WriteLine((numbered.Count - 1) + ": [world] " + c.gameObject.name + " at " + (int)s.x + " " + (int)s.y + " size " + (int)Math.Abs(size.x) + " " + (int)Math.Abs(size.y));
+        }
     }
+    static Vector2 OnScreen(GameObject go) { var s = Camera.main.WorldToScreenPoint(go.GetComponent<Collider>().bounds.center); return new Vector2(s.x, s.y); }
 
     static string Kind(UnityStub.UiKind k) => k == UnityStub.UiKind.Text ? "" : k == UnityStub.UiKind.PointerTarget ? "[touch] " : "[" + k.ToString().ToLowerInvariant() + "] ";
 }

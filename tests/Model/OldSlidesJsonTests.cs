@@ -1,6 +1,7 @@
+using System.IO;
 using System.Linq;
-using CaldaDor.DataModel;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 using ZentaFen;
 
@@ -11,33 +12,36 @@ public class OldSlidesJsonTests : AppTest
     [Fact]
     public void AnOldSlidesJsonLoadsAndIsSavedInTheCurrentFormat()
     {
-        var project = new Project { name = "Old tour", projectFileName = "OldTour", status = HoloStatus.TOUR_STATUS_INIT };
-        var file = project.getSlideContainerFileUnzipped();
-        // before 2.4 the sheet was the container's floorplan and the slides were its hotspots
-        System.IO.File.WriteAllText(file.path, @"{""startDate"": 636000000000000000, ""id"": ""OldTour"", ""name"": ""Old tour"",
-          ""floorplan"": {""url"": ""https://storage.googleapis.comholo-files/fp.png"", ""hotspotsV2"": [{""sId"": 11, ""x"": 0.25, ""y"": 0.5}]},
+        // a tour folder from before projectDescr.json: the tour's values, its sheet (the container's floorplan) and its slides (hotspots, placed by a position of their own or a hotspotsV2 entry) are all in slides.json
+        var folder = LoadProjectExtension.getHoloProjectsFolder().getChild("OldTour").createDirIfNeeded();
+        var plan = folder.getChild("plan.jpg");
+        File.WriteAllBytes(plan.path, new Texture2D(8, 4).EncodeToJPG());
+        File.WriteAllText(folder.getChild("slides.json").path, @"{""startDate"": 636000000000000000, ""id"": ""OldTour"", ""name"": ""Old tour"",
+          ""floorplan"": {""url"": ""https://storage.googleapis.comholo-files/fp.png"", ""hotspotsV2"": [{""sId"": 12, ""x"": 0.25, ""y"": 0.5}]},
+          ""pathToFloorplanImg"": {""path"": """ + plan.path + @"""},
           ""hotspots"": [{""name"": ""Kitchen"", ""id"": 11, ""slideType"": ""ar"", ""markerType"": ""TYPE_SPHERE"", ""position"": {""x"": 0.3, ""y"": 0.6, ""z"": 0, ""t"": 0}},
-                         {""name"": ""Bath"", ""id"": 12, ""slideType"": ""ar"", ""markerType"": ""TYPE_SPHERE""}]}");
+                         {""name"": ""Bath"", ""id"": 12, ""slideType"": ""ar"", ""markerType"": ""TYPE_SPHERE""},
+                         {""name"": ""Logo"", ""id"": 13, ""slideType"": ""html"", ""htmlPath"": ""logo.html""}]}");
 
-        var sc = project.getSlideContainer();
+        var project = TourManager.loadAllToursV2().Single();
         Frames(5);
 
-        var saved = JObject.Parse(file.readAllText());
-        Assert.Null(saved["hotspots"]);
-        Assert.True(saved["floorplan"] == null || saved["floorplan"].Type == JTokenType.Null);
+        Assert.Equal("Old tour", (string)JObject.Parse(folder.getChild("projectDescr.json").readAllText())["name"]);
+        var saved = JObject.Parse(folder.getChild("slides.json").readAllText());
+        Assert.Equal(JTokenType.Null, saved["floorplan"].Type);
         Assert.Equal("2.4", (string)saved["settings"]["projectFormatVersion"]);
         var slides = (JArray)saved["slides"];
-        Assert.Equal(new[] { "Master Sheet", "Bath" }, slides.Select(s => (string)s["slideName"]));
-        Assert.Equal(new[] { "Kitchen" }, slides[0]["slideNodes"].Select(s => (string)s["slideName"]));
-        var waypoint = slides[0]["floorplanDetails"]["hotspotsV2"].Single();
-        Assert.Equal(11, (long)waypoint["sId"]);
-        Assert.Equal(0.3f, (float)waypoint["x"], 4);
-        Assert.Equal("https://storage.googleapis.com/holo-files/fp.png", (string)slides[0]["floorplanDetails"]["url"]);
+        Assert.Equal(new[] { "Master Sheet", "Logo" }, slides.Select(s => (string)s["slideName"]));
+        var sheet = slides[0];
+        Assert.Equal(new[] { "Kitchen", "Bath" }, sheet["slideNodes"].Select(s => (string)s["slideName"]));
+        Assert.Equal(new[] { "11:0.3", "12:0.25" }, sheet["floorplanDetails"]["hotspotsV2"].Select(h => h["sId"] + ":" + h["x"]).OrderBy(x => x));
+        Assert.Equal("https://storage.googleapis.com/holo-files/fp.png", (string)sheet["floorplanDetails"]["url"]);
+        var img = (string)sheet["floorplanDetails"]["localPathToFloorplanImg"]["path"];
+        Assert.StartsWith(folder.getChild("floorplans").path + "/", img);
+        Assert.Equal(File.ReadAllBytes(plan.path), File.ReadAllBytes(img));
 
         // read again from the saved file
         project._jwSlideContainer = null;
-        var again = project.getSlideContainer();
-        Assert.Equal(sc.getFloorplanSlides()[0].sId, again.getFloorplanSlides()[0].sId);
-        Assert.Equal(0.6f, again.getSlideForId(11).getPositionOnFp().y, 4);
+        Assert.Equal(0.6f, project.getSlideContainer().getSlideForId(11).getPositionOnFp().y, 4);
     }
 }

@@ -27,7 +27,7 @@ public class TourSeed
     // Stores bytes as the signed-URL upload does and gives the address the upload answers.
     public string Put(byte[] bytes, string type)
     {
-        var key = Guid.NewGuid().ToString("N") + (type == "application/zip" ? ".zip" : type == "image/png" ? ".png" : ".jpg");
+        var key = Guid.NewGuid().ToString("N") + "." + (type == "image/jpeg" ? "jpg" : type.Substring(type.IndexOf('/') + 1));
         Directory.CreateDirectory(Path.Combine(server, "files"));
         File.WriteAllBytes(Path.Combine(server, "files", key), bytes);
         File.WriteAllText(Path.Combine(server, "files", key + ".type"), type);
@@ -73,16 +73,23 @@ public class TourSeed
         return s;
     }
 
-    // A 2D image node on the scene carrying a command.
-    public Node Command(Slide scene, string name, HoloCommandValue value)
+    // A 2D image node (named after its command unless named) on the scene, or in a layer group, carrying a command.
+    public Node Command(Slide scene, string cmd, HoloCommandValue value, string name = null, Node group = null)
     {
-        var n = new Node { type = Node.TYPE_2D_IMAGE, displayName = name, storedOnServer = true, fileUrl = Put(Jpg(16, 16, Color.red), "image/jpeg"),
-            position = new Float4(1, 0, 0, 0), scale = new Float4(1, 1, 1, 0), command = new HoloCommand { name = name, value = value } };
-        scene.nodes.Add(n);
+        var n = new Node { type = Node.TYPE_2D_IMAGE, displayName = name ?? cmd, storedOnServer = true, fileUrl = Put(Jpg(16, 16, Color.red), "image/jpeg"),
+            position = new Float4(1, 0, 0, 0), scale = new Float4(1, 1, 1, 0), command = cmd == null ? null : new HoloCommand { name = cmd, value = value } };
+        (group != null ? group.nodes : scene.nodes).Add(n);
         return n;
     }
 
-    // Writes the .holo and the project record as an upload by owner leaves them.
+    public Node Layer(Slide scene, string groupId)
+    {
+        var g = new Node { type = Node.TYPE_MODEL_GROUP, groupId = groupId, displayName = groupId, nodes = new List<Node>() };
+        scene.nodes.Add(g);
+        return g;
+    }
+
+    // Writes the .holo and the project record as an upload by owner leaves them; gives the .holo file.
     public string Save(string id, string name, long modifiedAt = 1000, string owner = "demo@example.com")
     {
         var holo = new FileX(Path.Combine(work, id + ".holo"));
@@ -95,6 +102,6 @@ public class TourSeed
         };
         Directory.CreateDirectory(Path.Combine(server, "projects"));
         File.WriteAllText(Path.Combine(server, "projects", id + ".json"), rec.ToString());
-        return id;
+        return holo.path;
     }
 }

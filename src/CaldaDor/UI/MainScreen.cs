@@ -40,6 +40,8 @@ namespace CaldaDor.UI {
         public static void displayMainScreen() {
             // init SimpleUi (as the capture app's start does)
             MainThread.getInstance();
+            // the scene's IntentFilter object, which hands OS intents (file:// and holo links) to OnIntentFilter
+            IntentFilter.instance();
             GameObject mainScreenGo = MAIN_SCREEN.aEx_GetOrAddGOSingleton();
             mainScreenGo.aEx_SetActive(true);
             mainScreenGo.aEx_GetOrAddComponent<ShowHideEventListener>().eventName =
@@ -327,6 +329,7 @@ namespace CaldaDor.UI {
             // The list callback may run later, after the user has logged in. The progress screen
             // for "userLogin" is finished only after the list is shown.
             UserManager.Instance.getUserProjects(ui, projects => {
+                if (projects == null) { Toast.show("Can't load your projects. Please check the internet connection!"); return; }
                 GameObject actionBar = f.newActionbar(ui, "My Holos");
                 
                 actionBar.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/toolbar/download11", 0.1f, a => {

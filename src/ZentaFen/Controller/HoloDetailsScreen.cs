@@ -317,7 +317,8 @@ namespace ZentaFen.Controller
         /// </summary>
         private static void setWarningText(GameObject vWarning, string textToShow)
         {
-            Text statusText = vWarning.GetComponentInChildren<Text>();
+            // The panel is still hidden when its text is set, so inactive children are searched too.
+            Text statusText = vWarning.GetComponentInChildren<Text>(true);
             statusText.text = textToShow;
         }
 

@@ -74,7 +74,8 @@ namespace UnityEngine
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-        public BoxCollider() { Bounds b; if (RendererBounds(out b)) { center = b.center; size = b.size; } }
+        // A flat sprite gets a box 0.2 deep, as in Unity.
+        public BoxCollider() { Bounds b; if (RendererBounds(out b)) { center = b.center; size = b.size.z == 0f && gameObject.GetComponent<SpriteRenderer>() != null ? new Vector3(b.size.x, b.size.y, 0.2f) : b.size; } }
         public override Bounds bounds { get { return Physics.ToWorld(transform, new Bounds(center, size)); } }
         internal override bool Hit(Ray ray, float max, out Vector3 point, out Vector3 normal, out float dist) { return HitLocalBox(ray, max, center, size, out point, out normal, out dist); }
     }
@@ -114,10 +115,11 @@ namespace UnityEngine
             var w = new Vector3[v.Length];
             for (int i = 0; i < v.Length; i++) w[i] = t.TransformPoint(v[i]);
             bool found = false;
+            var sc = t.lossyScale; float side = sc.x * sc.y * sc.z < 0f ? -1f : 1f; // a mirroring scale keeps each face's side, as in Unity
             for (int i = 0; i + 2 < tr.Length; i += 3)
             {
                 Vector3 a = w[tr[i]], e1 = w[tr[i + 1]] - a, e2 = w[tr[i + 2]] - a;
-                var n = Vector3.Cross(e1, e2);
+                var n = Vector3.Cross(e1, e2) * side;
                 if (Vector3.Dot(n, ray.direction) >= 0f) continue; // back faces are not hit
                 var p = Vector3.Cross(ray.direction, e2); float det = Vector3.Dot(e1, p);
                 if (Math.Abs(det) < 1e-12f) continue;

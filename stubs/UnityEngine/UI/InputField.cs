@@ -24,7 +24,10 @@ namespace UnityEngine.UI
         public InputType inputType { get; set; }
         public CharacterValidation characterValidation { get; set; }
         public bool isFocused { get; private set; }
-        public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
+        // A new label shows the field's text from the frame's end on (the UI rebuild), so until then it keeps its own text.
+        public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; m_LabelDirty = true; } }
+        private bool m_LabelDirty;
+        private void LateUpdate() { if (m_LabelDirty) UpdateLabel(); }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public ContentType contentType
         {
@@ -93,6 +96,7 @@ namespace UnityEngine.UI
         }
         protected void UpdateLabel()
         {
+            m_LabelDirty = false;
             if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
             if (m_TextComponent != null) m_TextComponent.text = inputType == InputType.Password ? new string('*', m_Text.Length) : m_Text;
         }

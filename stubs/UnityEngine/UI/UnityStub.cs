@@ -26,10 +26,12 @@ namespace UnityStub
             return d;
         }
         public static bool Down(GameObject target) { return Down(target, CenterOf(target)); }
-        public static bool Down(GameObject target, Vector2 pos)
+        public static bool Down(GameObject target, Vector2 pos) { return Down(target, pos, new RaycastResult { gameObject = target, screenPosition = pos }); }
+        private static bool Down(GameObject target, Vector2 pos, RaycastResult hit)
         {
             if (!Reachable(target)) return false;
             var d = s_Down = NewData(target, pos);
+            d.pointerCurrentRaycast = hit;
             EventSystem.pointerOver = target;
             d.pointerEnter = target;
             for (var t = target.transform; t != null; t = t.parent) { ExecuteEvents.Execute(t.gameObject, d, ExecuteEvents.pointerEnterHandler); d.hovered.Add(t.gameObject); }
@@ -62,6 +64,41 @@ namespace UnityStub
             EventSystem.pointerOver = null;
             return clicked;
         }
+        // The scene object at a screen point, as a PhysicsRaycaster sees it: the nearest collider seen by a camera
+        // that has one, with the world point of the hit. (UI is not laid out here, so UI is reached by Click.)
+        public static RaycastResult RaycastAt(Vector2 pos)
+        {
+            var best = new RaycastResult { screenPosition = pos, distance = float.MaxValue };
+            foreach (var r in UnityEngine.Object.FindObjectsOfType<PhysicsRaycaster>())
+            {
+                var cam = r.isActiveAndEnabled ? r.GetComponent<Camera>() : null;
+                RaycastHit h;
+                if (cam != null && cam.isActiveAndEnabled && Physics.Raycast(cam.ScreenPointToRay(pos), out h, cam.farClipPlane) && h.distance < best.distance)
+                    best = new RaycastResult { gameObject = h.collider.gameObject, module = r, distance = h.distance, worldPosition = h.point, screenPosition = pos };
+            }
+            return best;
+        }
+        // The mouse or a finger at a screen point: Input's mouse follows; pointer events go to what RaycastAt hits;
+        // OnMouseDown and OnMouseUp go to the nearest collider under Camera.main, as Unity sends them.
+        private static GameObject s_Mouse;
+        public static bool PressAt(Vector2 pos)
+        {
+            InputFeed.SetMouse(pos); InputFeed.MouseButton(0, true);
+            var cam = Camera.main; RaycastHit h;
+            s_Mouse = cam != null && Physics.Raycast(cam.ScreenPointToRay(pos), out h, cam.farClipPlane) ? h.collider.gameObject : null;
+            if (s_Mouse != null) s_Mouse.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+            var hit = RaycastAt(pos);
+            return hit.gameObject != null && Down(hit.gameObject, pos, hit);
+        }
+        public static void MoveTo(Vector2 pos) { InputFeed.SetMouse(pos); }
+        public static bool ReleaseAt(Vector2 pos)
+        {
+            InputFeed.SetMouse(pos); InputFeed.MouseButton(0, false);
+            if (s_Mouse != null) s_Mouse.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
+            s_Mouse = null;
+            return s_Down != null && Up(s_Down.rawPointerPress, pos);
+        }
+        public static bool TapAt(Vector2 pos) { PressAt(pos); return ReleaseAt(pos); }
         // Down, Up and Click on target: true when a click handler took it.
         public static bool Click(GameObject target) { return Down(target) && Up(target); }
         public static bool Drag(GameObject target, Vector2 from, Vector2 to, int steps)
