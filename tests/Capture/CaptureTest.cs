@@ -1,32 +1,36 @@
 using System;
 using System.IO;
 using System.Linq;
+using CaldaDor.DataModel;
+using GalroLia;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityStub;
 using Xunit;
 
 namespace Capture;
 
-// The capture app from its start, driven by labels on the screen, with the server stand-in as the 360 camera.
+// The capture app from its start, driven by the labels on its screens, with the server stand-in as the 360 camera.
 public abstract class CaptureTest : AppTest
 {
     protected string Srv => Path.Combine(dataPath, "server");
 
-    protected CaptureTest() { ServerHost.Use(Srv); }
+    protected CaptureTest() { ServerHost.Use(Srv); Camera(""); }
 
+    protected void Camera(string json) => File.WriteAllText(Path.Combine(Srv, "camera.json"), "{" + json + "}");
     protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
     protected static UiNode Node(string label) => UiTree.List().LastOrDefault(n => UiTree.Describe(n) == label) ?? UiTree.List().LastOrDefault(n => UiTree.Describe(n).Contains(label));
     protected static void Click(string label)
     {
         Assert.True(RunUntil(() => Node(label) != null, 10), "no '" + label + "' on\n" + Screen());
         Pointer.Click(Node(label).GameObject);
-        Frames(60);
+        Frames(30);
     }
     protected static void WaitFor(string text, float s = 20) => Assert.True(RunUntil(() => Screen().Contains(text), s), "no '" + text + "' on\n" + Screen());
 
     protected void StartOnProjectList()
     {
-        new GameObject("JobWalkStart").AddComponent<GalroLia.JobWalkStart>();
+        new GameObject("JobWalkStart").AddComponent<JobWalkStart>();
         Click("START");
         WaitFor("New Project");
     }
@@ -41,4 +45,45 @@ public abstract class CaptureTest : AppTest
         File.WriteAllBytes(path, t.EncodeToPNG());
         return path;
     }
+
+    // New project from a picked file, through the preview, up to the camera's HDR question.
+    protected void NewProjectFromFile()
+    {
+        Png("plan1.png", 80, 40);
+        StartOnProjectList();
+        Click("New Project");
+        Click("Pick a file");
+        Click("plan1");
+        Click("[25179]");
+        WaitFor("Please choose your HDR setting");
+    }
+
+    // ... then on to the sheet screen, the sheet loaded.
+    protected void NewProjectOnSheetScreen()
+    {
+        NewProjectFromFile();
+        Click("OK");
+        Click("OK");
+        Assert.True(RunUntil(() => Sheet() != null), Screen());
+    }
+
+    protected static FloorplanManager Fpm => FloorplanManager.instance(false);
+    protected static Slide Plan => Fpm.getCurrentFloorplan();
+    protected static GameObject Sheet() => Fpm == null ? null : Fpm.getFloorplanImageGo();
+    protected static Vector2 OnScreen(GameObject go, Vector3 offset = default(Vector3))
+    {
+        var p = UnityEngine.Camera.main.WorldToScreenPoint(go.GetComponent<Collider>().bounds.center + offset);
+        return new Vector2(p.x, p.y);
+    }
+    // A tap on the sheet, a tenth of its width right of its centre per step; the app waits 5 s between new waypoints.
+    protected Slide TapSheet(int step)
+    {
+        int n = Plan.slideNodes.Count;
+        Pointer.TapAt(OnScreen(Sheet(), Sheet().transform.right * 0.1f * step));
+        Assert.True(RunUntil(() => Plan.slideNodes.Count > n), Screen());
+        var wp = Plan.slideNodes.Last();
+        Assert.True(RunUntil(() => wp.hasOneOrMoreLocalPhotos()), Screen());
+        return wp;
+    }
+    protected static void WaitSeconds(float s) { var end = Time.time + s; while (Time.time < end) Frames(); }
 }

@@ -5,7 +5,6 @@ using CaldaDor;
 using UnityEngine;
 using UnityStub;
 using Xunit;
-using ZentaFen;
 
 namespace CaptureList;
 
@@ -15,10 +14,8 @@ public abstract class ListTest : AppTest
     protected string Srv => Path.Combine(dataPath, "server");
     protected string Projects => Path.Combine(dataPath, "Zenterio", "Projects");
 
-    protected ListTest() { ResetDeviceList(); ServerHost.Use(Srv); }
-    public override void Dispose() { ResetDeviceList(); Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; base.Dispose(); }
-    // The device's project list is loaded once per process.
-    protected static void ResetDeviceList() => typeof(ProjectStatusManager).GetField("projectsList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+    protected ListTest() { ServerHost.Use(Srv); }
+    public override void Dispose() { Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; base.Dispose(); }
 
     protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
     protected static UiNode Node(string label) => UiTree.List().LastOrDefault(n => UiTree.Describe(n) == label) ?? UiTree.List().LastOrDefault(n => UiTree.Describe(n).StartsWith(label));

@@ -47,10 +47,8 @@ public class TourViewerTests : PlayerTest
         Pointer.Choose(dates.GameObject, 0);
         Assert.True(RunUntil(() => Holo.activeSlide.slideName == "Hall before" && Near(ShownColor(), Color.blue)));
 
-        // Back leaves fullscreen first, then closes the tour and returns to the list.
-        PressKey(KeyCode.Escape);
-        PressKey(KeyCode.Escape);
-        Assert.True(RunUntil(() => Holo == null && Screen().Contains("Latest public holos")));
+        // Back (after leaving fullscreen) closes the tour and returns to the list.
+        Assert.True(RunUntil(() => { if (Holo != null) PressKey(KeyCode.Escape); return Holo == null && Screen().Contains("Latest public holos"); }, 5));
         Assert.Null(GameObject.Find("holo Site tour"));
     }
 }

@@ -75,7 +75,12 @@ namespace UnityStub
         {
             MainThreadId = Thread.CurrentThread.ManagedThreadId;
             while (s_queue.TryDequeue(out _)) { }
-            foreach (var go in s_objects.ToArray()) if (go.transform == null || go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+            // OnDisable/OnDestroy may create objects again (a singleton asked for while tearing down): repeat until none are left.
+            for (int pass = 0; pass < 5 && s_objects.Count > 0; pass++)
+            {
+                foreach (var go in s_objects.ToArray()) if (go.transform == null || go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+                s_objects.RemoveAll(g => g.m_destroyed);
+            }
             foreach (var a in s_assets.ToArray()) UnityEngine.Object.DestroyImmediate(a);
             s_objects.Clear(); s_behaviours.Clear(); s_assets.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroys.Clear();
             s_fixedAcc = 0;

@@ -11,7 +11,9 @@ namespace UnityEngine.UI
         protected Material m_Material;
         private UnityAction m_OnDirtyLayout;
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-        public virtual Material material { get { return m_Material; } set { m_Material = value; } }
+        // Without its own material a graphic uses the UI's shared default material.
+        private static Material s_Default;
+        public virtual Material material { get { if ((object)m_Material != null) return m_Material; if (s_Default == null) s_Default = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" }; return s_Default; } set { m_Material = value; } }
         public virtual Texture mainTexture { get { return null; } }
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }

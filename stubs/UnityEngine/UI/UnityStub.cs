@@ -129,13 +129,12 @@ namespace UnityStub
             var d = NewData(target, CenterOf(target)); d.scrollDelta = delta;
             return ExecuteEvents.ExecuteHierarchy(target, d, ExecuteEvents.scrollHandler) != null;
         }
-        // Typing into an input field: focus it, replace its text as typed keys would (validation applies), end the edit.
+        // Typing into an input field: focus it (unless the app focused it already), replace its text as typed keys would (validation applies), end the edit.
         public static bool Type(GameObject target, string text)
         {
             var f = target != null ? target.GetComponentInParent<InputField>() : null;
-            if (f == null || !Reachable(f.gameObject) || !f.IsInteractable()) return false;
-            Click(f.gameObject);
-            f.ActivateInputField();
+            if (f == null || !f.IsInteractable() || !(f.isFocused || Reachable(f.gameObject))) return false;
+            if (!f.isFocused) { Click(f.gameObject); f.ActivateInputField(); }
             if (!f.isFocused) return false;
             f.TypeReplacing(text);
             f.DeactivateInputField();

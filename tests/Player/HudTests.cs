@@ -1,0 +1,63 @@
+using System.Linq;
+using UnityEngine;
+using UnityStub;
+using Xunit;
+
+namespace Player;
+
+public class HudTests : PlayerTest
+{
+    public override void Dispose() { SystemInfo.supportsGyroscope = false; base.Dispose(); }
+
+    [Fact]
+    public void HudPanelsAndRadialMenuSteerTheTour()
+    {
+        SystemInfo.supportsGyroscope = true;
+        SeedSiteTour().Save("1001", "Site tour");
+        StartPlayer();
+        Click("Public Holos");
+        Assert.True(OpenFromList("Site tour"));
+
+        Click("ic_list_white");
+        Pointer.Click(UiTree.List().First(n => UiTree.Describe(n) == "Kitchen").GameObject);
+        Assert.True(RunUntil(() => Near(ShownColor(), Color.green)));
+        Click("ic_list_white");
+        Assert.DoesNotContain("Ground floor", Screen());
+
+        Click("ic_layers");
+        Assert.True(RunUntil(() => GameObject.Find("fpImg") != null));
+        Click("ic_compress");
+        Assert.True(RunUntil(() => GameObject.Find("fpImg") == null));
+
+        var fov = Camera.main.fieldOfView;
+        Click("ic_zoom_in");
+        Assert.True(Camera.main.fieldOfView < fov);
+        Click("ic_zoom_out");
+        Assert.Equal(fov, Camera.main.fieldOfView);
+        var full = UnityEngine.Screen.fullScreen;
+        Click("ic_fullscreen");
+        Assert.Equal(!full, UnityEngine.Screen.fullScreen);
+        Click("ic_fullscreen");
+
+        Click("ic_question");
+        Assert.Contains("The Projects Folder is located at", Screen());
+        Click("Open Projects Folder");
+        Assert.EndsWith("/Zenterio/Projects", Application.OpenedUrls.Last());
+        Click("[25179]");
+        Frames(2);
+        Assert.DoesNotContain("Open Projects Folder", Screen());
+
+        // Stereo mode (the HUD's stereo switch on phones) brings up the radial menu with the next slide.
+        Holo.stereoMode = true;
+        PressKey(KeyCode.LeftArrow);
+        Assert.True(Holo.getFlyingMenuContainer().activeInHierarchy);
+        Click("social24");
+        Assert.Equal("https://app.service.example/explore?page=details&id=1001", GUIUtility.systemCopyBuffer);
+        // The switches start from the state the menu was built with (mono, no sensors).
+        Click("ic_mono_stereo");
+        Click("ic_mono_stereo");
+        Assert.False(Holo.stereoMode || Holo.useSensors);
+        Click("direction38");
+        Assert.True(Holo.useSensors);
+    }
+}
