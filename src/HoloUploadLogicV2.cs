@@ -408,6 +408,8 @@ public static class HoloUploadLogicV2
             HoloRestHelper.uploadFileV2(fileToUpload, "image/jpeg",
                 (uploadUrl, md5hash) => // sliceUploadTask
                 {
+                    // a refused signed url: no address, the floorplan stays local
+                    if (uploadUrl.isNullOrEmpty()) { uploadDone = true; return; }
                     floorplanSlide.floorplanDetails.url = uploadUrl;
                     floorplanSlide.floorplanDetails.blobKey = getBlobkeyFromUrl(uploadUrl);
                     floorplanSlide.floorplanDetails.md5hash = md5hash;
@@ -461,9 +463,8 @@ public static class HoloUploadLogicV2
 
             HoloRestHelper.uploadFileV2(localSliceFile, "image/jpeg", (uploadUrl, md5hash) => // sliceUploadTask
             {
-                // Thrown inside the success callback, so isUploadDone is not set there; the wait
-                // loop then depends on how the upload helper handles that exception.
-                if (uploadUrl.isNullOrEmpty()) throw new System.Exception("upload.uploadUrl is null/empty");
+                // A refused signed url calls back without an address: the task ends (the slice stays local).
+                if (uploadUrl.isNullOrEmpty()) { isUploadDone = true; throw new System.Exception("upload.uploadUrl is null/empty"); }
                 if (sp.sources == null) sp.sources = new List<string>();
 
                 // sources is first padded with nulls up to the localSources count, so writing to

@@ -166,7 +166,7 @@ namespace GalroLia {
         }
 
         private static void processTour(FileX photoFolder, Action<int> onProgress, bool syncTimestamps, double maxTimeDeltaBetweenClickAndPhotoInMs, List<FileX> photos, SlideContainer tour) {
-            List<Slide> hotspots = tour.getSlides().Where(s=>{return !s.hasOneOrMoreLocalPhotos();}).ToList();
+            List<Slide> hotspots = getWaypoints(tour).Where(s=>{return !s.hasOneOrMoreLocalPhotos();}).ToList();
             
             if (hotspots.isNullOrEmpty()) {
                 // nothing to match for this tour, move on to next one
@@ -393,6 +393,12 @@ namespace GalroLia {
             return result;
         }
         
+        // The tour's waypoints, oldest first: the scenes on its sheets and their time travel steps (the slides
+        // of the tour are its sheets now).
+        internal static List<Slide> getWaypoints(SlideContainer t) {
+            return t.collectAllSlidesRecursively().Where(s => s.is360Slide()).OrderBy(s => s.timeStamp).ToList();
+        }
+
         #region COMPARATORS
 
         /// <summary>
@@ -401,11 +407,11 @@ namespace GalroLia {
         private static int compareByLastWaypointTime(SlideContainer a, SlideContainer b) {
             // Empty tours compare as smaller, so they sort first. When both tours are empty the
             // result is -1 either way, which is not a consistent ordering.
-            if (a.getSlides().Count == 0) return -1;
-            if (b.getSlides().Count == 0) return 1;
+            if (getWaypoints(a).Count == 0) return -1;
+            if (getWaypoints(b).Count == 0) return 1;
                 
-            Slide lastA = a.getSlides()[a.getSlides().Count-1];
-            Slide lastB = b.getSlides()[b.getSlides().Count-1];
+            Slide lastA = getWaypoints(a).Last();
+            Slide lastB = getWaypoints(b).Last();
 
             return lastA.getTimeStampUtc().CompareTo(lastB.getTimeStampUtc());
         }
@@ -552,7 +558,7 @@ namespace GalroLia {
         }
 		
 		private static void copyRelevantImagesTo(this SlideContainer tour, FileX holoFolder, Action<int> progress = null, Action onFinish = null) {
-			var hotspots = tour.getSlides ();
+			var hotspots = JobwalkTourMatcher.getWaypoints(tour);
 			
 			if (hotspots.Where (HoloModelExtensions.hasOneOrMoreLocalPhotos).ToList ().Count > 0) {
                 Debug.Log ("hotspots.Count=" + hotspots.Count);

@@ -124,11 +124,16 @@ namespace GalroLia
         [Obsolete("This func might be broken. Pls check again before using it")]
         internal static void matchAndCopyPhotos(List<SlideContainer> tours, FileX sourcePhotoFolderPath)
         {
-            // No photos are matched or copied here: the main screen's history is cleared and the
-            // project list is shown, whatever tours or folder are passed in.
+            // The photos are matched to the waypoints by time and copied; the tours are saved with them,
+            // then the project list is shown.
             var ui = JobWalkStart.getMainScreen();
-            ui.clearHistory();
-            ProjectMainList.showProjectMainList(ui, new JobWalkMainListEvents());
+            MoveFilesLogic.findAndCopyRelevantPhotos(tours, sourcePhotoFolderPath, () =>
+            {
+                ZentaFen.ProjectStatusManager.getTours().Where(p => tours.Contains(p.first._jwSlideContainer)).ToList()
+                    .ForEach(p => p.first._jwSlideContainer.updateStatus(p.first));
+                ui.clearHistory();
+                ProjectMainList.showProjectMainList(ui, new JobWalkMainListEvents());
+            });
         }
 
         private static GameObject updateProgressBar(SimpleUiFactory uiFactory, int copyProgress)

@@ -13,7 +13,7 @@ namespace Player;
 public abstract class PlayerTest : AppTest
 {
     protected string Srv => Path.Combine(dataPath, "server");
-    protected Slide hall, kitchen, hallBefore;
+    protected Slide hall, kitchen;
 
     protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
     protected static UiNode Node(string label) => UiTree.List().First(n => UiTree.Describe(n).Contains(label));
@@ -21,13 +21,13 @@ public abstract class PlayerTest : AppTest
     protected static Holobuilder Holo => Holobuilder.instance;
 
     // Site tour: sheet "Ground floor" with Hall (red; a time travel step "Hall before", blue) and Kitchen (green).
-    protected TourSeed SeedSiteTour(string id = "1001")
+    protected TourSeed SeedSiteTour()
     {
         ServerHost.Use(Srv);
         var t = new TourSeed(Srv);
         hall = t.Scene("Hall", Color.red, 0.5f, 60, 0.25f, 0.5f, new DateTime(2024, 3, 1));
         kitchen = t.Scene("Kitchen", Color.green, 0f, 75, 0.75f, 0.5f, new DateTime(2024, 3, 1));
-        hallBefore = t.Scene("Hall before", Color.blue, 0f, 70, 0, 0, new DateTime(2023, 6, 1), hall);
+        t.Scene("Hall before", Color.blue, 0f, 70, 0, 0, new DateTime(2023, 6, 1), hall);
         return t;
     }
 

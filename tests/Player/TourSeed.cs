@@ -73,6 +73,21 @@ public class TourSeed
         return s;
     }
 
+    // An AR scene on the sheet: with a 2D marker image (uploaded), or with no marker.
+    public Slide ArScene(string name, bool withMarker)
+    {
+        var s = new Slide(Tour) { slideName = name, slideType = Slide.SLIDE_TYPE_3D, sId = Slide.generateNewSlideId() };
+        s.markerType = withMarker ? Slide.MARKER_2D : Slide.MARKER_NO_MARKER;
+        if (withMarker)
+        {
+            s.markerUrl = Put(Jpg(64, 32, Color.black), "image/jpeg");
+            s.origFile = name + ".jpg";
+            s.markerWidth = 2; s.markerHeight = 1;
+        }
+        Sheet.addSlide(s);
+        return s;
+    }
+
     // A 2D image node (named after its command unless named) on the scene, or in a layer group, carrying a command.
     public Node Command(Slide scene, string cmd, HoloCommandValue value, string name = null, Node group = null)
     {
