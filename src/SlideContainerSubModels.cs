@@ -50,10 +50,12 @@ public class Floorplan {
     [NonSerializedAttribute] public List<Vector2> northDirections;
 
     public Floorplan() { }
+    private static long lastUniqueName;
     internal static string generateNewUniqueName() {
-        // The name is unique only to the resolution of the timestamp, so two calls close together
-        // can return the same name.
-        return "fp_" + DateTime.Now.toUnixTimestamp();
+        // The timestamp, moved on by one when two calls come within the same millisecond, so
+        // sheets added together get files of their own.
+        lastUniqueName = Math.Max(DateTime.Now.toUnixTimestamp(), lastUniqueName + 1);
+        return "fp_" + lastUniqueName;
     }
 }
 

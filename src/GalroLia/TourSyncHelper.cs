@@ -98,6 +98,9 @@ namespace GalroLia {
 
                 // Status is set before the container lookup; if the container is null or lookup
                 // throws, the project stays marked uploading.
+                // Marked at once (setStatus applies on the next frame), so a second upload chain in
+                // this frame finds it uploading and does not start it twice.
+                proj.status = HoloStatus.TOUR_STATUS_UPLOADING;
                 proj.setStatus(HoloStatus.TOUR_STATUS_UPLOADING);
                 try {
                     SlideContainer container = TourManager.getSlideContainer(proj);

@@ -10,7 +10,18 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
+        private RenderMode m_RenderMode;
+        // Switched to world space, a root canvas keeps the size it had on the screen (as Unity does).
+        public RenderMode renderMode
+        {
+            get { return m_RenderMode; }
+            set
+            {
+                var rt = transform as RectTransform;
+                if (value == RenderMode.WorldSpace && m_RenderMode != RenderMode.WorldSpace && isRootCanvas && rt != null) { var r = rt.rect; m_RenderMode = value; rt.sizeDelta = new Vector2(r.width, r.height); }
+                else m_RenderMode = value;
+            }
+        }
         public Camera worldCamera { get; set; }
         public bool pixelPerfect { get; set; }
         public bool overrideSorting { get; set; }

@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityStub;
+using Xunit;
+using ZentaFen;
+
+namespace Capture;
+
+public class NewProjectBranchTests : CaptureTest
+{
+    static string[] SheetFiles() => Directory.GetFiles(Path.Combine(Directory.GetDirectories(LoadProjectExtension.getHoloProjectsFolder().path).Single(), "floorplans"), "*", SearchOption.AllDirectories);
+
+    [Fact]
+    public void SeveralPickedFilesMakeOneProjectWithSeveralSheets()
+    {
+        Png("plan1.png", 80, 40);
+        Png("plan2.png", 40, 40);
+        StartOnProjectList();
+        Click("New Project");
+        Click("Pick a file");
+        var l = UiTree.List();
+        foreach (var t in l.Where((n, i) => n.Kind == UiKind.Toggle && UiTree.Describe(l[i - 1]).StartsWith("plan")).ToList()) Pointer.Click(t.GameObject);
+        Click("Select");
+        Assert.True(RunUntil(() => Sheet() != null));
+        Assert.Contains("plan1.png | *plan2", Screen());
+        Assert.Equal(2, SheetFiles().Length);
+    }
+
+    [Theory]
+    [InlineData("Take photo of your sheet")]
+    [InlineData("I don't have a sheet")]
+    public void APhotoOfTheSheetOrTheGridlineMakesTheProject(string choice)
+    {
+        Environment.SetEnvironmentVariable("STUB_WEBCAM_IMAGE", Png("webcam.png", 64, 48));
+        StartOnProjectList();
+        Click("New Project");
+        Click(choice);
+        if (choice.StartsWith("Take")) Click("TAKE PHOTO");
+        WaitFor("Please choose your HDR setting");
+        var sheet = new Texture2D(2, 2);
+        sheet.LoadImage(File.ReadAllBytes(SheetFiles().Single()));
+        Assert.Equal(choice.StartsWith("Take"), sheet.width == 64 && sheet.height == 48);
+    }
+
+    [Theory]
+    [InlineData("pdf")]
+    [InlineData("png")]
+    public void APdfOrPngSentToTheAppIsPreviewedAsJpg(string ext)
+    {
+        var file = Path.Combine(dataPath, "sent." + ext);
+        if (ext == "png") Png("sent.png", 5000, 20);
+        else
+        {
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var objs = new[] { "<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [3 0 R] /Count 1 >>", "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 100] >>" };
+            var offs = objs.Select((o, i) => { int at = pdf.Length; pdf.Append(i + 1 + " 0 obj\n" + o + "\nendobj\n"); return at; }).ToList();
+            int xref = pdf.Length;
+            pdf.Append("xref\n0 4\n0000000000 65535 f \n" + string.Concat(offs.Select(o => o.ToString("D10") + " 00000 n \n")) + "trailer\n<< /Size 4 /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
+            File.WriteAllText(file, pdf.ToString());
+        }
+        StartOnProjectList();
+        Click("New Project");
+        WaitFor("Choose A Sheet");
+        GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", "file://" + file);
+        Click("[25179]");
+        WaitFor("Please choose your HDR setting");
+        var bytes = File.ReadAllBytes(SheetFiles().Single());
+        Assert.Equal(new byte[] { 0xFF, 0xD8 }, bytes.Take(2));
+    }
+}
