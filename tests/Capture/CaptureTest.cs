@@ -15,7 +15,10 @@ public abstract class CaptureTest : AppTest
 {
     protected string Srv => Path.Combine(dataPath, "server");
 
-    protected CaptureTest() { ServerHost.Use(Srv); Camera(""); }
+    protected CaptureTest() { ServerHost.Use(Srv); Camera(""); ResetDeviceList(); }
+    public override void Dispose() { ResetDeviceList(); base.Dispose(); }
+    // The device's project list is loaded once per process.
+    protected static void ResetDeviceList() => typeof(ZentaFen.ProjectStatusManager).GetField("projectsList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 
     protected void Camera(string json) => File.WriteAllText(Path.Combine(Srv, "camera.json"), "{" + json + "}");
     protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
@@ -30,10 +33,11 @@ public abstract class CaptureTest : AppTest
 
     protected void StartOnProjectList()
     {
-        new GameObject("JobWalkStart").AddComponent<JobWalkStart>();
+        StartApp();
         Click("START");
         WaitFor("New Project");
     }
+    protected static void StartApp() => new GameObject("JobWalkStart").AddComponent<JobWalkStart>();
 
     protected string Png(string name, int w, int h)
     {

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using CaldaDor;
+using UnityEngine;
+using UnityStub;
+using Xunit;
+
+namespace Capture;
+
+public class TimeTravelTests : CaptureTest
+{
+    // Logs in from the list's banner as the user would: the login page the app opened, then the redirect as an OS intent.
+    void LogIn(string user, string role)
+    {
+        File.WriteAllText(Path.Combine(Srv, "users.json"), "[{\"userId\":\"" + user + "\",\"email\":\"" + user + "\",\"password\":\"pw\",\"name\":\"U\",\"roles\":[\"" + role + "\"]}]");
+        Click("LOGIN");
+        Assert.True(RunUntil(() => Application.OpenedUrls.Count > 0));
+        var u = new Uri(Application.OpenedUrls.Last());
+        var req = new HttpRequestMessage(HttpMethod.Post, Environment.GetEnvironmentVariable("STUB_SERVER") + u.PathAndQuery)
+        { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["userId"] = user, ["password"] = "pw" }) };
+        req.Headers.Host = u.Host;
+        using (var c = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", c.Send(req).Headers.Location.OriginalString);
+        Assert.True(RunUntil(() => UserManager.Instance.loggedInUser != null));
+    }
+
+    // A project with one photographed waypoint, then the app started again on its list, logged in.
+    string ProjectWithAWaypoint(string role)
+    {
+        NewProjectOnSheetScreen();
+        TapSheet(0);
+        Click("[25179]");
+        UnityStub.Engine.Reset();
+        ResetDeviceList();
+        StartApp();
+        WaitFor("New Project");
+        LogIn("pro@example.com", role);
+        return ((CaldaDor.DataModel.Project)ZentaFen.ProjectStatusManager.getTours().Single().first).name;
+    }
+
+    [Fact]
+    public void NewTimetravelOnAPaidPlanCapturesAChildSlideUnderTheWaypointNamedWithTheDate()
+    {
+        var project = ProjectWithAWaypoint("user_role_construction");
+        Click(project);
+        Click("NEW TIMETRAVEL");
+        Assert.True(RunUntil(() => Sheet() != null && Plan.slideNodes.Single().createdSlideObject != null && Plan.slideNodes.Single().createdSlideObject.GetComponent<Collider>() != null));
+        var wp = Plan.slideNodes.Single();
+        Pointer.TapAt(OnScreen(wp.createdSlideObject));
+        Assert.True(RunUntil(() => wp.slideNodes.Count == 1 && wp.slideNodes[0].hasOneOrMoreLocalPhotos()), Screen());
+        Assert.Equal("1. Scene (" + DateTime.UtcNow.ToString("MMM. dd, yyyy") + ")", wp.slideNodes[0].slideName);
+    }
+
+    [Fact]
+    public void TheBasicPlanGetsTheUpgradeOfferInstead()
+    {
+        var project = ProjectWithAWaypoint("user_role_basic");
+        Click(project);
+        Click("NEW TIMETRAVEL");
+        WaitFor("UPGRADE NOW");
+        Assert.Null(Sheet());
+    }
+}
