@@ -107,10 +107,18 @@ public static class Program
                 else filter.SendMessage("OnIntentFilter", command.Substring(7).Trim());
                 break;
             case "clipboard": GUIUtility.systemCopyBuffer = command.Substring(10); break;
-            default: Console.WriteLine("commands: print, click N, type N TEXT, choose N K, drag N DX DY, tap X Y, press X Y, move X Y, release, key NAME, intent DATA, clipboard TEXT, wait SECONDS, quit"); break;
+            case "scroll": UnityStub.InputFeed.Scroll(F(parts[1])); break;
+            case "gyro":
+                var e = command.Substring(5).Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(F).ToArray();
+                SystemInfo.supportsGyroscope = true;
+                UnityStub.InputFeed.SetGyro(Quaternion.Euler(e[0], e[1], e[2]));
+                break;
+            default: Console.WriteLine("commands: print, click N, type N TEXT, choose N K, drag N DX DY, tap X Y, press X Y, move X Y, release, scroll D, gyro X Y Z, key NAME, intent DATA, clipboard TEXT, wait SECONDS, quit"); break;
         }
         return true;
     }
+
+    static float F(string v) => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
 
     static GameObject Target(string n) => numbered[int.Parse(n)];
 
