@@ -17,6 +17,8 @@ public abstract class AppTest : IDisposable
         dataPath = Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dataPath);
         Environment.SetEnvironmentVariable("STUB_DATA_PATH", dataPath);
+        // No request leaves this machine: a closed local port until a test starts the server stand-in.
+        Environment.SetEnvironmentVariable("STUB_SERVER", "http://127.0.0.1:9");
         Engine.Reset();
         ResetDeviceProjectList();
     }

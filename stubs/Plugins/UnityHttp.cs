@@ -44,6 +44,9 @@ namespace HTTP
             try
             {
                 var srv = Environment.GetEnvironmentVariable("STUB_SERVER");
+                System.Net.IPAddress ip;
+                if (string.IsNullOrEmpty(srv) && System.Net.IPAddress.TryParse(uri.Host.Trim('[', ']'), out ip) && !System.Net.IPAddress.IsLoopback(ip))
+                    throw new HttpRequestException("no request to " + uri.Host + " without STUB_SERVER");
                 var msg = new HttpRequestMessage(new HttpMethod(method), string.IsNullOrEmpty(srv) ? uri : new Uri(srv.TrimEnd('/') + uri.PathAndQuery));
                 if (!string.IsNullOrEmpty(srv)) msg.Headers.Host = uri.IsDefaultPort ? uri.Host : uri.Authority;
                 var cookies = CookieJar.Instance.GetCookies(uri);

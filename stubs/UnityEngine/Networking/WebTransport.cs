@@ -48,6 +48,9 @@ namespace UnityEngine.Networking
                 {
                     if (u.Scheme != "http" && u.Scheme != "https") { r.error = "Unsupported Protocol"; return r; }
                     var srv = Server;
+                    // Without STUB_SERVER no request goes to an IP address that the code names (the camera's, say), only to this machine.
+                    System.Net.IPAddress ip;
+                    if (srv == null && System.Net.IPAddress.TryParse(u.Host.Trim('[', ']'), out ip) && !System.Net.IPAddress.IsLoopback(ip)) { r.error = ConnectError; return r; }
                     var req = new HttpRequestMessage(new HttpMethod(method), srv == null ? u : new Uri(srv + u.PathAndQuery));
                     if (srv != null) { req.Headers.Host = u.IsDefaultPort ? u.Host : u.Authority; req.Headers.TryAddWithoutValidation("X-Forwarded-Proto", u.Scheme); }
                     if (body != null) req.Content = new ByteArrayContent(body);
