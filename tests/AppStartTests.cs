@@ -5,7 +5,6 @@ using Xunit;
 
 public class AppStartTests : AppTest
 {
-    static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
 
     [Fact]
     public void CaptureAppStartsOnTheEmptyProjectListWithLoginBannerAndFooter()

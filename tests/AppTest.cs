@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using UnityStub;
@@ -20,17 +21,21 @@ public abstract class AppTest : IDisposable
         // No request leaves this machine: a closed local port until a test starts the server stand-in.
         Environment.SetEnvironmentVariable("STUB_SERVER", "http://127.0.0.1:9");
         Engine.Reset();
-        ResetDeviceProjectList();
+        ResetDeviceList();
     }
 
     // The app keeps the device's project list in a static field, loaded once per process.
-    static void ResetDeviceProjectList() =>
+    protected static void ResetDeviceList() =>
         typeof(ZentaFen.ProjectStatusManager).GetField("projectsList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 
     static string SourceFile([System.Runtime.CompilerServices.CallerFilePath] string path = null) => path;
 
+    // What the screen shows, one line a UI element.
+    protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
+
     public virtual void Dispose()
     {
+        ResetDeviceList();
         Engine.Reset();
         try { Directory.Delete(dataPath, true); } catch (IOException) { }
     }

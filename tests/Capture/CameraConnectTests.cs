@@ -37,13 +37,7 @@ public class CameraConnectTests : CaptureTest
     public void WithoutACameraItKeepsWaitingAndTheCameraErrorsShowOnceItAnswers()
     {
         Camera("\"present\":false");
-        Png("plan1.png", 80, 40);
-        StartOnProjectList();
-        Click("New Project");
-        Click("Pick a file");
-        Click("plan1");
-        Click("[25179]");
-        WaitFor("CONNECT 360° CAMERA");
+        NewProjectFromFile("CONNECT 360° CAMERA");
         int frame = Time.frameCount;
         Assert.False(RunUntil(() => OscApi.instance(false).GetSession() != null, 4));
         Assert.True(Time.frameCount > frame + 100);

@@ -15,13 +15,9 @@ public abstract class CaptureTest : AppTest
 {
     protected string Srv => Path.Combine(dataPath, "server");
 
-    protected CaptureTest() { ServerHost.Use(Srv); Camera(""); ResetDeviceList(); }
-    public override void Dispose() { ResetDeviceList(); base.Dispose(); }
-    // The device's project list is loaded once per process.
-    protected static void ResetDeviceList() => typeof(ZentaFen.ProjectStatusManager).GetField("projectsList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+    protected CaptureTest() { ServerHost.Use(Srv); Camera(""); }
 
     protected void Camera(string json) => File.WriteAllText(Path.Combine(Srv, "camera.json"), "{" + json + "}");
-    protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
     protected static UiNode Node(string label) => UiTree.List().LastOrDefault(n => UiTree.Describe(n) == label) ?? UiTree.List().LastOrDefault(n => UiTree.Describe(n).Contains(label));
     protected static void Click(string label)
     {
@@ -51,7 +47,7 @@ public abstract class CaptureTest : AppTest
     }
 
     // New project from a picked file, through the preview, up to the camera's HDR question.
-    protected void NewProjectFromFile()
+    protected void NewProjectFromFile(string nextScreen = "Please choose your HDR setting")
     {
         Png("plan1.png", 80, 40);
         StartOnProjectList();
@@ -59,7 +55,7 @@ public abstract class CaptureTest : AppTest
         Click("Pick a file");
         Click("plan1");
         Click("[25179]");
-        WaitFor("Please choose your HDR setting");
+        WaitFor(nextScreen);
     }
 
     // ... then on to the sheet screen, the sheet loaded.

@@ -17,7 +17,6 @@ public abstract class ListTest : AppTest
     protected ListTest() { ServerHost.Use(Srv); }
     public override void Dispose() { Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; base.Dispose(); }
 
-    protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
     protected static UiNode Node(string label) => UiTree.List().LastOrDefault(n => UiTree.Describe(n) == label) ?? UiTree.List().LastOrDefault(n => UiTree.Describe(n).StartsWith(label));
     protected static void WaitFor(string text, float s = 20) => Assert.True(RunUntil(() => Screen().Contains(text), s), "no '" + text + "' on\n" + Screen());
     protected static void Click(string label)

@@ -19,12 +19,7 @@ public class LoginTests : AppTest
 {
     string Server => Path.Combine(dataPath, "server");
 
-    public LoginTests() { ResetDeviceList(); }
-    public override void Dispose() { ResetDeviceList(); base.Dispose(); }
-    // The device's project list is loaded once per process.
-    static void ResetDeviceList() => typeof(ProjectStatusManager).GetField("projectsList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 
-    static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
     static bool Click(Func<UiNode, bool> which) => Pointer.Click(UiTree.List().First(which).GameObject);
     static bool Click(string label) => Click(n => UiTree.Describe(n).StartsWith(label));
     static bool ClickIcon(string sprite) => Click(n => n.GameObject.GetComponentsInChildren<UnityEngine.UI.Image>().Any(i => i.sprite != null && i.sprite.name == sprite));

@@ -23,7 +23,6 @@ public class OfflineTests : AppTest
             $"{{\"userId\":\"{u}@example.com\",\"email\":\"{u}@example.com\",\"password\":\"{u}\",\"name\":\"{u}\",\"roles\":[\"user_role_basic\"]}}")) + "]");
     }
 
-    static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
     static bool Shows(string text) => RunUntil(() => Screen().Contains(text));
     static UiNode Control(string label) => UiTree.List().FirstOrDefault(n => n.Kind != UiKind.Scroll && n.Kind != UiKind.Text && UiTree.Describe(n) == label);
     static void Click(string label) { Assert.True(RunUntil(() => Control(label) != null), label + "\n" + string.Join("\n", UiTree.List())); Assert.True(Pointer.Click(Control(label).GameObject)); }

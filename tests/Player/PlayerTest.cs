@@ -15,7 +15,6 @@ public abstract class PlayerTest : AppTest
     protected string Srv => Path.Combine(dataPath, "server");
     protected Slide hall, kitchen;
 
-    protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
     protected static UiNode Node(string label) => UiTree.List().First(n => UiTree.Describe(n).Contains(label));
     protected static bool Click(string label) => Pointer.Click(Node(label).GameObject);
     protected static Holobuilder Holo => Holobuilder.instance;

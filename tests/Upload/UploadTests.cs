@@ -19,11 +19,6 @@ namespace Upload;
 
 public class UploadTests : AppTest
 {
-    public UploadTests() { ResetDeviceList(); }
-    public override void Dispose() { ResetDeviceList(); base.Dispose(); }
-    // The device's project list is loaded once per process.
-    static void ResetDeviceList() => typeof(ProjectStatusManager).GetField("projectsList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-    static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
     static void Click(string label)
     {
         var n = UiTree.List().LastOrDefault(x => UiTree.Describe(x) == label) ?? UiTree.List().LastOrDefault(x => UiTree.Describe(x).Contains(label));
@@ -73,17 +68,21 @@ public class UploadTests : AppTest
         return p;
     }
 
-    [Fact]
-    public void PendingTourIsUploadedAfterTheAccessLevelAndListedOnTheServer()
+    // A logged-in user's new tour, pending upload, at the access-level question with Public chosen.
+    Project PendingTourWithPublicAccess(int waypoints)
     {
         StartLoggedIn();
-        var p = NewTour(2);
-        p.setStatus(HoloStatus.PENDING_UPLOAD);
-        Frames(2);
-        TourSyncHelper.startUploadIfAllowed();
+        var p = PendingTour(null, waypoints);
         Assert.True(RunUntil(() => Screen().Contains("Set Access Level")), Screen());
         Frames(45);
         Click("Public");
+        return p;
+    }
+
+    [Fact]
+    public void PendingTourIsUploadedAfterTheAccessLevelAndListedOnTheServer()
+    {
+        var p = PendingTourWithPublicAccess(2);
         Click("UPLOAD");
         Assert.True(RunUntil(() => p.status == HoloStatus.Synced, 60), p.status + "\n" + Screen());
 
@@ -120,10 +119,10 @@ public class UploadTests : AppTest
         }
     }
 
-    Project PendingTour(string accessLevel)
+    Project PendingTour(string accessLevel, int waypoints = 1)
     {
-        var p = NewTour(1);
-        p.accessLevel = accessLevel;
+        var p = NewTour(waypoints);
+        if (accessLevel != null) p.accessLevel = accessLevel;
         p.setStatus(HoloStatus.PENDING_UPLOAD);
         Frames(2);
         TourSyncHelper.startUploadIfAllowed();
@@ -167,14 +166,7 @@ public class UploadTests : AppTest
     [InlineData(true)]
     public void FailedUploadIsShownAndTheRetryFromTheDetailsUploads(bool sessionEnds)
     {
-        StartLoggedIn();
-        var p = NewTour(1);
-        p.setStatus(HoloStatus.PENDING_UPLOAD);
-        Frames(2);
-        TourSyncHelper.startUploadIfAllowed();
-        Assert.True(RunUntil(() => Screen().Contains("Set Access Level")), Screen());
-        Frames(45);
-        Click("Public");
+        var p = PendingTourWithPublicAccess(1);
         var server = Environment.GetEnvironmentVariable("STUB_SERVER");
         if (sessionEnds) Get("https://api.zenterio.com/v1/users/logout");
         else Environment.SetEnvironmentVariable("STUB_SERVER", "http://127.0.0.1:9");
