@@ -78,13 +78,13 @@ public static class Program
         {
             case "quit": return false;
             case "print": case "screen": Print(); break;
-            case "wait": waitUntil = now + double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture); break;
+            case "wait": waitUntil = now + F(parts[1]); break;
             case "click":
                 var go = Target(parts[1]);
                 if (go.transform is RectTransform) UnityStub.Pointer.Click(go); else UnityStub.Pointer.TapAt(OnScreen(go));
                 break;
             case "tap": case "press": case "move":
-                var p = new Vector2(float.Parse(parts[1]), float.Parse(parts[2]));
+                var p = new Vector2(F(parts[1]), F(parts[2]));
                 if (parts[0] == "tap") UnityStub.Pointer.TapAt(p); else if (parts[0] == "press") UnityStub.Pointer.PressAt(p); else UnityStub.Pointer.MoveTo(p);
                 break;
             case "release": UnityStub.Pointer.ReleaseAt(Input.mousePosition); break;
@@ -93,7 +93,7 @@ public static class Program
             case "drag":
                 var d = parts[2].Split(' ');
                 var from = UnityStub.Pointer.CenterOf(Target(parts[1]));
-                UnityStub.Pointer.Drag(Target(parts[1]), from, from + new Vector2(float.Parse(d[0]), float.Parse(d[1])), 5);
+                UnityStub.Pointer.Drag(Target(parts[1]), from, from + new Vector2(F(d[0]), F(d[1])), 5);
                 break;
             case "key":
                 var key = (KeyCode)Enum.Parse(typeof(KeyCode), parts[1], true);
