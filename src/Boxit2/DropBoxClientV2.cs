@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading;
 using Boxit2.Requests;
 using Boxit2.Responses;
 using JalmeRia;
@@ -95,13 +96,16 @@ namespace UcDropbox {
 		}
 
 		// Saves the file to targetPath; the callbacks get the request id (and the path, the progress 0..1 or the error).
+		// Callers may be queue threads: the request starts on the main thread.
 		public static void downloadFile(Metadata file, string targetPath, Action<long, string> onSuccess, Action<long, float> onProgress, Action<long, string> onFailure) {
-			long id = ++lastRequestId;
-			var r = UnityWebRequest.Get(contentUrl + "files/download");
-			r.method = "POST";
-			r.SetRequestHeader("Authorization", "Bearer " + token);
-			r.SetRequestHeader("Dropbox-API-Arg", IO.newDefaultJsonWriter().Write(new DownloadArg { path = file.path_lower }));
-			MainThread.getInstance().StartCoroutine(download(r, id, targetPath, onSuccess, onProgress, onFailure));
+			long id = Interlocked.Increment(ref lastRequestId);
+			MainThread.Invoke(() => {
+				var r = UnityWebRequest.Get(contentUrl + "files/download");
+				r.method = "POST";
+				r.SetRequestHeader("Authorization", "Bearer " + token);
+				r.SetRequestHeader("Dropbox-API-Arg", IO.newDefaultJsonWriter().Write(new DownloadArg { path = file.path_lower }));
+				MainThread.getInstance().StartCoroutine(download(r, id, targetPath, onSuccess, onProgress, onFailure));
+			});
 		}
 
 		static IEnumerator download(UnityWebRequest r, long id, string targetPath, Action<long, string> onSuccess, Action<long, float> onProgress, Action<long, string> onFailure) {

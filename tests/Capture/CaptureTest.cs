@@ -46,6 +46,17 @@ public abstract class CaptureTest : AppTest
         return path;
     }
 
+    // A one-page PDF of 200 x 100 points.
+    protected static void Pdf(string path)
+    {
+        var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+        var objs = new[] { "<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [3 0 R] /Count 1 >>", "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 100] >>" };
+        var offs = objs.Select((o, i) => { int at = pdf.Length; pdf.Append(i + 1 + " 0 obj\n" + o + "\nendobj\n"); return at; }).ToList();
+        int xref = pdf.Length;
+        pdf.Append("xref\n0 4\n0000000000 65535 f \n" + string.Concat(offs.Select(o => o.ToString("D10") + " 00000 n \n")) + "trailer\n<< /Size 4 /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
+        File.WriteAllText(path, pdf.ToString());
+    }
+
     // New project from a picked file, through the preview, up to the camera's HDR question.
     protected void NewProjectFromFile(string nextScreen = "Please choose your HDR setting")
     {

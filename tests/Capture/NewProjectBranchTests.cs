@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using UnityEngine;
 using UnityStub;
 using Xunit;
@@ -52,15 +51,7 @@ public class NewProjectBranchTests : CaptureTest
     {
         var file = Path.Combine(dataPath, "sent." + ext);
         if (ext == "png") Png("sent.png", 5000, 20);
-        else
-        {
-            var pdf = new StringBuilder("%PDF-1.4\n");
-            var objs = new[] { "<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [3 0 R] /Count 1 >>", "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 100] >>" };
-            var offs = objs.Select((o, i) => { int at = pdf.Length; pdf.Append(i + 1 + " 0 obj\n" + o + "\nendobj\n"); return at; }).ToList();
-            int xref = pdf.Length;
-            pdf.Append("xref\n0 4\n0000000000 65535 f \n" + string.Concat(offs.Select(o => o.ToString("D10") + " 00000 n \n")) + "trailer\n<< /Size 4 /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
-            File.WriteAllText(file, pdf.ToString());
-        }
+        else Pdf(file);
         StartOnProjectList();
         Click("New Project");
         WaitFor("Choose A Sheet");

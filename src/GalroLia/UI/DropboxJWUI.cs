@@ -164,7 +164,7 @@ namespace GalroLia.UI
                         {
                             ProgressScreen.showProgress("linking dropbox", 100);
 
-                            ui.show(new DropboxCRUDListV2(null, contents, false, iconfolderUpPath, iconFolderPath, iconFilePath,
+                            ui.show(new DropboxCRUDListV2(null, contents, allowMultiSelect, iconfolderUpPath, iconFolderPath, iconFilePath,
                             (thisUI, pairs) =>
                             {
                                 return onItemsSelected((SimpleUiScreen)thisUI, pairs);
@@ -193,7 +193,7 @@ namespace GalroLia.UI
                     // post-login path leaves it open.
                     ui.saveAndCloseScreen();
 
-                    ui.show(new DropboxCRUDListV2(null, contents, false, iconfolderUpPath, iconFolderPath, iconFilePath,
+                    ui.show(new DropboxCRUDListV2(null, contents, allowMultiSelect, iconfolderUpPath, iconFolderPath, iconFilePath,
                    (thisUI, pairs) =>
                    {
                        return onItemsSelected((SimpleUiScreen)thisUI, pairs);
