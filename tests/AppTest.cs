@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Threading;
 using UnityEngine;
 using UnityStub;
@@ -32,6 +34,20 @@ public abstract class AppTest : IDisposable
 
     // What the screen shows, one line a UI element.
     protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
+
+    // The browser's part: asks the server stand-in for the page the app opened (posting the form, if one is given); the address it redirects to, or null.
+    protected static string Browser(string page, string userId = null, string password = null)
+    {
+        var u = new Uri(page);
+        var req = new HttpRequestMessage(userId == null ? HttpMethod.Get : HttpMethod.Post, Environment.GetEnvironmentVariable("STUB_SERVER") + u.PathAndQuery);
+        if (userId != null) req.Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["userId"] = userId, ["password"] = password });
+        req.Headers.Host = u.Host;
+        using (var c = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            return c.Send(req).Headers.Location?.OriginalString;
+    }
+
+    // The OS handing the app an intent (a redirect back to the app, a file).
+    protected static void Intent(string data) => GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", data);
 
     public virtual void Dispose()
     {

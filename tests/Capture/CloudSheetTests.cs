@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using UcDropbox;
 using UnityEngine;
 using UnityStub;
@@ -24,15 +23,11 @@ public class CloudSheetTests : CaptureTest
         Click(button);
     }
 
-    // The browser's part: the service's sign-in page grants at once; its redirect comes back to the app as an intent.
+    // The service's sign-in page grants at once; its redirect comes back to the app as an intent.
     static void SignIn()
     {
         Assert.True(RunUntil(() => Application.OpenedUrls.Count > 0), Screen());
-        var page = new Uri(Application.OpenedUrls.Last());
-        var req = new HttpRequestMessage(HttpMethod.Get, Environment.GetEnvironmentVariable("STUB_SERVER") + page.PathAndQuery);
-        req.Headers.Host = page.Host;
-        using (var c = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
-            GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", c.Send(req).Headers.Location.OriginalString);
+        Intent(Browser(Application.OpenedUrls.Last()));
     }
 
     // Ticks the box beside each named file and confirms.

@@ -55,7 +55,7 @@ public class NewProjectBranchTests : CaptureTest
         StartOnProjectList();
         Click("New Project");
         WaitFor("Choose A Sheet");
-        GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", "file://" + file);
+        Intent("file://" + file);
         Click("[25179]");
         WaitFor("Please choose your HDR setting");
         var bytes = File.ReadAllBytes(SheetFiles().Single());

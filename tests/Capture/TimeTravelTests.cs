@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using CaldaDor;
 using UnityEngine;
 using UnityStub;
@@ -18,12 +16,7 @@ public class TimeTravelTests : CaptureTest
         File.WriteAllText(Path.Combine(Srv, "users.json"), "[{\"userId\":\"" + user + "\",\"email\":\"" + user + "\",\"password\":\"pw\",\"name\":\"U\",\"roles\":[\"" + role + "\"]}]");
         Click("LOGIN");
         Assert.True(RunUntil(() => Application.OpenedUrls.Count > 0));
-        var u = new Uri(Application.OpenedUrls.Last());
-        var req = new HttpRequestMessage(HttpMethod.Post, Environment.GetEnvironmentVariable("STUB_SERVER") + u.PathAndQuery)
-        { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["userId"] = user, ["password"] = "pw" }) };
-        req.Headers.Host = u.Host;
-        using (var c = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
-            GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", c.Send(req).Headers.Location.OriginalString);
+        Intent(Browser(Application.OpenedUrls.Last(), user, "pw"));
         Assert.True(RunUntil(() => UserManager.Instance.loggedInUser != null));
     }
 

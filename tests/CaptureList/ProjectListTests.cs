@@ -207,7 +207,7 @@ public class ProjectListTests : ListTest
         WaitFor("START");
         if (listInFront) Click("START");
         var plan = Plan("plan");
-        GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", "file://" + plan);
+        Intent("file://" + plan);
         if (listInFront)
         {
             Assert.True(RunUntil(() => Node("[rotate90degree]") != null));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using CaldaDor;
 using CaldaDor.DataModel;
 using HTTP;
@@ -40,24 +39,13 @@ public class LoginTests : AppTest
         Assert.True(RunUntil(() => Screen().Contains("My Holos")));
     }
 
-    // The browser's part: posts the login form of the page the app opened; the redirect it answers with, or null.
-    static string Browser(string page, string password)
-    {
-        var u = new Uri(page);
-        var req = new HttpRequestMessage(HttpMethod.Post, Environment.GetEnvironmentVariable("STUB_SERVER") + u.PathAndQuery)
-        { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["userId"] = "demo@example.com", ["password"] = password }) };
-        req.Headers.Host = u.Host;
-        using (var c = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
-            return c.Send(req).Headers.Location?.OriginalString;
-    }
-
     // Clicks the button that starts the login, logs in on the page it opened and delivers the redirect as the OS would.
     string LogIn(string button)
     {
         Click(button);
         Assert.True(RunUntil(() => Application.OpenedUrls.Count > 0));
         var page = Application.OpenedUrls.Last();
-        GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", Browser(page, "demo"));
+        Intent(Browser(page, "demo@example.com", "demo"));
         Assert.True(RunUntil(() => UserManager.Instance.loggedInUser != null));
         return page;
     }
@@ -94,7 +82,7 @@ public class LoginTests : AppTest
         ServerHost.Use(Server);
         Projects(false);
         MainThread.getInstance();
-        Assert.Null(Browser("https://api.service.example/usermodule/login.html?redirectUrl=holo://", "wrong"));
+        Assert.Null(Browser("https://api.service.example/usermodule/login.html?redirectUrl=holo://", "demo@example.com", "wrong"));
 
         bool? ok = null; HoloUser user = null;
         HoloRestHelper.loginWithEmailPw("demo@example.com", "wrong", (b, u) => { ok = b; user = u; });

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using CaldaDor;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -49,12 +47,7 @@ public class OfflineTests : AppTest
     static void LogIn(string user, int pagesBefore = 0)
     {
         Assert.True(RunUntil(() => Application.OpenedUrls.Count > pagesBefore));
-        var page = new Uri(Application.OpenedUrls.Last());
-        var req = new HttpRequestMessage(HttpMethod.Post, Environment.GetEnvironmentVariable("STUB_SERVER") + page.PathAndQuery)
-        { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["userId"] = user + "@example.com", ["password"] = user }) };
-        req.Headers.Host = page.Host;
-        using (var c = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
-            GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", c.Send(req).Headers.Location.OriginalString);
+        Intent(Browser(Application.OpenedUrls.Last(), user + "@example.com", user));
     }
 
     static void StartOffline() { new GameObject("AfterLife").AddComponent<UcAfterLife.AfterLifeStart>(); Assert.True(Shows("Trying to connect")); }

@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
 using System.Linq;
 using CaldaDor;
 using UnityEngine;
@@ -40,15 +38,8 @@ public abstract class PlayerTest : AppTest
     protected static void LogInOnThePage()
     {
         RunUntil(() => Application.OpenedUrls.Any(u => u.Contains("login.html")));
-        var page = new Uri(Application.OpenedUrls.Last(u => u.Contains("login.html")));
-        var req = new HttpRequestMessage(HttpMethod.Post, Environment.GetEnvironmentVariable("STUB_SERVER") + page.PathAndQuery)
-        { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["userId"] = "demo@example.com", ["password"] = "demo" }) };
-        req.Headers.Host = page.Host;
-        using (var c = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
-            Intent(c.Send(req).Headers.Location.OriginalString);
+        Intent(Browser(Application.OpenedUrls.Last(u => u.Contains("login.html")), "demo@example.com", "demo"));
     }
-
-    protected static void Intent(string data) => GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", data);
 
     // Clicks the row picture of the named project in a project list and waits for its first slide.
     protected bool OpenFromList(string name)
