@@ -46,6 +46,26 @@ public abstract class AppTest : IDisposable
             return c.Send(req).Headers.Location?.OriginalString;
     }
 
+    // A session for the demo user through the code's own email/password login (once the server stand-in is up).
+    protected static void LogIn()
+    {
+        CaldaDor.HoloRestHelper.loginWithEmailPw("demo@example.com", "demo", (ok, u) => { if (ok) CaldaDor.UserManager.Instance.setLoggedInUser(u); });
+        Xunit.Assert.True(RunUntil(() => CaldaDor.UserManager.Instance.loggedInUser != null));
+    }
+
+    // On a project list: Online Projects, the project's box, Download, full or layout only; waits until the device has it synced.
+    protected static void Download(string name, bool full = true)
+    {
+        foreach (var label in new[] { "Online Projects", name, "Download", full ? "Download full project" : "Download project layout" })
+        {
+            UiNode n = null;
+            Xunit.Assert.True(RunUntil(() => (n = UiTree.List().LastOrDefault(x => UiTree.Describe(x) == label)) != null), "no '" + label + "' on\n" + Screen());
+            Pointer.Click(label == name ? n.GameObject.GetComponentInChildren<UnityEngine.UI.Toggle>().gameObject : n.GameObject);
+            Frames(10);
+        }
+        Xunit.Assert.True(RunUntil(() => ZentaFen.ProjectStatusManager.getTours().Any(p => p.first.name == name && p.first.isStatusSynced()), 30));
+    }
+
     // The OS handing the app an intent (a redirect back to the app, a file).
     protected static void Intent(string data) => GameObject.Find("IntentFilter").SendMessage("OnIntentFilter", data);
 

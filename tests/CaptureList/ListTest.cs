@@ -36,13 +36,6 @@ public abstract class ListTest : AppTest
     }
     protected static string[] Rows() => UiTree.List().Where(n => n.Kind == UiKind.Button && n.Depth > 0 && n.GameObject.GetComponentInParent<RenraVo.SimpleUi.UI.ListUi.PooledScrollRectV2>() != null).Select(UiTree.Describe).ToArray();
 
-    // The code's own email/password login, as its login screen uses it.
-    protected static void LogIn()
-    {
-        HoloRestHelper.loginWithEmailPw("demo@example.com", "demo", (ok, u) => { if (ok) UserManager.Instance.setLoggedInUser(u); });
-        Assert.True(RunUntil(() => UserManager.Instance.loggedInUser != null));
-    }
-
     protected void Start()
     {
         new GameObject("JobWalkStart").AddComponent<GalroLia.JobWalkStart>();
@@ -66,17 +59,5 @@ public abstract class ListTest : AppTest
         var r = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(f));
         edit(r);
         File.WriteAllText(f, r.ToString());
-    }
-
-    // Online Projects → check the project → Download → full or layout only; waits until the row says Synced.
-    protected void Download(string name, bool full = true)
-    {
-        Click("Online Projects");
-        WaitFor(name);
-        Pointer.Click(UiTree.List().First(n => UiTree.Describe(n) == name).GameObject.GetComponentInChildren<UnityEngine.UI.Toggle>().gameObject);
-        Frames(5);
-        Click("Download");
-        Click(full ? "Download full project" : "Download project layout");
-        Assert.True(RunUntil(() => (Row(name) ?? "").Contains("Synced"), 30), Row(name));
     }
 }

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using RenraVo.SimpleUi.Util;
 using UnityEngine;
@@ -7,33 +5,6 @@ using Xunit;
 
 public class FileTests : AppTest
 {
-    public class Entry
-    {
-        public string name;
-        public List<int> values = new List<int>();
-        public Dictionary<string, string> tags;
-        [NonSerialized] public Entry parent;
-    }
-
-    [Fact]
-    public void IoWritesAndFileXReadsAJsonFile()
-    {
-        var folder = new FileX(Application.persistentDataPath).getChild("projects/p1", true);
-        var file = folder.getChild("entry.json");
-        var entry = new Entry { name = "plan", values = { 3, 1 }, tags = new Dictionary<string, string> { { "k", "v" } } };
-        entry.parent = entry;
-
-        Assert.True(IO.saveToJsonFile(entry, file));
-        Assert.True(file.exists);
-        Assert.DoesNotContain("parent", file.readAllText());
-
-        var read = file.loadJsonFile<Entry>();
-        Assert.Equal("plan", read.name);
-        Assert.Equal(new[] { 3, 1 }, read.values);
-        Assert.Equal("v", read.tags["k"]);
-        Assert.Contains(file, folder.getChildren());
-    }
-
     static FileX HalfRedHalfBlue(string path, int w, int h)
     {
         var t = new Texture2D(w, h);

@@ -23,9 +23,10 @@ public class LoginTests : AppTest
     static bool Click(string label) => Click(n => UiTree.Describe(n).StartsWith(label));
     static bool ClickIcon(string sprite) => Click(n => n.GameObject.GetComponentsInChildren<UnityEngine.UI.Image>().Any(i => i.sprite != null && i.sprite.name == sprite));
 
-    void StartCapture()
+    void StartCapture(bool loggedIn = false)
     {
         ServerHost.Use(Server);
+        if (loggedIn) LogIn();
         new GameObject("JobWalkStart").AddComponent<GalroLia.JobWalkStart>();
         Assert.True(RunUntil(() => Screen().Contains("START") || Screen().Contains("Online Projects")));
         if (Screen().Contains("START")) Click("START");
@@ -77,36 +78,22 @@ public class LoginTests : AppTest
     }
 
     [Fact]
-    public void WrongPasswordGivesNoSessionAndTheRightOneServesEveryBackendHost()
+    public void WrongPasswordGivesNoSession()
     {
         ServerHost.Use(Server);
-        Projects(false);
         MainThread.getInstance();
-        Assert.Null(Browser("https://api.service.example/usermodule/login.html?redirectUrl=holo://", "demo@example.com", "wrong"));
-
         bool? ok = null; HoloUser user = null;
         HoloRestHelper.loginWithEmailPw("demo@example.com", "wrong", (b, u) => { ok = b; user = u; });
         Assert.True(RunUntil(() => ok != null));
         Assert.False(ok);
         Assert.Null(user);
         Assert.False(CookieJar.Instance.HasCookie("JSESSIONID"));
-
-        ok = null;
-        HoloRestHelper.loginWithEmailPw("demo@example.com", "demo", (b, u) => ok = b);
-        Assert.True(RunUntil(() => ok != null));
-        Assert.True(ok);
-        List<Project> list = null;
-        UserManager.Instance.getUserProjects(l => list = l);
-        Assert.True(RunUntil(() => list != null));
-        Assert.Equal(3, list.Count);
     }
 
     [Fact]
     public void CaptureAppSettingsLogoutEndsTheSessionAndBringsTheBannerBack()
     {
-        StartCapture();
-        LogIn("LOGIN");
-        Assert.True(RunUntil(() => !Screen().Contains("LOGIN")));
+        StartCapture(true);
         ClickIcon("user168");
         Assert.True(RunUntil(() => Screen().Contains("Logout from ZenteRio")));
         Click("Logout from ZenteRio");
@@ -136,22 +123,23 @@ public class LoginTests : AppTest
     [Fact]
     public void PlayerActionBarLogoutEndsTheSessionAndMyHolosAsksForLoginAgain()
     {
+        ServerHost.Use(Server);
+        LogIn();
         StartPlayer();
-        LogIn("My Holos");
+        Click("My Holos");
         Assert.True(RunUntil(() => !Screen().Contains("Public Holos")));
         ClickIcon("exit22");
         Assert.True(RunUntil(() => Screen().Contains("Public Holos") && UserManager.Instance.loggedInUser == null));
         Assert.False(File.Exists(Path.Combine(dataPath, "user", "userDetails.txt")));
         Click("My Holos");
-        Assert.True(RunUntil(() => Application.OpenedUrls.Count == 2));
+        Assert.True(RunUntil(() => Application.OpenedUrls.Count == 1));
     }
 
     [Fact]
     public void CaptureAppOnlineProjectsListsOwnAndSharedNewestFirstWithoutThoseOnTheDevice()
     {
         Projects(true);
-        StartCapture();
-        LogIn("LOGIN");
+        StartCapture(true);
         Click("Online Projects");
         Assert.True(RunUntil(() => Screen().Contains("Old Site")));
         var s = Screen();

@@ -121,12 +121,7 @@ public class OfflineTests : AppTest
         Click("User Information");
         LogIn("demo");
         Assert.True(RunUntil(() => !Screen().Contains("You are not logged in") && Screen().Contains("Projects On Device")));
-        Click("Online Projects");
-        Assert.True(Shows("Site Walk"));
-        Pointer.Click(UiTree.List().First(n => n.Kind == UiKind.Toggle).GameObject);
-        Click("Download");
-        Click("Download full project");
-        Assert.True(RunUntil(() => ZentaFen.ProjectStatusManager.getTours().Any(p => p.first.id == "1004" && p.first.isStatusSynced())));
+        Download("Site Walk");
         Click("Site Walk");
         Assert.True(Shows("Open Project"));
         Assert.DoesNotContain("EDIT PROJECT", Screen());

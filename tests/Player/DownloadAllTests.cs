@@ -17,9 +17,9 @@ public class DownloadAllTests : PlayerTest
         var roof = new TourSeed(Srv);
         roof.Scene("Roof", Color.cyan, 0, 70, 0.5f, 0.5f, DateTime.Now);
         roof.Save("1002", "Roof tour", 2000);
+        LogIn();
         StartPlayer();
         Click("My Holos");
-        LogInOnThePage();
         Assert.True(RunUntil(() => Screen().Contains("Roof tour") && Screen().Contains("Site tour")));
         Click("download11");
         Click("Ok");

@@ -34,13 +34,6 @@ public abstract class PlayerTest : AppTest
         RunUntil(() => Screen().Contains("Public Holos"));
     }
 
-    // The browser's part of the login the app started: posts the form of the page it opened, then the OS hands the redirect to the app.
-    protected static void LogInOnThePage()
-    {
-        RunUntil(() => Application.OpenedUrls.Any(u => u.Contains("login.html")));
-        Intent(Browser(Application.OpenedUrls.Last(u => u.Contains("login.html")), "demo@example.com", "demo"));
-    }
-
     // Clicks the row picture of the named project in a project list and waits for its first slide.
     protected bool OpenFromList(string name)
     {

@@ -8,13 +8,13 @@ namespace Player;
 public class StartMenuTests : PlayerTest
 {
     [Fact]
-    public void MyHolosAfterLoginOpenByLinkThenRecentlyOpenedAndQuit()
+    public void MyHolosOpenByLinkThenRecentlyOpenedAndQuit()
     {
         SeedSiteTour().Save("1001", "Site tour");
+        LogIn();
         StartPlayer();
         Assert.DoesNotContain("Recently Opened Holos", Screen());
         Click("My Holos");
-        LogInOnThePage();
         Assert.True(RunUntil(() => Screen().Contains("My Holos") && Screen().Contains("Site tour")));
         // The row shows the project's thumbnail (the first scene's photo, red).
         var row = UiTree.List().First(n => n.Kind == UiKind.Text && UiTree.Describe(n) == "Site tour").GameObject.transform.parent;

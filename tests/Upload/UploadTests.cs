@@ -37,15 +37,6 @@ public class UploadTests : AppTest
         LogIn();
     }
 
-    // The code's own email/password login, as its login screen uses it.
-    static void LogIn()
-    {
-        HoloUser user = null;
-        HoloRestHelper.loginWithEmailPw("demo@example.com", "demo", (ok, u) => user = u);
-        Assert.True(RunUntil(() => user != null));
-        UserManager.Instance.setLoggedInUser(user);
-    }
-
     // A tour made as the capture app makes one: a sheet from an image, waypoints tapped on it, a 2:1 photo each.
     Project NewTour(int waypoints, bool photos = true)
     {
