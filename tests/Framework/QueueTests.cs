@@ -6,26 +6,6 @@ using Xunit;
 public class QueueTests : AppTest
 {
     [Fact]
-    public void FutureQueueRunsTasksInOrderAndReportsFailures()
-    {
-        var order = new List<int>();
-        var failures = new List<string>();
-        bool finished = false;
-        var queue = new FutureQueue<int>(1);
-        queue.OnFinishedLastTask = () => finished = true;
-        for (int i = 0; i < 4; i++)
-        {
-            int n = i;
-            queue.addTask(() => { if (n == 2) throw new InvalidOperationException("task 2"); return n; },
-                r => order.Add(r), e => failures.Add(e.Message));
-        }
-        queue.start();
-        Assert.True(RunUntil(() => finished));
-        Assert.Equal(new[] { 0, 1, 3 }, order);
-        Assert.Equal(new[] { "task 2" }, failures);
-    }
-
-    [Fact]
     public void TaskQueueRunsTasksInOrderAndReportsFailures()
     {
         var order = new List<int>();

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using GarroTra;
 using UnityEngine;
@@ -17,6 +18,8 @@ public class TourViewerTests : PlayerTest
         StartPlayer();
         Click("Public Holos");
         Assert.True(OpenFromList("Site tour"));
+        // The scene its node leads to is fetched ahead, before the user goes there.
+        Assert.True(RunUntil(() => Directory.GetDirectories(dataPath, "SphereV3_Kitchen*", SearchOption.AllDirectories).Any(d => Directory.GetFiles(d).Length > 0)));
         // The first waypoint of the sheet, its photo from the slices, the slide's field of view and heading.
         Assert.Equal("Hall", Holo.activeSlide.slideName);
         Assert.True(Near(ShownColor(), Color.red));

@@ -65,7 +65,7 @@ namespace Tests.Threading
 				{
 					System.Threading.Thread.Sleep(10);
 					return true;
-				});
+				}, null, null, -1, 0);
 			}
 			q.start();
 		}

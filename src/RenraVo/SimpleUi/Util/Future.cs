@@ -82,17 +82,20 @@ namespace RenraVo.SimpleUi.Util {
         }
     }
 
-    // A queue of tasks run on up to maxParallelTasks background threads once started; callbacks run on the main thread.
+    // A queue of tasks run on up to maxParallelTasks background threads; callbacks run on the main thread.
+    // As its callers use it, a queue made with throwExceptions true runs its tasks as they are added (they never start it);
+    // one made with false collects tasks until start(), and waits again once they are done or aborted.
     public class FutureQueue<T> {
         private class Entry {
             public Func<T> task;
             public Action<T> onSuccess;
             public Action<Exception> onException;
             public Action onCancel;
+            public int delayInMs;
         }
 
         private readonly object lockObj = new object();
-        private readonly Queue<Entry> pending = new Queue<Entry>();
+        private readonly List<Entry> pending = new List<Entry>();
         private readonly int maxParallelTasks;
         private readonly bool throwExceptions, alertAllTaskFailedMode, logFailedTasks;
         private int waitMillisecondsBetweenRuns;
@@ -111,11 +114,15 @@ namespace RenraVo.SimpleUi.Util {
             this.waitMillisecondsBetweenRuns = waitMillisecondsBetweenRuns;
             this.alertAllTaskFailedMode = alertAllTaskFailedMode;
             this.logFailedTasks = logFailedTasks;
+            started = throwExceptions;
         }
 
-        public FutureQueue<T> addTask(Func<T> task, Action<T> onSuccess = null, Action<Exception> onException = null, Action onCancel = null) {
+        // The task waits delayInMs (when positive) before it runs; insertAt (0 = first) puts it before the queued tasks, else it goes last.
+        public FutureQueue<T> addTask(Func<T> task, Action<T> onSuccess = null, Action<Exception> onException = null, int delayInMs = -1, int insertAt = -1,
+            Action onCancel = null) {
             lock (lockObj) {
-                pending.Enqueue(new Entry { task = task, onSuccess = onSuccess, onException = onException, onCancel = onCancel });
+                pending.Insert(insertAt >= 0 && insertAt < pending.Count ? insertAt : pending.Count,
+                    new Entry { task = task, onSuccess = onSuccess, onException = onException, onCancel = onCancel, delayInMs = delayInMs });
                 if (started) spawnWorkers();
             }
             return this;
@@ -140,11 +147,11 @@ namespace RenraVo.SimpleUi.Util {
 
         public bool hasPendingTasks() { return getTasksCount() > 0; }
 
-        // Drops the tasks not yet started (calling their onCancel) and stops the queue; running tasks finish.
+        // Drops the tasks not yet started (calling their onCancel); running tasks finish.
         public void AbortAndCancelAllTasks() {
             List<Entry> dropped;
             lock (lockObj) {
-                started = false;
+                started = throwExceptions;
                 dropped = new List<Entry>(pending);
                 pending.Clear();
             }
@@ -169,7 +176,8 @@ namespace RenraVo.SimpleUi.Util {
                         if (started && running == 0 && workers == 0) finishRun();
                         return;
                     }
-                    e = pending.Dequeue();
+                    e = pending[0];
+                    pending.RemoveAt(0);
                     running++;
                 }
                 runOne(e);
@@ -181,6 +189,7 @@ namespace RenraVo.SimpleUi.Util {
         private void runOne(Entry e) {
             bool failed = false;
             try {
+                if (e.delayInMs > 0) Thread.Sleep(e.delayInMs);
                 if (onStartingNextTask != null) onStartingNextTask();
                 var r = e.task();
                 if (e.onSuccess != null) MainThread.InvokeAsync(() => e.onSuccess(r));
@@ -206,6 +215,7 @@ namespace RenraVo.SimpleUi.Util {
                 Log.e("All " + doneInRun + " tasks of the queue failed");
             }
             doneInRun = failedInRun = 0;
+            started = throwExceptions;
             var cb = OnFinishedLastTask;
             if (cb != null) MainThread.InvokeAsync(cb);
         }
