@@ -22,18 +22,24 @@ public abstract class AppTest : IDisposable
         Environment.SetEnvironmentVariable("STUB_DATA_PATH", dataPath);
         // No request leaves this machine: a closed local port until a test starts the server stand-in.
         Environment.SetEnvironmentVariable("STUB_SERVER", "http://127.0.0.1:9");
+        // The device as the player starts it by default: a desktop, no camera image, no scene field values; a test sets what it needs.
+        foreach (var v in new[] { "STUB_PLATFORM", "STUB_WEBCAM_IMAGE", "STUB_SCENE_FIELDS" }) Environment.SetEnvironmentVariable(v, null);
         Engine.Reset();
         ResetDeviceList();
+        // The progress overlay keeps its tasks in static fields too: one left running by the last test would show on this one's screen.
+        ((System.Collections.IDictionary)Static(typeof(RenraVo.SimpleUi.Util.ProgressScreen), "tasks").GetValue(null)).Clear();
+        Static(typeof(RenraVo.SimpleUi.Util.ProgressScreen), "lastText").SetValue(null, null);
     }
 
+    static System.Reflection.FieldInfo Static(Type t, string name) => t.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+
     // The app keeps the device's project list in a static field, loaded once per process.
-    protected static void ResetDeviceList() =>
-        typeof(ZentaFen.ProjectStatusManager).GetField("projectsList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+    protected static void ResetDeviceList() => Static(typeof(ZentaFen.ProjectStatusManager), "projectsList").SetValue(null, null);
 
     static string SourceFile([System.Runtime.CompilerServices.CallerFilePath] string path = null) => path;
 
     // What the screen shows, one line a UI element.
-    protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Describe));
+    protected static string Screen() => string.Join("\n", UiTree.List().Select(UiTree.Line));
 
     // The browser's part: asks the server stand-in for the page the app opened (posting the form, if one is given); the address it redirects to, or null.
     protected static string Browser(string page, string userId = null, string password = null)

@@ -1113,12 +1113,6 @@ namespace CaldaDor
 			}
 			set
 			{
-				if (value)
-				{
-					Log.e("showCameraPreview");
-					return;
-				}
-
 				initWebCamBackgroundBackgroundIfNeeded(value);
 				ARBackground.instance(value).setEnabled(value);
 

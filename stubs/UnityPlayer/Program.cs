@@ -81,7 +81,9 @@ public static class Program
             case "wait": waitUntil = now + F(parts[1]); break;
             case "click":
                 var go = Target(parts[1]);
-                if (go.transform is RectTransform) UnityStub.Pointer.Click(go); else UnityStub.Pointer.TapAt(OnScreen(go));
+                var cover = UnityStub.Pointer.CoveredBy(go);
+                if (cover != null) Console.WriteLine("element " + parts[1] + " is covered (by " + cover.name + ")");
+                else if (go.transform is RectTransform) UnityStub.Pointer.Click(go); else UnityStub.Pointer.TapAt(OnScreen(go));
                 break;
             case "tap": case "press": case "move":
                 var p = new Vector2(F(parts[1]), F(parts[2]));
@@ -128,7 +130,7 @@ public static class Program
         var nodes = UnityStub.UiTree.List();
         numbered = nodes.Select(n => n.GameObject).ToList();
         for (int i = 0; i < nodes.Count; i++)
-            Console.WriteLine(new string(' ', nodes[i].Depth * 2) + i + ": " + Kind(nodes[i].Kind) + UnityStub.UiTree.Describe(nodes[i]).Replace("\n", " / "));
+            Console.WriteLine(new string(' ', nodes[i].Depth * 2) + i + ": " + Kind(nodes[i].Kind) + UnityStub.UiTree.Line(nodes[i]).Replace("\n", " / "));
         if (nodes.Count == 0) Console.WriteLine("(no UI)");
         // Objects in the scene that take pointer events, where the main camera shows them (screen pixels).
         var cam = Camera.main;

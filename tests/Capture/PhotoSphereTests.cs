@@ -28,6 +28,7 @@ public class PhotoSphereTests : CaptureTest
     {
         Pointer.TapAt(OnScreen(wp.createdSlideObject));
         WaitFor("[retake]");
+        Click("[25179]"); // the help on links covers the screen until it is closed
         Assert.True(RunUntil(() => wp.createdSlideObject.GetComponentInChildren<Collider>() != null));
     }
 

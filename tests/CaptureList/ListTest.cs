@@ -27,12 +27,11 @@ public abstract class ListTest : AppTest
     }
     protected static void ClickIcon(string sprite) => Click("[" + sprite + "]");
     protected static void Type(string text) { Pointer.Type(UiTree.List().First(n => n.Kind == UiKind.Input).GameObject, text); Frames(10); }
-    // A list row: its texts and status icon.
+    // A list row as the screen shows it: its texts and status icon.
     protected static string Row(string name)
     {
         var n = UiTree.List().FirstOrDefault(x => x.Kind == UiKind.Button && UiTree.Describe(x) == name);
-        return n == null ? null : string.Join("|", n.GameObject.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text)
-            .Concat(n.GameObject.GetComponentsInChildren<UnityEngine.UI.Image>().Where(i => i.sprite != null).Select(i => i.sprite.name)));
+        return n == null ? null : UiTree.Line(n);
     }
     protected static string[] Rows() => UiTree.List().Where(n => n.Kind == UiKind.Button && n.Depth > 0 && n.GameObject.GetComponentInParent<RenraVo.SimpleUi.UI.ListUi.PooledScrollRectV2>() != null).Select(UiTree.Describe).ToArray();
 

@@ -38,7 +38,7 @@ public class ProjectListTests : ListTest
         LocalProject("Beta Site");
         Start();
         Assert.Equal(new[] { "Beta Site", "Alpha Site" }, Rows());
-        Assert.Equal("Alpha Site|Local changes, click to edit or upload|ic_progress1", Row("Alpha Site"));
+        Assert.Equal("Alpha Site | Local changes, click to edit or upload | [ic_progress1]", Row("Alpha Site"));
 
         ClickIcon("ic_search_white_48dp");
         Type("alp");

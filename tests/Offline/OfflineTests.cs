@@ -74,6 +74,7 @@ public class OfflineTests : AppTest
         Assert.True(Shows("None of your projects are waiting to be downloaded"));
         Assert.Contains("Logged in as demo@example.com", Screen());
         int pages = Application.OpenedUrls.Count;
+        Click("[25179]"); // the message covers the screen until it is closed
         Click("Login as different user");
         LogIn("ann", pages);
         Assert.True(ViewerShows("1002"));

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using UnityStub;
@@ -12,7 +13,6 @@ public class HudTests : PlayerTest
     [Fact]
     public void HudPanelsAndRadialMenuSteerTheTour()
     {
-        SystemInfo.supportsGyroscope = true;
         SeedSiteTour().Save("1001", "Site tour");
         StartPlayer();
         Click("Public Holos");
@@ -46,11 +46,20 @@ public class HudTests : PlayerTest
         Click("[25179]");
         Frames(2);
         Assert.DoesNotContain("Open Projects Folder", Screen());
+    }
 
-        // Stereo mode (the HUD's stereo switch on phones) brings up the radial menu with the next slide.
-        Holo.stereoMode = true;
-        PressKey(KeyCode.LeftArrow);
-        Assert.True(Holo.getFlyingMenuContainer().activeInHierarchy);
+    [Fact]
+    public void OnAPhoneTheStereoSwitchOpensTheRadialMenu()
+    {
+        // A phone with a gyroscope: the HUD offers its stereo switch, which brings up the radial menu.
+        Environment.SetEnvironmentVariable("STUB_PLATFORM", "Android");
+        SystemInfo.supportsGyroscope = true;
+        SeedSiteTour().Save("1001", "Site tour");
+        StartPlayer();
+        Click("Public Holos");
+        Assert.True(OpenFromList("Site tour"));
+        Click("ic_mono_stereo");
+        Assert.True(Holo.stereoMode && Holo.getFlyingMenuContainer().activeInHierarchy);
         Click("social24");
         Assert.Equal("https://app.service.example/explore?page=details&id=1001", GUIUtility.systemCopyBuffer);
         // The switches start from the state the menu was built with (mono, no sensors).

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Application (paths, platform, quit, URLs, log events) and Time (follows the frame loop).
+// Stand-in for the Unity engine: Application (paths, platform (STUB_PLATFORM), quit, URLs, log events) and Time (follows the frame loop).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,10 +33,14 @@ namespace UnityEngine
         public static string temporaryCachePath { get { var p = Path.Combine(Data, "cache"); Directory.CreateDirectory(p); return p; } }
         public static string dataPath => Path.Combine(Engine.RepoRoot, "src");
         public static string streamingAssetsPath => Path.Combine(Engine.RepoRoot, "src", "StreamingAssets");
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        // STUB_PLATFORM (e.g. Android) makes the player that device; default a Linux desktop player.
+        public static RuntimePlatform platform
+        {
+            get { RuntimePlatform p; return Enum.TryParse(Environment.GetEnvironmentVariable("STUB_PLATFORM"), true, out p) ? p : RuntimePlatform.LinuxPlayer; }
+        }
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isMobilePlatform => false;
+        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static string version => "1.0";

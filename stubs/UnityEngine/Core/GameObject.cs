@@ -62,6 +62,7 @@ namespace UnityEngine
             catch (System.Reflection.TargetInvocationException e) { throw e.InnerException; }
             finally { Component.s_pending = prev; }
             c.m_go = this;
+            SceneFields.Apply(c);
             m_components.Add(c);
             if (c is MonoBehaviour mb) { Engine.s_behaviours.Add(mb); mb.Sync(); }
             return c;

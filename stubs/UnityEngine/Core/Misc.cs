@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Random, JsonUtility (public and [SerializeField] fields), scenes, and the UnityEditor namespace.
+// Stand-in for the Unity engine: Random, JsonUtility (public and [SerializeField] fields), scenes and their field values (STUB_SCENE_FIELDS), and the UnityEditor namespace.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -126,6 +126,30 @@ namespace UnityEngine.SceneManagement
                 Time.LevelLoaded();
                 sceneLoaded?.Invoke(s_active, LoadSceneMode.Single);
             });
+        }
+    }
+}
+
+namespace UnityStub
+{
+    // The field values a loaded scene gives its components: STUB_SCENE_FIELDS holds `Namespace.Class.field=value` entries,
+    // separated by ';', set on each component of that class as it is added, before its Awake.
+    internal static class SceneFields
+    {
+        internal static void Apply(UnityEngine.Component c)
+        {
+            var all = Environment.GetEnvironmentVariable("STUB_SCENE_FIELDS");
+            if (string.IsNullOrEmpty(all)) return;
+            var t = c.GetType();
+            foreach (var entry in all.Split(';'))
+            {
+                int eq = entry.IndexOf('='), dot = eq < 0 ? -1 : entry.LastIndexOf('.', eq);
+                if (dot < 0 || entry.Substring(0, dot).Trim() != t.FullName) continue;
+                var f = t.GetField(entry.Substring(dot + 1, eq - dot - 1).Trim(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                var v = entry.Substring(eq + 1).Trim();
+                if (f == null) UnityEngine.Debug.LogError("STUB_SCENE_FIELDS: " + t.FullName + " has no field " + entry.Substring(dot + 1, eq - dot - 1));
+                else f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, v, true) : Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+            }
         }
     }
 }

@@ -18,6 +18,15 @@ namespace UnityStub
             float a; bool i, b; CanvasGroup.Combined(go, out a, out i, out b);
             return b;
         }
+        // What a UI element is covered by: the topmost raycast target at its centre (kept on the screen), when it lies on a
+        // canvas drawn above the element's (an overlay that blocks input stops the raycast there, as in the engine); else null.
+        public static GameObject CoveredBy(GameObject go)
+        {
+            if (go == null || !(go.transform is RectTransform)) return null;
+            var c = CenterOf(go);
+            var top = UiTree.HitTest(new Vector2(Mathf.Clamp(c.x, 0, Screen.width - 1), Mathf.Clamp(c.y, 0, Screen.height - 1))).FirstOrDefault();
+            return top != null && UiTree.SortingOrder(top) > UiTree.SortingOrder(go) ? top : null;
+        }
         public static Vector2 CenterOf(GameObject go) { return UiTree.ScreenRect(go).center; }
         private static PointerEventData NewData(GameObject target, Vector2 pos)
         {
@@ -29,7 +38,7 @@ namespace UnityStub
         public static bool Down(GameObject target, Vector2 pos) { return Down(target, pos, new RaycastResult { gameObject = target, screenPosition = pos }); }
         private static bool Down(GameObject target, Vector2 pos, RaycastResult hit)
         {
-            if (!Reachable(target)) return false;
+            if (!Reachable(target) || CoveredBy(target) != null) return false;
             var d = s_Down = NewData(target, pos);
             d.pointerCurrentRaycast = hit;
             EventSystem.pointerOver = target;
@@ -243,11 +252,31 @@ namespace UnityStub
             if (sel != null && !sel.IsInteractable()) s += " (disabled)";
             return s;
         }
+        // The node's line as the player prints it: a button also shows its other texts and the sprites of its images (not
+        // those of a control inside it, listed on its own), e.g. a list row's status line and status icon; a toggle its other texts.
+        public static string Line(UiNode n)
+        {
+            var s = Describe(n);
+            if (n.Kind != UiKind.Button && n.Kind != UiKind.Toggle) return s;
+            var go = n.GameObject;
+            Func<Component, bool> own = c => c.GetComponentInParent<Selectable>() == go.GetComponent<Selectable>();
+            var parts = go.GetComponentsInChildren<Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text) && own(t)).Select(t => t.text)
+                .Concat(go.GetComponentsInChildren<Image>().Where(i => n.Kind == UiKind.Button && i.enabled && i.gameObject != go && i.overrideSprite != null && own(i))
+                    .Select(i => "[" + i.overrideSprite.name + "]")).ToList();
+            parts.Remove(Label(go));
+            return parts.Count == 0 ? s : s + " | " + string.Join(" | ", parts);
+        }
         // Screen-pixel bounds of a UI object (screen-space canvases).
         public static Rect ScreenRect(GameObject go)
         {
             var rt = go != null ? go.transform as RectTransform : null;
             return rt != null ? rt.ScreenRect() : new Rect(0, 0, 0, 0);
+        }
+        // The sorting order of the canvas that draws go.
+        public static int SortingOrder(GameObject go)
+        {
+            var sc = go.GetComponentsInParent<Canvas>().FirstOrDefault(x => x.overrideSorting || x.isRootCanvas);
+            return sc != null ? sc.sortingOrder : 0;
         }
         // Objects under a screen point, topmost first: raycast-target graphics whose rect holds the point.
         public static List<GameObject> HitTest(Vector2 screenPos)
@@ -261,8 +290,7 @@ namespace UnityStub
                     if (!g.isActiveAndEnabled || !g.raycastTarget || !Pointer.Reachable(g.gameObject)) continue;
                     var rt = g.rectTransform;
                     if (rt == null || !rt.ScreenRect().Contains(screenPos)) continue;
-                    var sc = g.GetComponentsInParent<Canvas>().FirstOrDefault(x => x.overrideSorting || x.isRootCanvas);
-                    hits.Add(new KeyValuePair<long, GameObject>(((long)(sc != null ? sc.sortingOrder : 0) << 32) + order, g.gameObject));
+                    hits.Add(new KeyValuePair<long, GameObject>(((long)SortingOrder(g.gameObject) << 32) + order, g.gameObject));
                 }
             return hits.OrderByDescending(h => h.Key).Select(h => h.Value).ToList();
         }
