@@ -183,8 +183,8 @@ namespace ZentaFen.Controller
             {
                 refreshUi(f, holo, null, vWarning, openInBrowserGO);
 
-                // inputFieldGO is only set when the user may edit properties, so the title is
-                // restored only in that case.
+                // inputFieldGO is only set when the list allows editing and the user may edit
+                // properties, so the title is restored only in that case.
                 if (inputFieldGO != null)
                 {
                     inputFieldGO.text = holo.name;
@@ -932,12 +932,12 @@ namespace ZentaFen.Controller
         }
 
         /// <summary>
-        /// Description edits are applied only for users allowed to edit properties, and only a real
-        /// change marks the project as changed.
+        /// Description edits are applied only where the list allows editing and for users allowed to
+        /// edit properties, and only a real change marks the project as changed.
         /// </summary>
         private void onDescriptionChanged(string text)
         {
-            if (text != holo.description && holo.isCurrentUserAllowedToEditProperties())
+            if (text != holo.description && holo.isCurrentUserAllowedToEditProperties() && controller.allowEditProject())
             {
                 holo.description = text;
                 holo.setStatus(HoloStatus.TOUR_STATUS_INIT);
@@ -984,7 +984,7 @@ namespace ZentaFen.Controller
         /// </summary>
         private void addInputFieldOnToolbar(SimpleUiFactory f, GameObject bar, Text textGO, bool useColor, UnityAction<string> onEdit)
         {
-            if (holo.isCurrentUserAllowedToEditProperties())
+            if (holo.isCurrentUserAllowedToEditProperties() && controller.allowEditProject())
             {
                 inputFieldGO = textGO.gameObject.aEx_GetOrAddComponent<InputField>();
                 inputFieldGO.textComponent = textGO; //link t to input
