@@ -203,12 +203,19 @@ namespace GalroLia {
                 };
                 ui.show(new FileBrowserUiV2<FileXitem>(new FileXitem(rootNotUsed), config, JWConstants.jobWalkFloorplanValidType, (sui, selectedItems) => {
                     // A single pick goes through the preview screen. Several picks are imported
-                    // directly and then shown in the floor-plan manager.
+                    // directly and then shown in the floor-plan manager. A PDF is first turned
+                    // into a JPG of its first page, as a PDF sent to the app or downloaded is.
                     if (selectedItems.Count() == 1) {
+                        if ("pdf".Equals(((FileX)selectedItems.First().first).extension.ToLower())) {
+                            PdfConverter.convertToJpg((FileX)selectedItems.First().first, jpgImage => ui.show(new SheetPreviewUI(project, slideContainer, jpgImage), false));
+                            return true;
+                        }
                         return ui.show(new SheetPreviewUI(project, slideContainer, (FileX)selectedItems.First().first), false);
                     } else {
+                        FutureQueue<bool> conversionQueue = new FutureQueue<bool>();
                         selectedItems.ForEach(fp => {
-                            FileX file2 = (FileX)fp.first;
+                            FileX picked = (FileX)fp.first;
+                            Action<FileX> addSheet = file2 => {
                             // The first file creates the project and sets slideContainer, so later
                             // files in the same loop are added as extra sheets. The first sheet
                             // keeps its extension in its name; the others do not.
@@ -217,9 +224,14 @@ namespace GalroLia {
                             } else {
                                 TourManager.addAdditionalSheet(file2, project, slideContainer, file2.GetFileNameWithoutExtension());
                             }
+                            };
+                            if ("pdf".Equals(picked.extension)) RedirectHelper.ConvertDownloadedFile(ui, conversionQueue, picked, project, slideContainer, false, addSheet);
+                            else addSheet(picked);
                         });
 
-                        return ui.show(new FloorplanManagerHud(project, slideContainer, false, 0), false);
+                        conversionQueue.OnFinishedLastTask = () => ui.show(new FloorplanManagerHud(project, slideContainer, false, 0), false);
+                        conversionQueue.start();
+                        return true;
                     }
                 }), false);
             });

@@ -16,7 +16,7 @@ public class NewProjectBranchTests : CaptureTest
     public void SeveralPickedFilesMakeOneProjectWithSeveralSheets()
     {
         Png("plan1.png", 80, 40);
-        Png("plan2.png", 40, 40);
+        Pdf(Path.Combine(dataPath, "plan2.pdf"));
         StartOnProjectList();
         Click("New Project");
         Click("Pick a file");
@@ -25,7 +25,7 @@ public class NewProjectBranchTests : CaptureTest
         Click("Select");
         Assert.True(RunUntil(() => Sheet() != null));
         Assert.Contains("plan1.png | *plan2", Screen());
-        Assert.Equal(2, SheetFiles().Length);
+        Assert.Equal(1, SheetFiles().Count(f => File.ReadAllBytes(f).Take(2).SequenceEqual(new byte[] { 0xFF, 0xD8 })));
     }
 
     [Theory]
@@ -45,9 +45,10 @@ public class NewProjectBranchTests : CaptureTest
     }
 
     [Theory]
-    [InlineData("pdf")]
-    [InlineData("png")]
-    public void APdfOrPngSentToTheAppIsPreviewedAsJpg(string ext)
+    [InlineData("pdf", true)]
+    [InlineData("png", true)]
+    [InlineData("pdf", false)]
+    public void APdfOrPngSentToTheAppOrAPickedPdfIsPreviewedAsJpg(string ext, bool sent)
     {
         var file = Path.Combine(dataPath, "sent." + ext);
         if (ext == "png") Png("sent.png", 5000, 20);
@@ -55,7 +56,8 @@ public class NewProjectBranchTests : CaptureTest
         StartOnProjectList();
         Click("New Project");
         WaitFor("Choose A Sheet");
-        Intent("file://" + file);
+        if (sent) Intent("file://" + file);
+        else { Click("Pick a file"); Click("sent"); }
         Click("[25179]");
         WaitFor("Please choose your HDR setting");
         var bytes = File.ReadAllBytes(SheetFiles().Single());
