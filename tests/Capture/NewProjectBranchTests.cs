@@ -42,6 +42,10 @@ public class NewProjectBranchTests : CaptureTest
         var sheet = new Texture2D(2, 2);
         sheet.LoadImage(File.ReadAllBytes(SheetFiles().Single()));
         Assert.Equal(choice.StartsWith("Take"), sheet.width == 64 && sheet.height == 48);
+        Click("OK");
+        Click("OK");
+        Assert.True(RunUntil(() => Sheet() != null));
+        TapSheet(0);
     }
 
     [Theory]
