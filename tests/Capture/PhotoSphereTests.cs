@@ -36,6 +36,8 @@ public class PhotoSphereTests : CaptureTest
     {
         var (first, second) = TwoWaypoints();
         OpenSphere(second);
+        Frames(3);
+        Assert.DoesNotContain("Loading 360° image", Screen());
         var photo = (Texture2D)second.createdSlideObject.GetComponentInChildren<Renderer>().material.mainTexture;
         Assert.Equal((2048, 1024), (photo.width, photo.height));
 
@@ -49,6 +51,12 @@ public class PhotoSphereTests : CaptureTest
         WaitFor("Do you want to delete this link?");
         Click("DELETE");
         Assert.True(RunUntil(() => !second.nodes.Any(n => n.command.name == "gotoSlide")));
+
+        // Back on the sheet, it and its waypoints are where they were.
+        PressKey(KeyCode.Escape);
+        Assert.True(RunUntil(() => Sheet() != null && first.createdSlideObject != null && first.createdSlideObject.GetComponent<Collider>() != null));
+        var p = OnScreen(first.createdSlideObject);
+        Assert.True(p.x > 0 && p.x < UnityEngine.Screen.width && p.y > 0 && p.y < UnityEngine.Screen.height, p.ToString());
     }
 
     [Fact]

@@ -8,23 +8,25 @@ namespace RenraVo.SimpleUi.Controls {
         private bool started;
         public Action taskOnEnable;
 
-        // onResume (and onStart after Start) also run at once when that state is already reached.
+        // onResume first runs at Start (after the screen that set it up is built and the old one is hidden),
+        // then on each enable; on an already started listener onResume and onStart also run at once.
         public void setup(Action onResume = null, Action onPause = null, Action onDestroy = null, Action onStart = null) {
             this.onResume = onResume;
             this.onPause = onPause;
             this.onDestroy = onDestroy;
             this.onStart = onStart;
-            if (isActiveAndEnabled && onResume != null) onResume();
+            if (started && isActiveAndEnabled && onResume != null) onResume();
             if (started && onStart != null) onStart();
         }
 
         private void Start() {
             started = true;
+            if (onResume != null) onResume();
             if (onStart != null) onStart();
         }
 
         private void OnEnable() {
-            if (onResume != null) onResume();
+            if (started && onResume != null) onResume();
             if (taskOnEnable != null) taskOnEnable();
         }
 
