@@ -41,6 +41,9 @@ public class WaypointTests : CaptureTest
         NewProjectOnSheetScreen();
         TapSheet(0);
         Click("[25179]");
+        var logged = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (m, s, t) => logged.Add(m);
+        Application.logMessageReceived += log;
         PressKey(KeyCode.Escape);
         WaitFor("Close project without starting upload?");
         Click("CANCEL");
@@ -48,5 +51,7 @@ public class WaypointTests : CaptureTest
         PressKey(KeyCode.Escape);
         Click("EXIT WITHOUT UPLOAD");
         Assert.True(RunUntil(() => Fpm == null));
+        Application.logMessageReceived -= log;
+        Assert.DoesNotContain(logged, m => m.Contains("No screen avaiable"));
     }
 }

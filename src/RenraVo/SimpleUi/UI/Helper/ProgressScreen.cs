@@ -57,6 +57,8 @@ namespace RenraVo.SimpleUi.Util
                 {
                     ui.clearHistory();
                 }
+                // With no screen left, its back key handling stops too.
+                ui.enabled = false;
                 return;
             }
             if (screen == null || screen.bar == null)
