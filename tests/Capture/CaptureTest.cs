@@ -33,6 +33,15 @@ public abstract class CaptureTest : AppTest
         Click("START");
         WaitFor("New Project");
     }
+    // Logs in from the list's banner as the user would: the login page the app opened, then the redirect as an OS intent.
+    protected void LogIn(string user, string role)
+    {
+        File.WriteAllText(Path.Combine(Srv, "users.json"), "[{\"userId\":\"" + user + "\",\"email\":\"" + user + "\",\"password\":\"pw\",\"name\":\"U\",\"roles\":[\"" + role + "\"]}]");
+        Click("LOGIN");
+        Assert.True(RunUntil(() => Application.OpenedUrls.Count > 0));
+        Intent(Browser(Application.OpenedUrls.Last(), user, "pw"));
+        Assert.True(RunUntil(() => CaldaDor.UserManager.Instance.loggedInUser != null));
+    }
     protected static void StartApp() => new GameObject("JobWalkStart").AddComponent<JobWalkStart>();
 
     protected string Png(string name, int w, int h)

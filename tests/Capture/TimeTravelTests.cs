@@ -10,16 +10,6 @@ namespace Capture;
 
 public class TimeTravelTests : CaptureTest
 {
-    // Logs in from the list's banner as the user would: the login page the app opened, then the redirect as an OS intent.
-    void LogIn(string user, string role)
-    {
-        File.WriteAllText(Path.Combine(Srv, "users.json"), "[{\"userId\":\"" + user + "\",\"email\":\"" + user + "\",\"password\":\"pw\",\"name\":\"U\",\"roles\":[\"" + role + "\"]}]");
-        Click("LOGIN");
-        Assert.True(RunUntil(() => Application.OpenedUrls.Count > 0));
-        Intent(Browser(Application.OpenedUrls.Last(), user, "pw"));
-        Assert.True(RunUntil(() => UserManager.Instance.loggedInUser != null));
-    }
-
     // A project with one photographed waypoint, then the app started again on its list, logged in.
     string ProjectWithAWaypoint(string role)
     {

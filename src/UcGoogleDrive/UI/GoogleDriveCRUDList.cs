@@ -174,9 +174,8 @@ namespace UcGoogleDrive.UI
 			}
 			else
 			{
-				//just ignore since we either got a file we cannot read or we have a Model File we
-				//do not support to show (holo database etc)
-				return false;
+				//a tapped file goes on as a one-item selection, as in the Dropbox list
+				return onItemsSelected(ui, new List<Pair<GDriveListItem, bool>> { clickedItem });
 			}
 		}
 
