@@ -11,7 +11,7 @@ namespace Capture;
 // Sheets from Google Drive and Dropbox: the server stand-in serves <server>/drive and <server>/dropbox.
 public class CloudSheetTests : CaptureTest
 {
-    void OpenService(string service, string button)
+    void OpenService(string service, string button, bool loggedIn = false)
     {
         Directory.CreateDirectory(Path.Combine(Srv, service, "Plans"));
         Png($"server/{service}/Plans/ground.png", 40, 30);
@@ -19,6 +19,7 @@ public class CloudSheetTests : CaptureTest
         Pdf(Path.Combine(Srv, service, "level1.pdf"));
         File.WriteAllText(Path.Combine(Srv, service, "notes.txt"), "not a sheet");
         StartOnProjectList();
+        if (loggedIn) LogIn("demo@example.com", "user_role_basic");
         Click("New Project");
         Click(button);
     }
@@ -52,10 +53,11 @@ public class CloudSheetTests : CaptureTest
         Assert.DoesNotContain("Logout from", Screen());
     }
 
+    // Logged in with the default account (one sheet a project), the list has no tick boxes: a tapped file is the pick.
     [Fact]
     public void DriveSignsInBrowsesFoldersOffersOnlySheetsAndPreviewsOnePick()
     {
-        OpenService("drive", "Download from GoogleDrive");
+        OpenService("drive", "Download from GoogleDrive", true);
         SignIn();
         WaitFor("top.png");
         Assert.DoesNotContain("notes.txt", Screen());
@@ -65,7 +67,6 @@ public class CloudSheetTests : CaptureTest
         Click("...");
         WaitFor("Folder '/'");
         Click("level1.pdf");
-        Click("Select");
         WaitFor("\"level1.jpg\"");
         Click("[25179]");
         WaitFor("Please choose your HDR setting");
@@ -86,6 +87,8 @@ public class CloudSheetTests : CaptureTest
     {
         OpenService("dropbox", "Download from Dropbox");
         SignIn();
+        WaitFor("top.png");
+        Assert.DoesNotContain("notes.txt", Screen());
         Click("Plans");
         WaitFor("/Plans");
         Click(". . .");

@@ -292,7 +292,8 @@ public class DropboxCRUDListV2 : UiScreen, CrudListEvents<Pair<DropboxListItemV2
 		public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
 			// Throws if contents is null; the list passed in must always be non-null, even when
 			// empty.
-			List<Pair<DropboxListItemV2, bool>> items = contents.ConvertAll(
+			// With a file-type filter, only folders and files of its types are listed.
+			List<Pair<DropboxListItemV2, bool>> items = contents.FindAll(x => this.fileTypeFilter == null || x.tag == "folder" || this.fileTypeFilter.ContainsUsingToLower(System.IO.Path.GetExtension(x.name).TrimStart('.'))).ConvertAll(
 				x => new Pair<DropboxListItemV2, bool>(new DropboxListItemV2(x, this.iconfolderUpPath, this.iconFolderPath, this.iconFilePath), false));
 
             // When a folder is shown rather than the root, a back link is inserted first so it

@@ -168,7 +168,7 @@ namespace GalroLia.UI
                             (thisUI, pairs) =>
                             {
                                 return onItemsSelected((SimpleUiScreen)thisUI, pairs);
-                            }));
+                            }, JWConstants.jobWalkFloorplanValidType));
 
                         });
                     }, (err) =>
@@ -197,7 +197,7 @@ namespace GalroLia.UI
                    (thisUI, pairs) =>
                    {
                        return onItemsSelected((SimpleUiScreen)thisUI, pairs);
-                   }));
+                   }, JWConstants.jobWalkFloorplanValidType));
                 });
 
             }
