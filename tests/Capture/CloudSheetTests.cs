@@ -19,7 +19,7 @@ public class CloudSheetTests : CaptureTest
         Pdf(Path.Combine(Srv, service, "level1.pdf"));
         File.WriteAllText(Path.Combine(Srv, service, "notes.txt"), "not a sheet");
         StartOnProjectList();
-        if (loggedIn) LogIn("demo@example.com", "user_role_basic");
+        if (loggedIn) { LogIn("demo@example.com", "user_role_basic"); Application.OpenedUrls.Clear(); }
         Click("New Project");
         Click(button);
     }
