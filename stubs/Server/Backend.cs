@@ -15,8 +15,9 @@ static class Backend
     // The plan roles that may keep projects unlisted / private (the same lists the app's HoloUser has).
     static readonly string[] Unlisted = { "user_role_trial", "user_role_real_estate", "user_role_construction", "user_role_pro", "user_role_business", "user_role_business_plus", "user_role_feat_fm", "user_role_fm", "user_role_fm_trial" };
     static readonly string[] Private = { "user_role_trial", "user_role_construction", "user_role_business", "user_role_business_plus", "user_role_feat_fm", "user_role_fm", "user_role_fm_trial" };
+    static readonly string[] Collab = { "user_role_feat_fm", "user_role_fm", "user_role_fm_trial" };
     // Device-side fields of a posted project (and fields the server computes) that are not stored.
-    static readonly string[] NotStored = { "status", "savedAssets", "onItemInListReached", "projectFileName", "_jwSlideContainer", "owner", "currentUserRights", "creatorRoles" };
+    static readonly string[] NotStored = { "status", "savedAssets", "onItemInListReached", "projectFileName", "_jwSlideContainer", "owner", "currentUserRights", "creatorRoles", "featureRoles", "projectType" };
     public static readonly FileExtensionContentTypeProvider Types = new FileExtensionContentTypeProvider();
 
     static JsonObject Err(string e) => new JsonObject { ["status"] = "error", ["error"] = e, ["error_v2"] = e, ["data"] = null };
@@ -170,14 +171,15 @@ static class Backend
     static bool CanRead(List<string> p) => p.Count > 0;
     static bool CanWrite(List<string> p) => p.Contains("write") || p.Contains("*");
 
-    // The Project the app reads: the stored fields plus owner, roles and the viewer's rights.
+    // The Project the app reads: the stored fields plus owner, roles (a collab-plan owner's projects are collab projects with its plan's roles) and the viewer's rights.
     static JsonObject Out(JsonObject r, string viewer)
     {
         var p = (JsonObject)r["project"].DeepClone();
         var owner = FindUser(Str(r, "owner"));
         p["owner"] = new JsonObject { ["email"] = owner == null ? Str(r, "owner") : Mail(owner), ["name"] = owner == null ? null : Name(owner), ["profileImageUrl"] = Str(owner, "profileImageUrl") };
         p["creatorRoles"] = Arr(Roles(owner));
-        p["featureRoles"] ??= new JsonArray();
+        p["featureRoles"] = Arr(Roles(owner).Intersect(Collab));
+        p["projectType"] = Roles(owner).Intersect(Collab).Any() ? "COLLAB" : "DEFAULT";
         p["creatorId"] ??= Str(r, "owner");
         p["archivingState"] ??= "UNARCHIVED";
         p["currentUserRights"] = viewer == null ? null : new JsonObject { ["permissions"] = Arr(Perms(r, viewer)), ["userId"] = viewer };

@@ -37,10 +37,19 @@ public class TimeTravelTests : CaptureTest
         Assert.Equal("1. Scene (" + DateTime.UtcNow.ToString("MMM. dd, yyyy") + ")", wp.slideNodes[0].slideName);
     }
 
+    // Also after an upload of the project with a collab plan's role and type written in by the client: the server keeps its own.
     [Fact]
     public void TheBasicPlanGetsTheUpgradeOfferInstead()
     {
         var project = ProjectWithAWaypoint("user_role_basic");
+        var p = ZentaFen.ProjectStatusManager.getTours().Single().first;
+        p.projectType = CaldaDor.DataModel.Project.TYPE_COLLAB;
+        p.featureRoles = new System.Collections.Generic.List<string> { "user_role_fm" };
+        Click(project);
+        Click("UPLOAD PROJECT");
+        Click("Public");
+        Click("UPLOAD");
+        Assert.True(RunUntil(() => p.status == CaldaDor.DataModel.HoloStatus.Synced, 60), p.status + "\n" + Screen());
         Click(project);
         Click("NEW TIMETRAVEL");
         WaitFor("UPGRADE NOW");
