@@ -181,7 +181,7 @@ namespace GalroLia {
 				(addr) => {
 					if (!addr.isNullOrEmpty()) {
 						holo.address = addr;
-						warningText.aEx_SetActive(false);
+						// The warning is left as the area check (run before) set it.
 						return true;
 					}
 

@@ -54,4 +54,33 @@ public class WaypointTests : CaptureTest
         Application.logMessageReceived -= log;
         Assert.DoesNotContain(logged, m => m.Contains("No screen avaiable"));
     }
+
+    // A collab-plan owner's upload asks for the project's details; an area of 0 is refused with the warning shown.
+    [Fact]
+    public void ACollabOwnersUploadAsksForAreaAndAddressAndRefusesAnAreaOf0WithTheWarning()
+    {
+        StartOnProjectList();
+        LogIn("fm@example.com", "user_role_fm");
+        Engine.Reset();
+        ResetDeviceList();
+        NewProjectOnSheetScreen();
+        TapSheet(0);
+        Click("[25179]");
+        Click("[ic_cloud_upload_white]");
+        Click("Public");
+        Click("UPLOAD");
+        WaitFor("Project Area*");
+        var l = UiTree.List();
+        UiNode Field(string label) => l[l.FindLastIndex(n => UiTree.Describe(n) == label) + 2];
+        Pointer.Type(Field("Project Name*").GameObject, "Site");
+        Pointer.Type(Field("Project Area*").GameObject, "0");
+        Pointer.Type(Field("Project Address*").GameObject, "Main Street 1");
+        Click("UPLOAD");
+        WaitFor("A project area must be larger than 0");
+        Pointer.Type(Field("Project Area*").GameObject, "120");
+        Click("UPLOAD");
+        var p = ProjectStatusManager.getTours().Single().first;
+        Assert.True(RunUntil(() => p.status == HoloStatus.Synced, 60), p.status + "\n" + Screen());
+        Assert.Equal((120, "Main Street 1"), (p.sqrftUse, p.address));
+    }
 }
