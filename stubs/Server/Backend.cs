@@ -179,7 +179,7 @@ static class Backend
         p["owner"] = new JsonObject { ["email"] = owner == null ? Str(r, "owner") : Mail(owner), ["name"] = owner == null ? null : Name(owner), ["profileImageUrl"] = Str(owner, "profileImageUrl") };
         p["creatorRoles"] = Arr(Roles(owner));
         p["featureRoles"] = Arr(Roles(owner).Intersect(Collab));
-        p["projectType"] = Roles(owner).Intersect(Collab).Any() ? "COLLAB" : "DEFAULT";
+        p["projectType"] = Roles(owner).Intersect(Collab).Any() ? "COLLAB" : null;
         p["creatorId"] ??= Str(r, "owner");
         p["archivingState"] ??= "UNARCHIVED";
         p["currentUserRights"] = viewer == null ? null : new JsonObject { ["permissions"] = Arr(Perms(r, viewer)), ["userId"] = viewer };
