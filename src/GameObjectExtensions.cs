@@ -703,6 +703,12 @@ public static class GameObjectExtensions
         return null;
     }
 
+    // The same lookup as aEx_GetChild(string).
+    public static GameObject GetChild(this GameObject parent, string uniqueNameId)
+    {
+        return parent.aEx_GetChild(uniqueNameId);
+    }
+
 
     /// <summary>
     /// Gets or creates child with a unique ID.

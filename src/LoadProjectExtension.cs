@@ -118,7 +118,7 @@ public static class LoadProjectExtension
         }
         if (!self.thumbnailUrl.isNullOrEmpty())
         {
-            HoloRestHelper.downloadThumnailForProject(new Downloader(), self, projectCacheFolder, null);
+            new Downloader().downloadThumnailForProject(self, projectCacheFolder);
         }
 
         var holoUrl = self.fileUrl;

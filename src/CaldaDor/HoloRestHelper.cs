@@ -612,6 +612,11 @@ namespace CaldaDor {
     }
 
     public static class HoloRestExtensions {
+        // The extension form of HoloRestHelper.loadHoloFromUrl (a MonoBehaviour cannot hold extension methods).
+        public static bool loadHoloFromUrl(this string holoUrl, Action<Project> onProjectDetailsLoaded) {
+            return HoloRestHelper.loadHoloFromUrl(holoUrl, onProjectDetailsLoaded);
+        }
+
         // The base64 MD5 that the storage server reports for an upload ("x-goog-hash: crc32c=..., md5=..."), or null.
         public static string getGoogleMD5hash(this UnityWebRequest www) {
             var hash = www.GetResponseHeader("x-goog-hash");

@@ -34,6 +34,11 @@ namespace CallaZa {
 			downloadToFileIfNeededAsync(url, folder.getChild(fileName), onDone);
 		}
 
+		// The project's thumbnail into its cache folder (see HoloRestHelper.downloadThumnailForProject).
+		public void downloadThumnailForProject(CaldaDor.DataModel.Project p, FileX projectCacheFolder, Action<FileX> onDownloaded = null) {
+			CaldaDor.HoloRestHelper.downloadThumnailForProject(this, p, projectCacheFolder, onDownloaded);
+		}
+
 		// Blocks until the request has finished; false when nothing was stored.
 		public bool downloadAndStoreFile(string url, FileX target) {
 			var req = UnityWebRequest.Get(url);

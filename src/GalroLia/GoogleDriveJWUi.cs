@@ -185,7 +185,7 @@ namespace GalroLia
 
 							// Conversion runs only when the write succeeds; on a failed write the
 							// download bar stays at 100 and nothing is converted.
-							if( IO.saveToFile( targetFile, data ) ) {
+							if( FileX.WriteAllBytes( targetFile.path, data ) ) {
 
 								FutureQueue<bool> conversionQueue = HoloUploadHelper.instance( true ).getConversionQueue();
 
@@ -266,7 +266,7 @@ namespace GalroLia
 
 								ProgressScreen.showProgress( downloadingTaskName, 100, true, downloadingText );
 
-								IO.saveToFile( targetFile, data );
+								FileX.WriteAllBytes( targetFile.path, data );
 
 								convertFileIfNeeded( ui, targetFile, convertedFile => {
 									addNewSheetOrProject( convertedFile );

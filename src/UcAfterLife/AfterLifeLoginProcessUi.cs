@@ -126,7 +126,7 @@ namespace UcAfterLife
         private void showSwitchAccountButton(SimpleUiScreen ui){
             // Checks for a child named "Switch user" so repeated errors do not stack buttons; the
             // new button is never given that name here.
-            if (vertPanel.aEx_GetChild ("Switch user") == null) {
+            if (vertPanel.GetChild ("Switch user") == null) {
                 vertPanel.addChild (ui.uiFactory.newButton ("Login as different user", a => {
                     UserManager.Instance.logoutV2(b => 
                     {

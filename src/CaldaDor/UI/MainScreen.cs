@@ -83,7 +83,7 @@ namespace CaldaDor.UI {
                 Debug.Log("Path created:" + cachedHolosFolder.path);
             }
 
-            FileX zenterioFolder = IO.getFolderForUserFriendlyInteraction("Zenterio", false, true);
+            FileX zenterioFolder = IO.getFolderForUserFriendlyInteraction("Zenterio", isResource: false, create: true);
             this.scannedObjectsFolder = new FileX(zenterioFolder, "Scanned_3D_Objects", false);
             if (!scannedObjectsFolder.exists) {
                 scannedObjectsFolder.createDir();
@@ -633,7 +633,7 @@ namespace CaldaDor.UI {
         /// </summary>
         private GameObject newGoForUrl(SimpleUiFactory f, Downloader d, string projectUrl) {
             GameObject wrapper = new GameObject("3dUiWrapper for project " + projectUrl);
-            HoloRestHelper.loadHoloFromUrl(projectUrl, (project) => {
+            projectUrl.loadHoloFromUrl((project) => {
                 if (!project.thumbnailUrl.isNullOrEmpty()) {
                     wrapper.aEx_addChild(new3dUiForProject(f, d, project));
                 }
@@ -745,7 +745,7 @@ namespace CaldaDor.UI {
         /// callback, which reports null as a failure.
         /// </summary>
         private bool loadHoloFromUrl(string url) {
-            var urlValid = HoloRestHelper.loadHoloFromUrl(url, loadedProject => {
+            var urlValid = url.loadHoloFromUrl(loadedProject => {
                 if(loadedProject == null) {
                     Toast.show("Could not load Holo-Project from URL " + url);
                 } else {

@@ -142,6 +142,12 @@ public static class UiExtensions
         return true;
     }
 
+    // The same as aEx_RemoveFromParent.
+    public static bool RemoveFromParent(this Component c, bool destroyNextFrame = false)
+    {
+        return c.aEx_RemoveFromParent(destroyNextFrame);
+    }
+
     public static GameObject addChild(this GameObject parent, GameObject child, bool worldPositionStays = false, bool insertAsFirstElem = false)
     {
         return parent.aEx_addChild(child, worldPositionStays, insertAsFirstElem);

@@ -124,6 +124,8 @@ namespace RenraVo.SimpleUi.Util {
 
         public virtual Stream getFileStream() { return File.OpenRead(path); }
         public virtual byte[] readAllBytes() { return File.ReadAllBytes(path); }
+        // Writes the bytes to the file at path (creating its folder); false when that fails.
+        public static bool WriteAllBytes(string path, byte[] bytes) { return IO.saveToFile(new FileX(path), bytes); }
         public string readAllText() { return Encoding.UTF8.GetString(readAllBytes()); }
 
         public T loadJsonFile<T>() {

@@ -16,9 +16,9 @@ namespace RenraVo.SimpleUi.Util {
 
         public static FileX getFolderForCaching() { return new FileX(Application.temporaryCachePath).createDirIfNeeded(); }
 
-        // A folder the user can reach (under persistentDataPath here), or its subfolder.
-        public static FileX getFolderForUserFriendlyInteraction(string subFolder = null, bool warnIfNotExists = true, bool create = false) {
-            var root = new FileX(Application.persistentDataPath);
+        // A folder the user can reach (under persistentDataPath here; with isResource the app's Resources folder), or its subfolder.
+        public static FileX getFolderForUserFriendlyInteraction(string subFolder = null, bool warnIfNotExists = true, bool create = false, bool isResource = false) {
+            var root = new FileX(isResource ? Path.Combine(assetsFolderOfUnityProject, "Resources") : Application.persistentDataPath);
             var f = subFolder.isNullOrEmpty() ? root : root.getChild(subFolder);
             if (create) f.createDirIfNeeded();
             else if (warnIfNotExists && !f.exists) Log.w("Folder does not exist yet: " + f);

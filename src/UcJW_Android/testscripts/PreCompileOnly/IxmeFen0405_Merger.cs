@@ -79,7 +79,7 @@ namespace UcJW_Android.testscripts.PreCompileOnly
 
             // Only minDist is passed on; median, average and distMethod are computed for logging
             // and do not change the merge.
-            MergingHelperExtensions.mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, fpSlideToMerge, fpSlide_MainSlide, minDist);
+            mainSlideContainer.mergeEachWPFoundV2(slideContainerToMerge, fpSlideToMerge, fpSlide_MainSlide, minDist);
 
             // Nodes still left on the incoming floorplan after matching are attached as leftovers.
             if (fpSlideToMerge.slideNodes != null && fpSlideToMerge.slideNodes.Count > 0)
