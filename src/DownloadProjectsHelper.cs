@@ -27,7 +27,7 @@ public class DownloadProjectsHelper : MonoBehaviour
         // All downloads go under this folder inside the test assets folder, named by
         // targetProjectsFolder, and it is created when it does not exist.
         FileX projectFolder = UploadTestsHelper.getFolderContainingAllTestAssets().
-            getChild(targetProjectsFolder, true).createDirIfNeeded();
+            getChild(targetProjectsFolder, isDir: true).createDirIfNeeded();
 
         //loading all online project
         UserManager.Instance.getUserProjects(onlineProjects =>
@@ -35,7 +35,7 @@ public class DownloadProjectsHelper : MonoBehaviour
             onlineProjects.ForEach(p =>
             {
                 //sort and get the folder to store this project
-                FileX levelFolder = projectFolder.getChild(getProjectFolder(p), true).createDirIfNeeded();
+                FileX levelFolder = projectFolder.getChild(getProjectFolder(p), isDir: true).createDirIfNeeded();
 
                 //use for saving and downloading the zipped .holo and extract it as a directory
                 p.downloadZippedSlideContainerFile(projectFolder, downloadedHolo =>

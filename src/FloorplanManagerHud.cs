@@ -156,7 +156,7 @@ public class FloorplanManagerHud : UiScreen {
 
     private void onEnable(SimpleUiScreen ui, SimpleUiFactory f)
     {
-        ConnectCamInfoUIV2.connectOscApi(ui, null);
+        ConnectCamInfoUIV2.connectOscApi(ui);
         hotspotDoneSprite = IO.loadAsset<Sprite>("CaldaDor/Icons/hotspot_check");
         Slide slideToShow = calcInitiallyShownFloorplan (slideContainer);
         

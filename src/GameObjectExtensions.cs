@@ -534,7 +534,7 @@ public static class GameObjectExtensions
     }
 
 
-    public static GameObject aEx_addChild(this GameObject parent, GameObject child, bool worldPositionStays = false, bool insertAsFirstElem = false)
+    public static GameObject aEx_addChild(this GameObject parent, GameObject child, bool worldPositionStays = false, bool insertAsFirstElem = false, bool setActive = true)
     {
 
         if (null == parent)
@@ -558,6 +558,11 @@ public static class GameObjectExtensions
             return parent;
         }
 
+        // With setActive false the child is added inactive.
+        if (!setActive)
+        {
+            child.SetActive(false);
+        }
         child.transform.SetParent(parent.transform, worldPositionStays);
 
         if (insertAsFirstElem)

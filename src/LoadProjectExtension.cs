@@ -65,7 +65,7 @@ public static class LoadProjectExtension
         return getHoloProjectsFolder().getChild("" + proj.id).createDirIfNeeded();
     }
 
-    public static Project loadProjDescFromFile(FileX pathToJsonFile)
+    public static Project loadProjDescFromFile(this FileX pathToJsonFile)
     {
         if (!"projectDescr.json".Equals(pathToJsonFile.getFileName()))
         {
@@ -719,14 +719,14 @@ public static class LoadProjectExtension
                 oClick.forceBiggerHitbox = true;
             }
             oClick.onClick = new UnityEngine.Events.UnityAction<PointerEventData>((arg0) => command.Invoke());
-            oClick.triggerInStereoMode = Holobuilder.shouldEnableOnClickInStereoMode(n.command);
+            oClick.triggerInStereoMode = n.command.shouldEnableOnClickInStereoMode();
         }
         SpriteRenderer[] sprites = nodeObj.GetComponentsInChildren<SpriteRenderer>();
         foreach (SpriteRenderer s in sprites)
         {
             var oClick = s.gameObject.aEx_GetOrAddComponent<OnClickCommand>();
             oClick.onClick = new UnityEngine.Events.UnityAction<PointerEventData>(arg0 => command.Invoke());
-            oClick.triggerInStereoMode = Holobuilder.shouldEnableOnClickInStereoMode(n.command);
+            oClick.triggerInStereoMode = n.command.shouldEnableOnClickInStereoMode();
         }
         if (meshRenderer.Length == 0 && sprites.Length == 0)
         {

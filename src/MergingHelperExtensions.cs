@@ -93,10 +93,10 @@ public static class MergingHelperExtensions
 
         /* save changes*/
         var str = string.Concat(UploadTestsHelper.getFolderContainingAllTestAssets(), "/TT_sampleclient");
-        var mergingFolder = new FileX(str, true);
+        var mergingFolder = new FileX(str, isDir: true);
         // The output path is fixed, so each call overwrites manipulated_avg.json in
         // TT_sampleclient.
-        var manipulated = new FileX(mergingFolder, "manipulated_avg.json", true);
+        var manipulated = new FileX(mergingFolder, "manipulated_avg.json", isDir: true);
         IO.saveToJsonFile(mainSlideContainer, manipulated);
     }
     /// <summary>
@@ -168,7 +168,7 @@ public static class MergingHelperExtensions
     /// are only logged. The ForEach runs over fpSlideToMerge.slideNodes, so this list must not
     /// change while it runs.
     /// </summary>
-    public static void addLeftOverWPsV2(Slide fpSlideToMerge, Slide mainSlide)
+    public static void addLeftOverWPsV2(this Slide fpSlideToMerge, Slide mainSlide)
     {
         fpSlideToMerge.slideNodes.ForEach((notImported) =>
         {

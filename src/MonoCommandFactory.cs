@@ -18,8 +18,10 @@ public static class MonoCommandFactory {
     /// </summary>
     public static bool execOnNextUpdate( this GameObject self,
         Action command, int repetitions = 1, int repPerSec = 1, float waitSeconds = 0f,
-        string debugTag=null, int delaySteps = 0 ) {
+        string debugTag=null, int delaySteps = 0, float waitForSeconds = 0f ) {
 
+        // waitForSeconds is another name for waitSeconds.
+        waitSeconds += waitForSeconds;
         if (command == null) {
             throw new Exception( "Passed command was null" );
         }
@@ -42,7 +44,7 @@ public static class MonoCommandFactory {
     /// null instead of throwing.
     /// </summary>
     public static Coroutine execOnNextFrame( this MonoBehaviour self, Action command,
-        int repetitions = 1, float repPerSec = 1, float delayInSecBeforeFirstExecution = 0f ) {
+        int repetitions = 1, float repPerSec = 1, float delayInSecBeforeFirstExecution = 0f, int maxFrameCount = -1, float waitDurInSByFrameCount = -1, float maxDurationInS = -1 ) {
 
         if (self == null) {
             Log.e( "Passed monoBeh. was null", null );
@@ -51,6 +53,15 @@ public static class MonoCommandFactory {
         if (command == null) {
             Log.e( "Passed action was null", null );
             return null;
+        }
+        // When given: the command runs on at most maxFrameCount frames, waitDurInSByFrameCount
+        // seconds apart, and not after maxDurationInS seconds.
+        if (maxFrameCount >= 0) repetitions = maxFrameCount;
+        if (waitDurInSByFrameCount > 0) repPerSec = 1f / waitDurInSByFrameCount;
+        if (maxDurationInS >= 0) {
+            var end = Time.time + delayInSecBeforeFirstExecution + maxDurationInS;
+            var inTime = command;
+            command = () => { if (Time.time <= end) inTime(); };
         }
         return self.StartCoroutine( delayedAction( command, repetitions, repPerSec, delayInSecBeforeFirstExecution ) );
 

@@ -22,7 +22,7 @@ public class UnusedFilesTest : MonoBehaviour {
 	public void Start() {
 
 		SlideContainer sc = new SlideContainer();
-		FileX floorplanPhoto = ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path, null);
+		FileX floorplanPhoto = ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path);
 
 		Debug.Log("floorplanPhoto=" + floorplanPhoto);
 		Project proj = new Project();
@@ -54,7 +54,7 @@ public class UnusedFilesTest : MonoBehaviour {
         firstRoomSlide.slideNodes.Add(secondTTChild);
 
 
-		TourManager.addAdditionalSheet(ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path, null), proj, sc, "2nd Master Sheet");
+		TourManager.addAdditionalSheet(ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path), proj, sc, "2nd Master Sheet");
 
 		// Index 1 relies on addAdditionalSheet having appended the second sheet after the first.
 		Slide secondMasterSheet = sc.getFloorplanSlides()[1];
@@ -127,7 +127,7 @@ public class UnusedFilesTest : MonoBehaviour {
 
 
 	private FileX getRandomPhoto() {
-		FileX p = ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path, null);
+		FileX p = ReplaceHelper.newClone(ReplaceHelper.getPlaceholderPhotoFile().path);
 		return p;
 	}
 

@@ -552,7 +552,7 @@ namespace CaldaDor {
 
         private static void ShowFreeTrialOverlay() {
             TransparentOverlay.showOverlay((ui, f, target) => {
-                GameObject text = target.aEx_addChild(f.newText("You are now in the free trial period.\n During your trial you can try out all features, including Time Travel and Multi Sheets.", 1));
+                GameObject text = target.aEx_addChild(f.newText("You are now in the free trial period.\n During your trial you can try out all features, including Time Travel and Multi Sheets.", factor:1));
                 f.initTransformStretchMiddle(text);
             });
         }
@@ -561,7 +561,7 @@ namespace CaldaDor {
         {
             TransparentOverlay.showOverlay((ui, f, target) =>
             {
-                GameObject text = target.aEx_addChild(f.newText("You are now in the free Multi Sheet Trial.\n During your trial you can create projects with multiple sheets.", 1));
+                GameObject text = target.aEx_addChild(f.newText("You are now in the free Multi Sheet Trial.\n During your trial you can create projects with multiple sheets.", factor: 1));
                 f.initTransformStretchMiddle(text);
             });
         }

@@ -598,7 +598,7 @@ namespace CaldaDor
 				DialogBoxOverlay.showOverlay((ui, f, v) =>
 				{
 					v.aEx_addChild(f.newImage(fileToShow.path, imgHeight:imgHeight));
-				}, "Close", goToAttachUiTo:goToAttachTo);
+				}, "Close", goToAttachTo:goToAttachTo);
 				return true;
 			}
 
@@ -1401,6 +1401,15 @@ namespace CaldaDor
 		}
 
 
+	}
+
+	public static class HolobuilderExtensions
+	{
+		// The extension form of Holobuilder.shouldEnableOnClickInStereoMode (a MonoBehaviour cannot hold extension methods).
+		public static bool shouldEnableOnClickInStereoMode(this HoloCommand command)
+		{
+			return Holobuilder.shouldEnableOnClickInStereoMode(command);
+		}
 	}
 
 }

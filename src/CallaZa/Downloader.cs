@@ -16,8 +16,9 @@ namespace CallaZa {
 			}
 		}
 
-		public void downloadAndStoreFileAsync(string url, FileX target, Action<FileX> onDone) {
-			start(url, target, 0, onDone);
+		// timeoutInSec 0 waits without limit.
+		public void downloadAndStoreFileAsync(string url, FileX target, Action<FileX> onDone, int timeoutInSec = 0) {
+			start(url, target, timeoutInSec, onDone);
 		}
 
 		// An existing target counts as downloaded. timeoutInSec 0 waits without limit.

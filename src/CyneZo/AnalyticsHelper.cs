@@ -59,7 +59,7 @@ namespace CyneZo {
 			}
 
 			MonoCommandFactory.execOnNextFrame(thys, delegate {
-			}, 3, 1f);
+			}, maxFrameCount:3, waitDurInSByFrameCount:1, maxDurationInS:3);
 
 			return (googleAnalytics != null);
 		}

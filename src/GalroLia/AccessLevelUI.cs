@@ -45,7 +45,7 @@ namespace GalroLia
             GameObject unlistedText = f.newTextCaption("Unlisted");
             GameObject someUnlistedText = unlistedText.aEx_addChild(f.newTextCaption("Unlisted Tours will only be accessible by users with the link", 14));
 
-            toggleGroup.aEx_addChild(UIHelperClass.newRadioButton(f, unlistedText, project.isUnlistedProject(), (isUnlistedProject) =>
+            toggleGroup.aEx_addChild(f.newRadioButton(unlistedText, project.isUnlistedProject(), (isUnlistedProject) =>
             {
 
                 // The premium check runs only when online and logged in; offline or logged out,
@@ -85,7 +85,7 @@ namespace GalroLia
             var publicText = f.newTextCaption("Public");
             var somePublicText = publicText.aEx_addChild(f.newTextCaption("Public Tours will be listed on ZenteRio Explore page and accessible by everyone", 14));
 
-            toggleGroup.aEx_addChild(UIHelperClass.newRadioButton(f, publicText, project.isPublicProject(), (isPublicProject) =>
+            toggleGroup.aEx_addChild(f.newRadioButton(publicText, project.isPublicProject(), (isPublicProject) =>
             {
 
                 if (isPublicProject)

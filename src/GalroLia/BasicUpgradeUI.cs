@@ -43,7 +43,7 @@ namespace GalroLia {
             panel.addChild(f.newPlaceholder(0.3f));
             panel.addChild(f.newText("It seems like your current account doesn't allow you to upload any projects."));
             panel.addChild(f.newPlaceholder(0.3f));
-            var horizontalPanel = panel.addChild(f.newHorizontalPanel(10, 10));
+            var horizontalPanel = panel.addChild(f.newHorizontalPanel(10));
 
             var upgradeBtn = f.newBorderlessButton("UPGRADE NOW", a =>
             {

@@ -33,11 +33,11 @@ namespace GalroLia {
         [SuppressMessage("ReSharper", "RedundantCast")]
         public void createUi(SimpleUiScreen ui, SimpleUiFactory f, GameObject target) {
             GameObject vertical = f.newDefaultVerticalContainer(target);
-            vertical.aEx_addChild(f.newActionbar("Connecting 360° Camera", JWConstants.toolbar, ui, titlePos: TextAnchor.MiddleLeft));
+            vertical.aEx_addChild(f.newActionbar("Connecting 360° Camera", JWConstants.toolbar, ui, style: TextAnchor.MiddleLeft, padding: 0));
 
             GameObject llMain = vertical.aEx_addChild(f.newVerticalPanel());
             GameObject llFirst = llMain.aEx_addChild(f.newHorizontalPanel(TextAnchor.MiddleCenter));
-            llFirst.aEx_addChild(f.newImage("UcJobWalk/Icons/ic_connectCamWiFi", 1f, imgHeight: 85f));
+            llFirst.aEx_addChild(f.newImage("UcJobWalk/Icons/ic_connectCamWiFi", 1f, size: 85f));
 
             const string textTurnOnCam = "1. Turn on your 360° camera";
             const string textOpenWiFiSettings = "2. Open your phone's WiFi settings";
@@ -144,7 +144,7 @@ namespace GalroLia {
                             // The warning appears only when mobile data gives internet and no
                             // camera is connected yet. Back-press closes the overlay.
                             if (inetViaCellular && !OscApi.instance().isConnectedToCamera()) {
-                                TransparentOverlay.showOverlay(showWarningOnAndroidNoCellularNetworkAllowed, true);
+                                TransparentOverlay.showOverlay(showWarningOnAndroidNoCellularNetworkAllowed, true, stopBlockingBackgroundUponBackpress: true);
                             }
                         });
                     } else {

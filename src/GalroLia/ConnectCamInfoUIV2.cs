@@ -71,7 +71,7 @@ namespace GalroLia {
     /// Reuses an existing OscApi session when one is present; otherwise creates and enables an
     /// instance and defers the callback until waitForConnection reports a connection.
     /// </summary>
-    public static void connectOscApi(SimpleUiScreen ui, Action<SimpleUiScreen> onConnectedAction) {
+    public static void connectOscApi(SimpleUiScreen ui, Action<SimpleUiScreen> onConnectedAction = null) {
       // Both checks use instance(false), which is used here as a non-creating lookup; an instance
       // without a session is treated the same as no instance.
       if (OscApi.instance(false) == null || OscApi.instance(false).GetSession() == null) {
@@ -218,7 +218,7 @@ namespace GalroLia {
           if (!inetViaWifi) {
             InternetConnectionHelper.hasInternetViaPhoneNetwork(inetViaCellular => {
               if (inetViaCellular && !OscApi.instance().isConnectedToCamera()) {
-                TransparentOverlay.showOverlay(showWarningNoCellularNetworkAllowed, closeOnTouch: true);
+                TransparentOverlay.showOverlay(showWarningNoCellularNetworkAllowed, checkTransparentBlockerForClicks: true);
               }
             }, 2.5f);
           } else {
@@ -227,7 +227,7 @@ namespace GalroLia {
             checkIfInetViaCellular(ui);
           }
         }, 2.5f);
-      }, waitSeconds: 5f);
+      }, waitForSeconds: 5f);
     }
 
     private void showWarningNoCellularNetworkAllowed(SimpleUiScreen ui, SimpleUiFactory f, GameObject v) {

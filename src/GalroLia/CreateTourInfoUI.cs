@@ -20,7 +20,7 @@ namespace GalroLia {
       vMain.aEx_addChild(obj);
 
       GameObject verticalPanel = vMain.aEx_addChild(f.newVerticalPanel(40f));
-      GameObject gameObject = verticalPanel.aEx_addChild(f.newImage("GalroLia/Icons/ic_theta_waypoint_white", 200f, imgHeight: 175f));
+      GameObject gameObject = verticalPanel.aEx_addChild(f.newImage("GalroLia/Icons/ic_theta_waypoint_white", 200f, iconSize: 175f));
       verticalPanel.aEx_addChild(f.newTextCaption("Easily create virtual tours on site while you are there."));
       verticalPanel.aEx_addChild(f.newTextCaption("Take 360° images, mark their positions on a sheet and lean back while your virtual tour is created automatically."));
       verticalPanel.aEx_addChild(f.newButton("START", 0.6f, (_) => ui.saveAndCloseScreen()));

@@ -56,7 +56,7 @@ namespace GalroLia
 			InternetConnectionHelper.hasInternetViaWifi(inetViaWifi => {
 				if( !inetViaWifi ) {
 					pleaseWaitGO.aEx_SetActive( false );
-					GameObject noWifiTextGO = f.newTextCaption( JWConstants.GDrive_waitInternetInfo, 20 );
+					GameObject noWifiTextGO = f.newTextCaption( JWConstants.GDrive_waitInternetInfo, height: 20 );
 					UIHelperClass.addRowOnVerticalPanel( f, containerI, noWifiTextGO );
 					containerI.aEx_addChild( f.newPlaceholder( 0.2f ) );
 
@@ -191,7 +191,7 @@ namespace GalroLia
 
 								RedirectHelper.ConvertDownloadedFile( ui, conversionQueue, targetFile, project,
 									slideContainer,
-									showPreview: true );
+									singleFile: true );
 
 								conversionQueue.start();
 							}
@@ -202,7 +202,7 @@ namespace GalroLia
 
 						RedirectHelper.ConvertDownloadedFile( ui, conversionQueue, targetFile, project,
 							slideContainer,
-							showPreview: true );
+							singleFile: true );
 
 						conversionQueue.start();
 					}
@@ -225,8 +225,8 @@ namespace GalroLia
 
 			RedirectHelper.ConvertDownloadedFile( ui, cqueue, targetFile, project,
 				slideContainer,
-				showPreview: false,
-				OnSucc: convertedFile => { // this is for pdf, because only 1 file gonna be converted and added
+				singleFile: false,
+				onConverted: convertedFile => { // this is for pdf, because only 1 file gonna be converted and added
 					ProgressScreen.showProgress( processingTaskName, 100, true, processingText );
 					if( onConverted != null ) {
 						onConverted( convertedFile );

@@ -73,11 +73,11 @@ namespace GalroLia {
         }
 
         public static GameObject getHDRImgOffGO(SimpleUiFactory f) {
-            GameObject imgGO = f.newImage(hdrOffImg, 1f);
+            GameObject imgGO = f.newImage(hdrOffImg);
             return imgGO;
         }
         public static GameObject getHDRImgOnGO(SimpleUiFactory f) {
-            GameObject imgGO = f.newImage(hdrOnImg, 1f);
+            GameObject imgGO = f.newImage(hdrOnImg);
             return imgGO;
         }
     }

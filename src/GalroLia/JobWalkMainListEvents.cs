@@ -113,7 +113,7 @@ namespace GalroLia
         private void OnChooseFloorplan(string intentData, SimpleUiScreen ui)
         {
             // The intent data is treated as a path and hinted as a directory.
-            FileX media = new FileX(intentData, true);
+            FileX media = new FileX(intentData, isDirectoryhint:true);
             ChooseFloorplanUI cfpUi = new ChooseFloorplanUI();
             cfpUi.chooseFloorplan(media, ui);
         }

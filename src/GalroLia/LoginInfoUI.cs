@@ -43,7 +43,7 @@ namespace GalroLia {
 
             Debug.Log("logged in user: " + holoUser.name);
 
-            JobWalkSettings.saveUserIsAllowedToCreateUnlistedProjects(holoUser.isAllowedToCreateUnlistedProjects(null));
+            JobWalkSettings.saveUserIsAllowedToCreateUnlistedProjects(holoUser.isAllowedToCreateUnlistedProjects());
 
             // The first argument restricts the availability check to Wi-Fi when the Wi-Fi-only
             // upload setting is on.

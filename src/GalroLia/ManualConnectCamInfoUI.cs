@@ -90,7 +90,7 @@ namespace GalroLia
                 // The detector is removed before matching starts, so a second detection cannot
                 // start another copy run.
                 DetectTheta.instance(false).RemoveFromParent(false);
-                matchAndCopyPhotos(getToursForMatching(), new FileX(photoFolderPathString, true));
+                matchAndCopyPhotos(getToursForMatching(), new FileX(photoFolderPathString, isDirectoryhint: true));
             };
         }
 

@@ -114,7 +114,7 @@ namespace GalroLia
         /// All callers share one progress id, so successive calls update the same progress entry
         /// instead of opening new ones.
         /// </summary>
-        public static void updateProgress(float percent, bool blockingProgress)
+        public static void updateProgress(float percent, bool blockingProgress = false)
         {
             // Hier ProgressScreen aktuallisieren
             ProgressScreen.showProgress("OsciApiHelper-takePhotoOscV2", (int)percent, blockingProgress);

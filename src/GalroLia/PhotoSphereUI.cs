@@ -103,7 +103,7 @@ namespace GalroLia
                     {
                         v.aEx_addChild(f.newTextCaption("Please make sure your 360 camera is in photo mode",
                             JWConstants.white,
-                            alignment: TextAnchor.MiddleCenter));
+                            align: TextAnchor.MiddleCenter));
                         v.aEx_addChild(f.newButton("CANCEL", (a) =>
                         {
                             warningDialogUi.cancelAndCloseScreen();
@@ -111,7 +111,7 @@ namespace GalroLia
                             ui.cancelAndCloseScreen();
                         }));
 
-                    }, fullscreen: false);
+                    }, fullscreen: false, showBackButton: true, size: 200);
                 }
                 else
                 {
@@ -125,7 +125,7 @@ namespace GalroLia
                     {
                         v.aEx_addChild(f.newTextCaption("WiFi connection lost! Trying to reconnect...",
                             JWConstants.white,
-                            alignment: TextAnchor.MiddleCenter));
+                            align: TextAnchor.MiddleCenter));
                         v.aEx_addChild(f.newButton("CANCEL", (a) =>
                         {
                             warningDialogUi.cancelAndCloseScreen();
@@ -143,7 +143,7 @@ namespace GalroLia
                             takePhotoOsc(ui,f);
                         });
 
-                    }, fullscreen: false);
+                    }, fullscreen: false, showBackButton: true, size: 200);
                 }
             }, (cancelRequestCmd) => { currentOscCancelCmd = cancelRequestCmd; });
         }
@@ -770,7 +770,7 @@ namespace GalroLia
         /// </summary>
         private void onCancelCurrentOscRequest()
         {
-            OscApiHelper.updateProgress(100, false);
+            OscApiHelper.updateProgress(100);
             if(currentOscCancelCmd != null)
                 currentOscCancelCmd();
         }
@@ -925,7 +925,7 @@ namespace GalroLia
                     slideContainer.updateStatus(project);
                 }
                 showNodeInSphere(pittarg, f);
-            })));
+            })), fullscreen: false);
             destroyPrewievOnDisable = true;
         }
 

@@ -11,7 +11,10 @@ namespace GalroLia {
         /// Only pdf and png go through the conversion queue; any other extension is handed on as it
         /// is, straight away on the calling thread.
         /// </summary>
-        public static void ConvertDownloadedFile(SimpleUiScreen ui, FutureQueue<bool> conversionQueue, FileX downloadedFile, Project project, SlideContainer slideContainer, bool showPreview = true, Action<FileX> OnSucc = null) {
+        public static void ConvertDownloadedFile(SimpleUiScreen ui, FutureQueue<bool> conversionQueue, FileX downloadedFile, Project project, SlideContainer slideContainer, bool showPreview = true, Action<FileX> OnSucc = null, bool singleFile = true, Action<FileX> onConverted = null) {
+            // One of several files gets no preview of its own; onConverted is another name for OnSucc.
+            showPreview &= singleFile;
+            OnSucc = OnSucc ?? onConverted;
             // pdf and png files are converted to jpg first
             if("pdf".Equals(downloadedFile.extension)) {
                 conversionQueue.addTask(delegate () {

@@ -228,7 +228,7 @@ namespace GalroLia {
 			GameObject cancelConfirmButtons = target.aEx_addChild(f.newHorizontalPanel(TextAnchor.MiddleCenter));
 			f.initTransformStretchBottom(cancelConfirmButtons);
 
-			cancelConfirmButtons.aEx_addChild(f.newPlaceholder(0.3f));
+			cancelConfirmButtons.aEx_addChild(f.newPlaceholder(alpha: 0.3f));
 
 			cancelConfirmButtons.aEx_addChild(
 				f.newIcon("RenraVo/SimpleUi/Icons/white/25364",
@@ -254,7 +254,7 @@ namespace GalroLia {
 						}));
 					}));
 
-			cancelConfirmButtons.aEx_addChild(f.newPlaceholder(0.3f));
+			cancelConfirmButtons.aEx_addChild(f.newPlaceholder(alpha: 0.3f));
 
 			cancelConfirmButtons.SetActive(true);
 

@@ -34,12 +34,12 @@ namespace GalroLia {
         public static GameObject getPleaseNoteGO(SimpleUiFactory f, string text) {
             GameObject vpfinaltour2 = f.newVerticalPanel();
 
-            vpfinaltour2.aEx_addChild(f.newTextCaption("Please note:", alignment: TextAnchor.MiddleLeft));
-            vpfinaltour2.aEx_addChild(f.newTextCaption(text, alignment: TextAnchor.MiddleLeft));
+            vpfinaltour2.aEx_addChild(f.newTextCaption("Please note:", horizontalAlign: TextAnchor.MiddleLeft));
+            vpfinaltour2.aEx_addChild(f.newTextCaption(text, horizontalAlign: TextAnchor.MiddleLeft));
             return vpfinaltour2;
         }
 
-        public static GameObject newRadioButton(SimpleUiFactory f, GameObject textGo, bool currentValue, Func<bool, bool> saveCallback) {
+        public static GameObject newRadioButton(this SimpleUiFactory f, GameObject textGo, bool currentValue, Func<bool, bool> saveCallback) {
             GameObject rbGo = f.newRadioButton(null, currentValue, saveCallback);
 
             // Children are added in order, so the text sits between two equal spacers inside the

@@ -44,7 +44,7 @@ namespace GalroLia {
             panel.addChild(f.newPlaceholder(0.3f));
             panel.addChild(f.newText("Please note: Public Tours will be listed on the ZenteRio Explore page and accessible by everyone"));
             panel.addChild(f.newPlaceholder(0.3f));
-            var horizontalPanel = panel.addChild(f.newHorizontalPanel(10, 10));
+            var horizontalPanel = panel.addChild(f.newHorizontalPanel(10));
 
             var uploadPublicBtn = f.newBorderlessButton("UPLOAD AS PUBLIC", a =>
             {

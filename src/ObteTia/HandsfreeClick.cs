@@ -157,7 +157,7 @@ namespace ObteTia {
                 return;
             }
             // Children start inactive and appear when crosshairUi is activated in OnEnable.
-            crosshairUi = gameObject.aEx_addChild(new GameObject("CrosshairUi"));
+            crosshairUi = gameObject.aEx_addChild(new GameObject("CrosshairUi"), setActive: false);
             crosshairUi.layer = LayerMask.NameToLayer("UI");
 
             //Canvas setup
@@ -177,7 +177,7 @@ namespace ObteTia {
             group.blocksRaycasts = false;
 
             //Crosshair image "Dot"
-            var crosshairDot = crosshairUi.aEx_addChild(new GameObject("Dot"));
+            var crosshairDot = crosshairUi.aEx_addChild(new GameObject("Dot"), setActive: false);
             crosshairDot.layer = LayerMask.NameToLayer("UI");
             var crosshairRectTransform = crosshairDot.aEx_GetOrAddComponent<RectTransform>();
             crosshairRectTransform.sizeDelta = new Vector2(dotSize, dotSize);
@@ -185,7 +185,7 @@ namespace ObteTia {
             crosshairImage.sprite = IO.loadAsset<Sprite>(imageForDot);
 
             //Progress Bar "Ring"
-            var progress = crosshairUi.aEx_addChild(new GameObject("Ring"));
+            var progress = crosshairUi.aEx_addChild(new GameObject("Ring"), setActive: false);
             progress.layer = LayerMask.NameToLayer("UI");
             var progressRecT = progress.aEx_GetOrAddComponent<RectTransform>();
             progressRecT.sizeDelta = new Vector2(ringSize, ringSize);

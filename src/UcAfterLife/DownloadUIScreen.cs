@@ -46,7 +46,7 @@ namespace UcAfterLife
 
             GameObject horiPanel = f.newHorizontalPanel();
             //progres bar
-            GameObject progressBar = f.newProgressBar(5, f.colorAccent);
+            GameObject progressBar = f.newProgressBar(colorUsed: f.colorAccent, progressValue: 5);
             Slider slider = progressBar.GetOrAddComponent<Slider>();
             // The bar starts at 5 while the text says 0 %, so the bar is never drawn empty.
             slider.value = 5;

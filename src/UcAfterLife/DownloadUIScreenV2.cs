@@ -49,7 +49,7 @@ namespace UcAfterLife
 
             GameObject horiPanel = f.newHorizontalPanel();
             //progres bar
-            GameObject progressBar = f.newProgressBar(5, f.colorAccent);
+            GameObject progressBar = f.newProgressBar(colorUsed: f.colorAccent, progressValue: 5);
             Slider slider = progressBar.GetOrAddComponent<Slider>();
             slider.value = 5;
 

@@ -145,7 +145,7 @@ namespace ZentaFen {
             }
         }
 
-        public static void setProjToPendingUpload(this Project proj, System.Action onStatusSet) {
+        public static void setProjToPendingUpload(this Project proj, System.Action onStatusSet = null) {
             // The check waits up to 2.5 (seconds, by Unity convention) and the project becomes
             // PENDING_UPLOAD either way; only the message differs, in order: internet, then login.
             InternetConnectionHelper.hasInternet(hasInet => {

@@ -235,7 +235,7 @@ namespace ZentaFen
         {
             try
             {
-                Project proj = LoadProjectExtension.loadProjDescFromFile(tourFile);
+                Project proj = tourFile.loadProjDescFromFile();
                 if (proj != null)
                 {
                     if (!outputList.Contains(proj))

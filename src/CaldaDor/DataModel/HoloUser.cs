@@ -207,7 +207,7 @@ namespace CaldaDor.DataModel
         /// Compile warning only. It delegates to unlistedAllowed, which uses the same rules.
         /// </summary>
         [Obsolete("use .unlistedAllowed() instead, all premium user roles can created unlisted projects, thats why this methods works")]
-        public bool isAllowedToCreateUnlistedProjects(Project p)
+        public bool isAllowedToCreateUnlistedProjects(Project p = null)
         {
             return this.unlistedAllowed(p);
         }

@@ -51,6 +51,11 @@ namespace CaldaDor.Photosphere {
             return createPhotosphere(name, subdivisions, radius, pathsToImages);
         }
 
+        // The same sphere, its mesh subdivided into heightSegments, with textureOnPhotosphere inside.
+        public GameObject createPhotosphere(string name, Texture2D textureOnPhotosphere, int heightSegments, float radius) {
+            return createPhotosphere(name, heightSegments, radius, textureOnPhotosphere);
+        }
+
         public GameObject createPhotosphere(string name, int subdivisions, float radius, Texture2D texture) {
 
             // Each progress key includes the sphere name, so concurrent builds report separately.

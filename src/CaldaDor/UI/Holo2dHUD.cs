@@ -61,11 +61,11 @@ namespace CaldaDor.UI
                     if (slide == holobuilder.activeSlide)
                         indexOfSelectedSlide = i;
                 }
-                topBar.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/back", 0.1f, (GameObject a) => {
+                topBar.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/back", scale:0.1f, imageClick: (GameObject a) => {
                     holobuilder.switchToPreviousSlide();
                 }));
                 topBar.aEx_addChild(f.newDropdown(pairList, indexOfSelectedSlide, dropdownContr));
-                topBar.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/next", 0.1f, (GameObject a) => {
+                topBar.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/next", scale: 0.1f, imageClick: (GameObject a) => {
                     holobuilder.switchToNextSlide();
                 }));
             }

@@ -388,7 +388,7 @@ namespace CaldaDor.UI {
                 };
 
                 panel.aEx_addChild(qrUiF.newActionbar(ui, "QR Scanner"));
-                panel.aEx_addChild(qrUiF.newTextWithImage("RenraVo/SimpleUi/Icons/white/qrCode", "Point the camera on a QR Code of any holo project to open it. The QR code is shown in the share window of a holo."));
+                panel.aEx_addChild(qrUiF.newTextWithImage("RenraVo/SimpleUi/Icons/white/qrCode", "Point the camera on a QR Code of any holo project to open it. The QR code is shown in the share window of a holo.", padLeft: 8, padRight: 8));
 
                 // Scanning is switched on before the dialog is shown, and switched off again by
                 // the cancel listener above.
@@ -407,7 +407,7 @@ namespace CaldaDor.UI {
             }
             var c = f.newVerticalCard(target, ColorUtil.HexToColor("E4E4E442"));
             c.aEx_addChild(f.newTextWithImage("RenraVo/SimpleUi/Icons/white/toolbar/social24", 
-                            "You can Copy & Paste a zenterio.example link here as well:"));
+                            "You can Copy & Paste a zenterio.example link here as well:", padLeft: 8, padRight: 8));
             var urlBar = c.aEx_addChild(f.newHorizontalPanel());
             GameObject input = urlBar.aEx_addChild(f.newInputField("ZenteRio URL", 0.8f, string.Empty, url => {
                 loadHoloFromUrl(url);
@@ -591,7 +591,7 @@ namespace CaldaDor.UI {
                 }
                 else {
                     var imgArCam = IO.loadAsset<Texture2D>("CaldaDor/backgrounds/bg_1");
-                    var bg = new Photosphere.Photosphere().createPhotosphere(bgName, 4, 300f, imgArCam);
+                    var bg = new Photosphere.Photosphere().createPhotosphere(bgName, textureOnPhotosphere: imgArCam, heightSegments: 4, radius: 300f);
                     var renderer = bg.GetComponent<Renderer>();
                     renderer.aEx_setShader("Unlit/UnlitTextureAlwaysInBack");
                     VR_MAIN_SCENE.aEx_GetOrAddGOSingleton().aEx_addChild(bg);

@@ -50,7 +50,7 @@ namespace CaldaDor.UI
         {
             // The top bar is filled first so that the branding logo and placeholder are its
             // leading children.
-            topBar = target.aEx_addChild(f.newHorizontalPanel(8, f.defaultSpacing));
+            topBar = target.aEx_addChild(f.newHorizontalPanel(8));
 
             setupTopbarChildren(f, zenterio.activeSlide);
 

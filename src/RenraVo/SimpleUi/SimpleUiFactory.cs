@@ -130,8 +130,15 @@ namespace RenraVo.SimpleUi
         /// </summary>
         /// <param name="relativeWidth">How wide the placeholder in percent is calculated on the parent</param>
         /// <returns>the placeholder GameObject, can be added as child to an UI container</returns>
-        public GameObject newPlaceholder(float relativeWidth = 1)
+        public GameObject newPlaceholder(float relativeWidth = 1, float? alpha = null)
         {
+            // A given alpha is the placeholder's opacity (a CanvasGroup's alpha).
+            if (alpha.HasValue)
+            {
+                var ph = newPlaceholder(relativeWidth, defaultElementHeight);
+                ph.aEx_GetOrAddComponent<CanvasGroup>().alpha = alpha.Value;
+                return ph;
+            }
             return newPlaceholder(relativeWidth, defaultElementHeight);
         }
 
@@ -1345,8 +1352,11 @@ namespace RenraVo.SimpleUi
             return currentFactor;
         }
 
-        internal GameObject newProgressBar(int percent, Color barColor, float relativeWidth = 1, float height = 5)
+        internal GameObject newProgressBar(int percent = 0, Color barColor = default(Color), float relativeWidth = 1, float height = 5, int progressValue = -1, Color? colorUsed = null)
         {
+            // progressValue and colorUsed are other names for percent and barColor.
+            if (progressValue >= 0) percent = progressValue;
+            if (colorUsed.HasValue) barColor = colorUsed.Value;
             var progressBar = new GameObject("ProgressBar");
             var slider = progressBar.aEx_GetOrAddComponent<Slider>();
             // The value is a percent and is clamped by the slider to 0 to 100.
@@ -1484,10 +1494,13 @@ namespace RenraVo.SimpleUi
             return icon;
         }
 
-        public GameObject newImage(string imagePath, float relativeWidth = 1, UnityAction<GameObject> command = null, float imgHeight = -1, int imageWidth = 0)
+        // scale is another name for relativeWidth, imageClick for command, and size and iconSize for imgHeight.
+        public GameObject newImage(string imagePath, float relativeWidth = 1, UnityAction<GameObject> command = null, float imgHeight = -1, int imageWidth = 0,
+            float scale = -1, UnityAction<GameObject> imageClick = null, float size = -1, float iconSize = -1)
         {
             var image = new GameObject("Image");
-            setupAsImage(image, imagePath, relativeWidth, imgHeight, imageWidth);
+            setupAsImage(image, imagePath, scale >= 0 ? scale : relativeWidth, size >= 0 ? size : iconSize >= 0 ? iconSize : imgHeight, imageWidth);
+            command = command ?? imageClick;
             if (command != null)
             {
                 setOnClick(image, command);
@@ -1506,7 +1519,7 @@ namespace RenraVo.SimpleUi
             return image;
         }
 
-        public GameObject newImage(Sprite sprite, float relativeWidth, UnityAction<GameObject> command = null, float maxHeight = -1)
+        public GameObject newImage(Sprite sprite, float relativeWidth = 1, UnityAction<GameObject> command = null, float maxHeight = -1)
         {
             var image = new GameObject("Image");
             setupAsImage(image, sprite, relativeWidth, maxHeight);
@@ -1662,9 +1675,12 @@ namespace RenraVo.SimpleUi
         }
 
         public GameObject newActionbar(string title, Color actionbarColor, SimpleUiScreen ui, bool showBackButton = true, TextAnchor titlePos = TextAnchor.MiddleLeft,
-            bool enforceBackButton = false, float shadowDirectionX = 0, float shadowDirectionY = 1)
+            bool enforceBackButton = false, float shadowDirectionX = 0, float shadowDirectionY = 1, TextAnchor? style = null, int padding = -1)
         {
             var horizontalPanel = newHorizontalPanel();
+            // style is the title's alignment (as titlePos); a given padding replaces the bar's.
+            titlePos = style ?? titlePos;
+            if (padding >= 0) horizontalPanel.GetComponent<HorizontalLayoutGroup>().setPadding(padding);
 
             if (showBackButton || enforceBackButton)
             {
@@ -1795,8 +1811,10 @@ namespace RenraVo.SimpleUi
         /// <param name="textString"></param>
         /// <param name="relativeWidth"></param>
         /// <returns></returns>
-        public GameObject newText(string textString, float relativeWidth = 1)
+        public GameObject newText(string textString, float relativeWidth = 1, float targetXXsizeRelativeToStretch = -1, float factor = -1)
         {
+            // targetXXsizeRelativeToStretch and factor are other names for relativeWidth.
+            relativeWidth = targetXXsizeRelativeToStretch >= 0 ? targetXXsizeRelativeToStretch : factor >= 0 ? factor : relativeWidth;
             var textGa = new GameObject("Text '" + getFirstCharsOf(textString) + "'");
 
             setupAsText(textGa, textString, alignment: TextAnchor.MiddleLeft);
@@ -1814,9 +1832,17 @@ namespace RenraVo.SimpleUi
         /// <param name="alignment">the alignment of the text inside the box</param>
         /// <param name="relativeWidth"></param>
         /// <returns></returns>
-        public GameObject newTextCaption(string textString, int fontSize = -1, TextAnchor alignment = TextAnchor.MiddleCenter, float relativeWidth = 1)
+        // align, horizontalAlign and anchor are other names for alignment, targetXXsizeRelativeToStretch
+        // for relativeWidth; widthMode is the preferred width (-1 the text's own, 0 from relativeWidth,
+        // more a fixed width) and height the preferred height (-1 if you don't care).
+        public GameObject newTextCaption(string textString, int fontSize = -1, TextAnchor alignment = TextAnchor.MiddleCenter, float relativeWidth = 1,
+            TextAnchor? align = null, TextAnchor? horizontalAlign = null, TextAnchor? anchor = null, float targetXXsizeRelativeToStretch = -1, int widthMode = 0, float height = -1)
         {
-            return newTextCaption(textString, fontSize, alignment, colorTextPrimary, relativeWidth);
+            alignment = align ?? horizontalAlign ?? anchor ?? alignment;
+            if (targetXXsizeRelativeToStretch >= 0) relativeWidth = targetXXsizeRelativeToStretch;
+            var caption = newTextCaption(textString, fontSize, alignment, colorTextPrimary, relativeWidth, true, height);
+            caption.GetComponent<LayoutElement>().preferredWidth = widthMode;
+            return caption;
         }
 
         /// <summary>
@@ -1830,8 +1856,10 @@ namespace RenraVo.SimpleUi
         /// <param name="relativeWidth"></param>
         /// <param name="preferredHeight">the preferred height, -1 if you don't care about the height</param>
         /// <returns></returns>
-        public GameObject newTextCaption(string textString, Color textColor, int fontSize = -1, TextAnchor alignment = TextAnchor.MiddleCenter, float relativeWidth = 1, float preferredHeight = -1)
+        public GameObject newTextCaption(string textString, Color textColor, int fontSize = -1, TextAnchor alignment = TextAnchor.MiddleCenter, float relativeWidth = 1, float preferredHeight = -1, TextAnchor? align = null)
         {
+            // align is another name for alignment.
+            alignment = align ?? alignment;
             return newTextCaption(textString, fontSize, alignment, textColor, relativeWidth, true, preferredHeight);
         }
 
@@ -1928,7 +1956,7 @@ namespace RenraVo.SimpleUi
         /// <param name="padding"></param>
         /// <param name="spacing"></param>
         /// <returns></returns>
-        public GameObject newTextWithImage(string iconPath, string text, float iconWeight = -1, TextAnchor alignment = TextAnchor.MiddleCenter, int padding = 8, int spacing = 8)
+        public GameObject newTextWithImage(string iconPath, string text, float iconWeight = -1, TextAnchor alignment = TextAnchor.MiddleCenter, int padding = 8, int spacing = 8, int padLeft = -1, int padRight = -1)
         {
             if (iconWeight < 0)
             {
@@ -1936,6 +1964,10 @@ namespace RenraVo.SimpleUi
             }
 
             var container = newHorizontalPanel(padding, spacing, alignment);
+            // padLeft and padRight, when given, replace the padding on that side.
+            var sidePadding = container.GetComponent<HorizontalLayoutGroup>().padding;
+            if (padLeft >= 0) sidePadding.left = padLeft;
+            if (padRight >= 0) sidePadding.right = padRight;
 
             var img = container.aEx_addChild(newImage(iconPath, iconWeight, null, defaultElementHeight), false, false);
             addShadows(img, elemShadowCount);
@@ -1955,11 +1987,13 @@ namespace RenraVo.SimpleUi
         /// <param name="relativeWidth"></param>
         /// <param name="useShadowOnImage"></param>
         /// <returns></returns>
-        public GameObject newButtonWithImage(string iconPath, string text, UnityAction<GameObject> clickAction, float iconWeight = -1, float relativeWidth = 1, bool useShadowOnImage = true)
+        public GameObject newButtonWithImage(string iconPath, string text, UnityAction<GameObject> clickAction, float iconWeight = -1, float relativeWidth = 1, bool useShadowOnImage = true, float iconScale = 1)
         {
             GameObject wrapper, imageGo, textGo;
 
             iconWeight = setupButtonWithImage(iconPath, text, clickAction, iconWeight, relativeWidth, useShadowOnImage, out wrapper, out imageGo, out textGo);
+            // The icon is drawn at iconScale times its size.
+            imageGo.transform.localScale *= iconScale;
 
             textGo.GetComponent<Text>().color = this.colorButtonText;
 
@@ -2842,9 +2876,11 @@ namespace RenraVo.SimpleUi
         /// <param name="spacing"></param>
         /// <param name="alignment"></param>
         /// <returns></returns>
-        public GameObject newHorizontalPanel(int padding, int spacing, TextAnchor alignment = TextAnchor.MiddleCenter)
+        public GameObject newHorizontalPanel(int padding, int spacing = -1, TextAnchor alignment = TextAnchor.MiddleCenter, int space = -1)
         {
             var container = new GameObject("HorizontalPanel");
+            // space is another name for spacing; without either the default spacing is used.
+            if (spacing < 0) spacing = space >= 0 ? space : defaultSpacing;
 
             initAsHorizontalLayoutGroup(container, padding, spacing, alignment);
             initTransformStretchTop(container);

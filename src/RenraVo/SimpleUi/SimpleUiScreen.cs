@@ -445,7 +445,7 @@ namespace RenraVo.SimpleUi
             canvas.sortingOrder += screenCount;
         }
 
-        public bool show(UiScreen screenToShow, bool removeOldScreenFromHistory = false)
+        public bool show(UiScreen screenToShow, bool removeOldScreenFromHistory = false, bool fullscreen = true)
         {
             if (screenToShow == null)
             {
@@ -487,6 +487,11 @@ namespace RenraVo.SimpleUi
                     // Runs once the fade-in finishes, or straight away when there is no
                     // transition. Hiding the old UI any earlier would blank it during the
                     // animation.
+                    // A screen that is not fullscreen leaves the old one visible behind it.
+                    if (!fullscreen)
+                    {
+                        return;
+                    }
                     if (oldScreen != null && oldScreen.second != null)
                     {
                         oldScreen.second.SetActive(false);

@@ -171,7 +171,7 @@ namespace UcGoogleDrive.UI {
 			GameObject container = f.newDefaultVerticalContainer (target);
 			container.aEx_addChild (header);
 			container.aEx_addChild (f.newPlaceholder ());
-			pleaseWaitGO = f.newTextCaption ("Loading list, please wait...", alignment: TextAnchor.MiddleCenter);
+			pleaseWaitGO = f.newTextCaption ("Loading list, please wait...", anchor: TextAnchor.MiddleCenter);
 			container.aEx_addChild (pleaseWaitGO);
 
 			// The fetch starts on the next update, after the header and loading text have been

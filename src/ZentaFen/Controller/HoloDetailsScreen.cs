@@ -357,7 +357,8 @@ namespace ZentaFen.Controller
             (view) =>
             {
                 controller.onOpenProjectClicked(ui, holo);
-            });
+            }
+            , iconScale: 1f);
 
             changeButtColorToColorPrimary(buttOpenInHoloPlayer, f.colorPrimary);
 

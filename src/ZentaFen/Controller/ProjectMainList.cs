@@ -86,7 +86,7 @@ namespace ZentaFen.Controller
             );
 
             var loginHorizontalPanel = f.newHorizontalPanel(
-                spacing: 24,
+                space: 24,
                 padding: 3,
                 alignment: TextAnchor.MiddleCenter
             );
@@ -94,7 +94,7 @@ namespace ZentaFen.Controller
             loginHorizontalPanel.aEx_addChild(
                 f.newText(
                     "You are not logged in",
-                    relativeWidth: 1f
+                    targetXXsizeRelativeToStretch: 1f
                 ), false, false
             );
 
@@ -211,7 +211,7 @@ namespace ZentaFen.Controller
             {
                 //we have no text no projects, let create one!
                 horizontalPanelTextNoProj = f.newHorizontalPanel(
-                    spacing: 24,
+                    space: 24,
                     padding: 3,
                     alignment: TextAnchor.MiddleCenter
                 );
@@ -220,7 +220,7 @@ namespace ZentaFen.Controller
 
                 horizontalPanelTextNoProj.aEx_addChild(f.newText(
                         textNoProjects,
-                        relativeWidth: 1f
+                        targetXXsizeRelativeToStretch: 1f
                     )
                 );
 
@@ -326,7 +326,7 @@ namespace ZentaFen.Controller
         {
             if (project.status.Equals(HoloStatus.PENDING_UPLOAD))
             {
-                ProjectStatusManager.setProjToPendingUpload(project, null);
+                ProjectStatusManager.setProjToPendingUpload(project);
             }
         }
 
@@ -467,8 +467,9 @@ namespace ZentaFen.Controller
                     toTarget.aEx_addChild(
                         toF.newTextCaption(
                             "Do you want to send debug information about this tour to our support via email?",
-                            alignment: TextAnchor.MiddleCenter,
-                            relativeWidth: 1.0f
+                            widthMode: -1,
+                            align: TextAnchor.MiddleCenter,
+                            targetXXsizeRelativeToStretch: 1.0f
                         )
                     );
                 },

@@ -9,7 +9,7 @@ namespace GalroLia.TestScripts.Util
         /// Adds one container per direct subfolder, holding the named slides file; files and deeper
         /// levels are skipped.
         /// </summary>
-        public static void getAllSlidesJsonInChildren(FileX parentFolder, List<SlideContainer> slideContainers, string slidesJsonFileName)
+        public static void getAllSlidesJsonInChildren(this FileX parentFolder, List<SlideContainer> slideContainers, string slidesJsonFileName)
         {
             parentFolder.getChildren().ForEach(child =>
             {

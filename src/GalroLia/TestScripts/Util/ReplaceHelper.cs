@@ -178,7 +178,7 @@ namespace GalroLia.TestScripts.Util {
         }
 
         [Obsolete("use newCloneV2")]
-        public static FileX newClone(string path, FileX fileThatWillBeReplaced, bool showErrorIfExists = true) {
+        public static FileX newClone(string path, FileX fileThatWillBeReplaced = null, bool showErrorIfExists = true) {
             var targetFolder = new FileX(path).parentDir;
             return newCloneV2(path, targetFolder, fileThatWillBeReplaced, showErrorIfExists);
         }

@@ -124,7 +124,7 @@ namespace GalroLia.TestScripts.Util {
                             downloadedFileSize.Add(downloadedFile.sizeInBytes);
                             downloadedFile.aEx_delete(true);
                             downloaded = true;
-                        });
+                        }, 10);
 
                         // Blocks this queue task until the download callback fires; if it never
                         // fires the task never finishes.

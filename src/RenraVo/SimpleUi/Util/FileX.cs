@@ -13,11 +13,14 @@ namespace RenraVo.SimpleUi.Util {
     // A file or folder path with the file operations the app needs; equal when the full paths are.
     public class FileX {
         public string path;
+        // Set by isDir / isDirectoryhint: the path names a folder, even before it exists.
+        private bool isDirectoryHint;
 
         private FileX() { }  // for the JSON reader
 
-        public FileX(string path, bool initMissingParentFolders = false) {
+        public FileX(string path, bool initMissingParentFolders = false, bool isDir = false, bool isDirectoryhint = false) {
             if (path == null) throw new ArgumentNullException("path");
+            isDirectoryHint = isDir || isDirectoryhint;
             if (path.StartsWith("file://")) path = Uri.UnescapeDataString(path.Substring(7));
             this.path = Path.GetFullPath(path).Replace('\\', '/');
             if (this.path.Length > 1) this.path = this.path.TrimEnd('/');
@@ -27,8 +30,8 @@ namespace RenraVo.SimpleUi.Util {
             }
         }
 
-        public FileX(FileX parent, string relPath, bool initMissingParentFolders = false)
-            : this(parent.path + "/" + (relPath ?? "").TrimStart('/', '\\'), initMissingParentFolders) { }
+        public FileX(FileX parent, string relPath, bool initMissingParentFolders = false, bool isDir = false)
+            : this(parent.path + "/" + (relPath ?? "").TrimStart('/', '\\'), initMissingParentFolders, isDir) { }
 
         public string name { get { return Path.GetFileName(path); } }
         public string extension { get { return Path.GetExtension(path).TrimStart('.'); } }
@@ -39,7 +42,7 @@ namespace RenraVo.SimpleUi.Util {
         public virtual long sizeInBytes { get { return File.Exists(path) ? new FileInfo(path).Length : 0; } }
         public DateTime lastModifiedUtc { get { return getLastEditedTimeUtc(); } }
 
-        public virtual bool isDirectory() { return Directory.Exists(path); }
+        public virtual bool isDirectory() { return Directory.Exists(path) || (isDirectoryHint && !File.Exists(path)); }
         public bool isFile() { return File.Exists(path); }
         public string getFullPath() { return path; }
         public string getFileName() { return name; }
@@ -49,13 +52,13 @@ namespace RenraVo.SimpleUi.Util {
             return isDirectory() ? Directory.GetLastWriteTimeUtc(path) : File.GetLastWriteTimeUtc(path);
         }
 
-        public virtual FileX getChild(string relPath, bool initMissingParentFolders = false) {
-            return new FileX(this, relPath, initMissingParentFolders);
+        public virtual FileX getChild(string relPath, bool initMissingParentFolders = false, bool isDir = false) {
+            return new FileX(this, relPath, initMissingParentFolders, isDir);
         }
 
         // Direct children, folders first, each group sorted by name; empty when this is no folder.
         public virtual List<FileX> getChildren() {
-            if (!isDirectory()) return new List<FileX>();
+            if (!exists || !isDirectory()) return new List<FileX>();
             return Directory.GetDirectories(path).OrderBy(x => x, StringComparer.Ordinal)
                 .Concat(Directory.GetFiles(path).OrderBy(x => x, StringComparer.Ordinal))
                 .Select(x => new FileX(x)).ToList();
@@ -70,7 +73,7 @@ namespace RenraVo.SimpleUi.Util {
         }
 
         public FileX createDirIfNeeded() {
-            if (!isDirectory()) createDir();
+            if (!exists || !isDirectory()) createDir();
             return this;
         }
 

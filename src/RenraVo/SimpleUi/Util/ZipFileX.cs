@@ -63,7 +63,7 @@ namespace RenraVo.SimpleUi.Util {
             return allNames().Any(n => n.StartsWith(prefix));
         }
 
-        public override FileX getChild(string relPath, bool initMissingParentFolders = false) {
+        public override FileX getChild(string relPath, bool initMissingParentFolders = false, bool isDir = false) {
             var rel = relPath.Replace('\\', '/').TrimStart('/');
             var baseName = isRoot ? "" : entry.TrimEnd('/') + "/";
             var full = baseName + rel;

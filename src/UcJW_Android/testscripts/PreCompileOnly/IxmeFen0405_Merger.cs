@@ -43,7 +43,7 @@ namespace UcJW_Android.testscripts.PreCompileOnly
 
             // load slidecontainers to be merged
             slideContainersToBeMerged = new List<SlideContainer>();
-            MergeTestsHelper.getAllSlidesJsonInChildren(listingsToMergeIn, slideContainersToBeMerged, "slides.json");
+            listingsToMergeIn.getAllSlidesJsonInChildren(slideContainersToBeMerged, "slides.json");
 
             // merge
             var fpSlide_MainSlide = mainSlideContainer.slides[0];
@@ -85,7 +85,7 @@ namespace UcJW_Android.testscripts.PreCompileOnly
             if (fpSlideToMerge.slideNodes != null && fpSlideToMerge.slideNodes.Count > 0)
             {
                 Debug.LogError("<<<<<<<<<<<< slideToMerge left: " + fpSlideToMerge.slideNodes.Count);
-                MergingHelperExtensions.addLeftOverWPsV2(fpSlideToMerge, fpSlide_MainSlide);
+                fpSlideToMerge.addLeftOverWPsV2(fpSlide_MainSlide);
             }
         }
     }

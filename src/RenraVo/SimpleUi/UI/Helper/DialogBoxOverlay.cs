@@ -14,7 +14,7 @@ namespace RenraVo.SimpleUi.UI.Helper
         /// </summary>
         public static Action showOverlay(Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay,
           string actionBtnText = null, Action action = null,
-          string secBtnText = "Cancel", Action secAction = null, int sortOrder = 2, GameObject goToAttachUiTo = null, int btnCount = 2)
+          string secBtnText = "Cancel", Action secAction = null, int sortOrder = 2, GameObject goToAttachTo = null, int btnCount = 2)
         {
             // With one button only the action button is shown.
             if (btnCount < 2) secBtnText = null;
@@ -22,14 +22,14 @@ namespace RenraVo.SimpleUi.UI.Helper
             {
                 return showOverlayOnMainThread(fillOverlay, 
                 actionBtnText, action,
-                secBtnText, secAction, sortOrder, goToAttachUiTo);
+                secBtnText, secAction, sortOrder, goToAttachTo);
             } 
 
             MainThread.InvokeAsync(() =>
             {
                 showOverlayOnMainThread(fillOverlay,
                  actionBtnText, action,
-                 secBtnText, secAction, sortOrder, goToAttachUiTo);
+                 secBtnText, secAction, sortOrder, goToAttachTo);
             });
             return null;
 

@@ -12,23 +12,28 @@ namespace RenraVo.SimpleUi.UI.Helper
         /// closeOnTouch closes the overlay on a click anywhere on it, hideBackButton leaves out the
         /// close icon, bottomPaddingInDP keeps the content above the bottom edge, and a
         /// non-fullscreen overlay dims only the content box instead of the whole screen.
+        /// showBackButton false also leaves out the close icon, size is the content box's height,
+        /// stopBlockingBackgroundUponBackpress lets input through to the app as soon as back is
+        /// pressed, and checkTransparentBlockerForClicks closes the overlay on a click on it.
         /// </summary>
         public static Action showOverlay(Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay, bool insertBottomCloseButton = true,
-           bool blockUserInput = true, int sortOrder = 200, bool closeOnTouch = false, bool hideBackButton = false, float bottomPaddingInDP = 0, bool fullscreen = true)
+           bool blockUserInput = true, int sortOrder = 200, bool closeOnTouch = false, bool hideBackButton = false, float bottomPaddingInDP = 0, bool fullscreen = true,
+           bool showBackButton = true, float size = -1, bool stopBlockingBackgroundUponBackpress = false, bool checkTransparentBlockerForClicks = false)
         {
-            insertBottomCloseButton &= !hideBackButton;
+            insertBottomCloseButton &= showBackButton && !hideBackButton;
+            closeOnTouch |= checkTransparentBlockerForClicks;
             if (MainThread.isMainThread)
             {
-                return showOverlayOnMainThread(fillOverlay,insertBottomCloseButton,blockUserInput,sortOrder, closeOnTouch, bottomPaddingInDP, fullscreen);
+                return showOverlayOnMainThread(fillOverlay,insertBottomCloseButton,blockUserInput,sortOrder, closeOnTouch, bottomPaddingInDP, fullscreen, size, stopBlockingBackgroundUponBackpress);
             }
             //Main thread must be used since we want to interact with unitysengine
             MainThread.InvokeAsync(() => {
-                showOverlayOnMainThread(fillOverlay, insertBottomCloseButton, blockUserInput, sortOrder, closeOnTouch, bottomPaddingInDP, fullscreen);
+                showOverlayOnMainThread(fillOverlay, insertBottomCloseButton, blockUserInput, sortOrder, closeOnTouch, bottomPaddingInDP, fullscreen, size, stopBlockingBackgroundUponBackpress);
             });
             return null;
         }
         private static Action showOverlayOnMainThread(Action<SimpleUiScreen, SimpleUiFactory, GameObject> fillOverlay, bool insertBottomCloseButton,
-             bool blockUserInput, int sortOrder, bool closeOnTouch, float bottomPaddingInDP, bool fullscreen)
+             bool blockUserInput, int sortOrder, bool closeOnTouch, float bottomPaddingInDP, bool fullscreen, float size, bool stopBlockingBackgroundUponBackpress)
         {
             // Reuses the screen named "TransparentOverlay" rather than adding a new one per call.
             SimpleUiScreen uiScreen = SimpleUiScreen.getOrAddScreen("TransparentOverlay");
@@ -38,6 +43,10 @@ namespace RenraVo.SimpleUi.UI.Helper
                 {
                     //Block input to the rest of the app
                     target.GetComponent<CanvasGroup>().blocksRaycasts = true;
+                }
+                if (stopBlockingBackgroundUponBackpress)
+                {
+                    target.AddComponent<OnCancelListener>().onCancel = () => { target.GetComponent<CanvasGroup>().blocksRaycasts = false; return true; };
                 }
                 target.GetComponent<Canvas>().sortingOrder = sortOrder;
                 f.colorButtonBg = Color.clear;
@@ -57,6 +66,10 @@ namespace RenraVo.SimpleUi.UI.Helper
                 {
                     backdrop.enabled = false;
                     container.aEx_GetOrAddComponent<UnityEngine.UI.Image>().aEx_setColor(bg);
+                }
+                if (size > 0)
+                {
+                    container.aEx_GetOrAddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = size;
                 }
                 if (closeOnTouch)
                 {
