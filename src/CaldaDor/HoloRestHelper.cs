@@ -552,7 +552,7 @@ namespace CaldaDor {
 
         private static void ShowFreeTrialOverlay() {
             TransparentOverlay.showOverlay((ui, f, target) => {
-                GameObject text = target.aEx_addChild(f.newText("You are now in the free trial period.\n During your trial you can try out all features, including Time Travel and Multi Sheets.", 1));
+                GameObject text = target.aEx_addChild(f.newText("You are now in the free trial period.\n During your trial you can try out all features, including Time Travel and Multi Sheets.", factor:1));
                 f.initTransformStretchMiddle(text);
             });
         }
@@ -561,7 +561,7 @@ namespace CaldaDor {
         {
             TransparentOverlay.showOverlay((ui, f, target) =>
             {
-                GameObject text = target.aEx_addChild(f.newText("You are now in the free Multi Sheet Trial.\n During your trial you can create projects with multiple sheets.", 1));
+                GameObject text = target.aEx_addChild(f.newText("You are now in the free Multi Sheet Trial.\n During your trial you can create projects with multiple sheets.", factor: 1));
                 f.initTransformStretchMiddle(text);
             });
         }
@@ -612,6 +612,11 @@ namespace CaldaDor {
     }
 
     public static class HoloRestExtensions {
+        // The extension form of HoloRestHelper.loadHoloFromUrl (a MonoBehaviour cannot hold extension methods).
+        public static bool loadHoloFromUrl(this string holoUrl, Action<Project> onProjectDetailsLoaded) {
+            return HoloRestHelper.loadHoloFromUrl(holoUrl, onProjectDetailsLoaded);
+        }
+
         // The base64 MD5 that the storage server reports for an upload ("x-goog-hash: crc32c=..., md5=..."), or null.
         public static string getGoogleMD5hash(this UnityWebRequest www) {
             var hash = www.GetResponseHeader("x-goog-hash");

@@ -16,8 +16,9 @@ namespace CallaZa {
 			}
 		}
 
-		public void downloadAndStoreFileAsync(string url, FileX target, Action<FileX> onDone) {
-			start(url, target, 0, onDone);
+		// timeoutInSec 0 waits without limit.
+		public void downloadAndStoreFileAsync(string url, FileX target, Action<FileX> onDone, int timeoutInSec = 0) {
+			start(url, target, timeoutInSec, onDone);
 		}
 
 		// An existing target counts as downloaded. timeoutInSec 0 waits without limit.
@@ -32,6 +33,11 @@ namespace CallaZa {
 		// The file is stored as folder/fileName, so callers can look for it there before asking.
 		public void downloadToFolderIfNeededAsync(string url, FileX folder, string fileName, Action<FileX> onDone) {
 			downloadToFileIfNeededAsync(url, folder.getChild(fileName), onDone);
+		}
+
+		// The project's thumbnail into its cache folder (see HoloRestHelper.downloadThumnailForProject).
+		public void downloadThumnailForProject(CaldaDor.DataModel.Project p, FileX projectCacheFolder, Action<FileX> onDownloaded = null) {
+			CaldaDor.HoloRestHelper.downloadThumnailForProject(this, p, projectCacheFolder, onDownloaded);
 		}
 
 		// Blocks until the request has finished; false when nothing was stored.

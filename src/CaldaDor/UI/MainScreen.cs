@@ -83,7 +83,7 @@ namespace CaldaDor.UI {
                 Debug.Log("Path created:" + cachedHolosFolder.path);
             }
 
-            FileX zenterioFolder = IO.getFolderForUserFriendlyInteraction("Zenterio", false, true);
+            FileX zenterioFolder = IO.getFolderForUserFriendlyInteraction("Zenterio", isResource: false, create: true);
             this.scannedObjectsFolder = new FileX(zenterioFolder, "Scanned_3D_Objects", false);
             if (!scannedObjectsFolder.exists) {
                 scannedObjectsFolder.createDir();
@@ -388,7 +388,7 @@ namespace CaldaDor.UI {
                 };
 
                 panel.aEx_addChild(qrUiF.newActionbar(ui, "QR Scanner"));
-                panel.aEx_addChild(qrUiF.newTextWithImage("RenraVo/SimpleUi/Icons/white/qrCode", "Point the camera on a QR Code of any holo project to open it. The QR code is shown in the share window of a holo."));
+                panel.aEx_addChild(qrUiF.newTextWithImage("RenraVo/SimpleUi/Icons/white/qrCode", "Point the camera on a QR Code of any holo project to open it. The QR code is shown in the share window of a holo.", padLeft: 8, padRight: 8));
 
                 // Scanning is switched on before the dialog is shown, and switched off again by
                 // the cancel listener above.
@@ -407,7 +407,7 @@ namespace CaldaDor.UI {
             }
             var c = f.newVerticalCard(target, ColorUtil.HexToColor("E4E4E442"));
             c.aEx_addChild(f.newTextWithImage("RenraVo/SimpleUi/Icons/white/toolbar/social24", 
-                            "You can Copy & Paste a zenterio.example link here as well:"));
+                            "You can Copy & Paste a zenterio.example link here as well:", padLeft: 8, padRight: 8));
             var urlBar = c.aEx_addChild(f.newHorizontalPanel());
             GameObject input = urlBar.aEx_addChild(f.newInputField("ZenteRio URL", 0.8f, string.Empty, url => {
                 loadHoloFromUrl(url);
@@ -591,7 +591,7 @@ namespace CaldaDor.UI {
                 }
                 else {
                     var imgArCam = IO.loadAsset<Texture2D>("CaldaDor/backgrounds/bg_1");
-                    var bg = new Photosphere.Photosphere().createPhotosphere(bgName, 4, 300f, imgArCam);
+                    var bg = new Photosphere.Photosphere().createPhotosphere(bgName, textureOnPhotosphere: imgArCam, heightSegments: 4, radius: 300f);
                     var renderer = bg.GetComponent<Renderer>();
                     renderer.aEx_setShader("Unlit/UnlitTextureAlwaysInBack");
                     VR_MAIN_SCENE.aEx_GetOrAddGOSingleton().aEx_addChild(bg);
@@ -633,7 +633,7 @@ namespace CaldaDor.UI {
         /// </summary>
         private GameObject newGoForUrl(SimpleUiFactory f, Downloader d, string projectUrl) {
             GameObject wrapper = new GameObject("3dUiWrapper for project " + projectUrl);
-            HoloRestHelper.loadHoloFromUrl(projectUrl, (project) => {
+            projectUrl.loadHoloFromUrl((project) => {
                 if (!project.thumbnailUrl.isNullOrEmpty()) {
                     wrapper.aEx_addChild(new3dUiForProject(f, d, project));
                 }
@@ -745,7 +745,7 @@ namespace CaldaDor.UI {
         /// callback, which reports null as a failure.
         /// </summary>
         private bool loadHoloFromUrl(string url) {
-            var urlValid = HoloRestHelper.loadHoloFromUrl(url, loadedProject => {
+            var urlValid = url.loadHoloFromUrl(loadedProject => {
                 if(loadedProject == null) {
                     Toast.show("Could not load Holo-Project from URL " + url);
                 } else {

@@ -43,7 +43,7 @@ namespace UcJW_Android.testscripts.PreCompileOnly
 
             // load slidecontainers to be merged
             slideContainersToBeMerged = new List<SlideContainer>();
-            MergeTestsHelper.getAllSlidesJsonInChildren(listingsToMergeIn, slideContainersToBeMerged, "slides.json");
+            listingsToMergeIn.getAllSlidesJsonInChildren(slideContainersToBeMerged, "slides.json");
 
             // merge
             var fpSlide_MainSlide = mainSlideContainer.slides[0];
@@ -79,13 +79,13 @@ namespace UcJW_Android.testscripts.PreCompileOnly
 
             // Only minDist is passed on; median, average and distMethod are computed for logging
             // and do not change the merge.
-            MergingHelperExtensions.mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, fpSlideToMerge, fpSlide_MainSlide, minDist);
+            mainSlideContainer.mergeEachWPFoundV2(slideContainerToMerge, fpSlideToMerge, fpSlide_MainSlide, minDist);
 
             // Nodes still left on the incoming floorplan after matching are attached as leftovers.
             if (fpSlideToMerge.slideNodes != null && fpSlideToMerge.slideNodes.Count > 0)
             {
                 Debug.LogError("<<<<<<<<<<<< slideToMerge left: " + fpSlideToMerge.slideNodes.Count);
-                MergingHelperExtensions.addLeftOverWPsV2(fpSlideToMerge, fpSlide_MainSlide);
+                fpSlideToMerge.addLeftOverWPsV2(fpSlide_MainSlide);
             }
         }
     }
