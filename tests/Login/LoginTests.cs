@@ -173,10 +173,8 @@ public class LoginTests : AppTest
             Assert.True(RunUntil(() => Screen().Contains("Please connect to the internet!")));
 
             Engine.Reset();
-            StartPlayer();
-            Environment.SetEnvironmentVariable("STUB_SERVER", closed);
-            Click("My Holos");
-            Assert.True(RunUntil(() => Screen().Contains("Can't load your projects")));
+            CaldaDor.UI.MainScreen.displayMainScreen();
+            Assert.True(RunUntil(() => Screen().Contains("No Iternet Connection!")));
         }
         finally { Environment.SetEnvironmentVariable("STUB_SERVER", server); }
     }

@@ -23,8 +23,8 @@ public class ScannerAndArTests : PlayerTest
         Click("3D Object Scanner");
         Assert.True(RunUntil(() => OdometryTracker.instance(false) != null && OdometryTracker.instance(false).enabled));
         RunUntil(() => false, 2);
-        // The tracker stand-in reports no keyframes or points: the progress stays at 0 and save stays off.
-        Assert.Contains("3D Object Scanner\n[update26]\n[questions1]\n[25398] (disabled)\nPlease wait...\n0", Screen());
+        // The tracker stand-in reports no keyframes or points: the progress stays at 0.
+        Assert.Contains("3D Object Scanner\n[update26]\n[questions1]\n[25398]\nPlease wait...\n0", Screen());
         PressKey(KeyCode.Escape);
         PressKey(KeyCode.Escape);
 

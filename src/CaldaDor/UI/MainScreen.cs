@@ -329,7 +329,6 @@ namespace CaldaDor.UI {
             // The list callback may run later, after the user has logged in. The progress screen
             // for "userLogin" is finished only after the list is shown.
             UserManager.Instance.getUserProjects(ui, projects => {
-                if (projects == null) { Toast.show("Can't load your projects. Please check the internet connection!"); return; }
                 GameObject actionBar = f.newActionbar(ui, "My Holos");
                 
                 actionBar.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/toolbar/download11", 0.1f, a => {

@@ -66,8 +66,6 @@ namespace CaldaDor.UI {
 			this.saveButton = actionbarGo.aEx_addChild(f.newImage("RenraVo/SimpleUi/Icons/white/toolbar/25398", 0.1f, delegate (GameObject g) {
 				this.generateYamlAndZipEverythingIntoCloudFile(ui, f, pathtoSave3dMarkerTo);
 			}), false);
-			// saving waits for the tracker to report enough keyframes and cloud points
-			enableSaveScanButton(false);
 		}
 
 		private void showHelpOverlay(SimpleUiScreen ui, SimpleUiFactory f, GameObject v) {
