@@ -56,6 +56,7 @@ public class FileTests : AppTest
     [Fact]
     public void JpgHelperResizesAndRotatesAJpeg()
     {
+        RenraVo.SimpleUi.Util.MainThread.getInstance();
         var source = HalfRedHalfBlue(Path.Combine(dataPath, "plan.jpg"), 40, 20);
         byte[][] img = null;
         source.loadImageFile(rows => img = rows);

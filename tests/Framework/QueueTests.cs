@@ -8,6 +8,7 @@ public class QueueTests : AppTest
     [Fact]
     public void FutureQueueRunsTasksInOrderAndReportsFailures()
     {
+        RenraVo.SimpleUi.Util.MainThread.getInstance();
         var order = new List<int>();
         var failures = new List<string>();
         bool finished = false;
@@ -28,6 +29,7 @@ public class QueueTests : AppTest
     [Fact]
     public void TaskQueueRunsTasksInOrderAndReportsFailures()
     {
+        RenraVo.SimpleUi.Util.MainThread.getInstance();
         var order = new List<int>();
         var failures = new List<string>();
         bool done = false;

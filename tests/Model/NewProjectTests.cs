@@ -14,6 +14,7 @@ public class NewProjectTests : AppTest
     [Fact]
     public void NewProjectFromAnImageMakesTheProjectFolder()
     {
+        RenraVo.SimpleUi.Util.MainThread.getInstance();
         var image = new FileX(Path.Combine(dataPath, "plan.jpg"));
         File.WriteAllBytes(image.path, new Texture2D(40, 20).EncodeToJPG());
 

@@ -12,6 +12,7 @@ public class OldSlidesJsonTests : AppTest
     [Fact]
     public void AnOldSlidesJsonLoadsAndIsSavedInTheCurrentFormat()
     {
+        RenraVo.SimpleUi.Util.MainThread.getInstance();
         // a tour folder from before projectDescr.json: the tour's values, its sheet (the container's floorplan) and its slides (hotspots, placed by a position of their own or a hotspotsV2 entry) are all in slides.json
         var folder = LoadProjectExtension.getHoloProjectsFolder().getChild("OldTour").createDirIfNeeded();
         var plan = folder.getChild("plan.jpg");

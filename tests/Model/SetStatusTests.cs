@@ -10,6 +10,7 @@ public class SetStatusTests : AppTest
     [Fact]
     public void SetStatusSavesTheProjectAndBroadcastsTheNewStatus()
     {
+        RenraVo.SimpleUi.Util.MainThread.getInstance();
         string heard = null;
         EventBus.AddEventListener<Project, string>(new GameObject("listener"), "Update project status", (p, msg) => heard = p.name + ": " + msg);
         var project = new Project { name = "Site", projectFileName = "SiteTour", status = HoloStatus.TOUR_STATUS_INIT };

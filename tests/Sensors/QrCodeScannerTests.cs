@@ -14,6 +14,7 @@ public class QrCodeScannerTests : AppTest
     [Fact]
     public void ReadsTheQrCodeSeenByTheCamera()
     {
+        RenraVo.SimpleUi.Util.MainThread.getInstance();
         const string url = "https://app.service.example/p/42?view=tour";
         var qr = new BarcodeWriterPixelData { Format = BarcodeFormat.QR_CODE, Options = new QrCodeEncodingOptions { Width = 320, Height = 320, Margin = 2 } }.Write(url);
         var png = Path.Combine(dataPath, "qr.png");

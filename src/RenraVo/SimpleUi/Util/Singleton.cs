@@ -28,7 +28,7 @@ public static class Singleton {
     }
 
     public static bool isShuttingDownOrNotYetReady() {
-        return shuttingDown || (masterGo == null && !UnityStub.Engine.IsMainThread);
+        return shuttingDown || (masterGo == null && !RenraVo.SimpleUi.Util.MainThread.isMainThread);
     }
 
     // The component of type T in the scene, else (if createIfNull) a new one on its own child of the master object.
