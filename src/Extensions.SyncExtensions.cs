@@ -160,7 +160,7 @@ public static class SyncExtensions
 		return true;
 	}
 
-	private static bool downloadSlideJsonFromWeb(Project p, FileX targetProjectFolder, bool saveSlidesJson, Action<SlideContainer> onSlideContainerLoaded)
+	internal static bool downloadSlideJsonFromWeb(Project p, FileX targetProjectFolder, bool saveSlidesJson, Action<SlideContainer> onSlideContainerLoaded)
 	{
 		return p.downloadZippedSlideContainerFile(targetProjectFolder.parentDir, holoZipFile =>
 		{

@@ -207,8 +207,7 @@ namespace GalroLia {
                     // into a JPG of its first page, as a PDF sent to the app or downloaded is.
                     if (selectedItems.Count() == 1) {
                         if ("pdf".Equals(((FileX)selectedItems.First().first).extension.ToLower())) {
-                            PdfConverter.convertToJpg((FileX)selectedItems.First().first, jpgImage => ui.show(new SheetPreviewUI(project, slideContainer, jpgImage), false));
-                            return true;
+                            return onFilePicked((FileX)selectedItems.First().first, ui);
                         }
                         return ui.show(new SheetPreviewUI(project, slideContainer, (FileX)selectedItems.First().first), false);
                     } else {

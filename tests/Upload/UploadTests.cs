@@ -63,8 +63,11 @@ public class UploadTests : AppTest
     Project PendingTourWithPublicAccess(int waypoints)
     {
         StartLoggedIn();
+        PlayerPrefs.DeleteKey("isPremiumUser");
         var p = PendingTour(null, waypoints);
         Assert.True(RunUntil(() => Screen().Contains("Set Access Level")), Screen());
+        // The screen's own check of the user (which logs out when it fails) is over before a test cuts the connection.
+        Assert.True(RunUntil(() => PlayerPrefs.HasKey("isPremiumUser")));
         Frames(45);
         Click("Public");
         return p;
@@ -165,7 +168,7 @@ public class UploadTests : AppTest
         Assert.True(RunUntil(() => p.status == HoloStatus.UPLOAD_FAILURE, 60), p.status + "\n" + Screen());
         Environment.SetEnvironmentVariable("STUB_SERVER", server);
         if (sessionEnds) LogIn();
-        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Any(t => t.text == "Upload failed, click to try again")));
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Any(t => t.text == "Upload failed, click to try again")), p.status + "\n" + Screen());
 
         Click(p.name);
         Click("UPLOAD PROJECT");

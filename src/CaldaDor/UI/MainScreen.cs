@@ -340,17 +340,11 @@ namespace CaldaDor.UI {
                         foreach (var p in projects) {
                             // Each project goes where the viewer keeps it (see Holobuilder.showHoloProject):
                             // its .holo and, unzipped, its slides and assets in the offline cache.
-                            var project = p;
-                            project.downloadZippedSlideContainerFile(cachedHolosFolder, holoFile => {
-                                var projectFolder = cachedHolosFolder.getChild("" + project.id, false);
-                                ZipHelper.unzip(holoFile, projectFolder);
-                                project.saveProjectToJson(projectFolder);
-                                var slides = projectFolder.getChild("slides.json").loadJsonFile<SlideContainer>();
-                                slides.updateToLatestDatamodel(project);
-                                project.downloadFullAssetsProject(slides, projectFolder, taskQueue, e => {
-                                    Debug.LogException(e);
-                                });
-                            });
+                            var projectFolder = cachedHolosFolder.getChild("" + p.id, false);
+                            SyncExtensions.downloadSlideJsonFromWeb(p, projectFolder, true, slides =>
+                            p.downloadFullAssetsProject(slides, projectFolder, taskQueue, e => {
+                                Debug.LogException(e);
+                            }));
                         }
                     });
                 }));
