@@ -70,8 +70,8 @@ public class WaypointTests : CaptureTest
         Click("Public");
         Click("UPLOAD");
         WaitFor("Project Area*");
-        var l = UiTree.List();
-        UiNode Field(string label) => l[l.FindLastIndex(n => UiTree.Describe(n) == label) + 2];
+        Frames(30);
+        UiNode Field(string label) { var l = UiTree.List(); return l[l.FindLastIndex(n => UiTree.Describe(n) == label) + 2]; }
         Pointer.Type(Field("Project Name*").GameObject, "Site");
         Pointer.Type(Field("Project Area*").GameObject, "0");
         Pointer.Type(Field("Project Address*").GameObject, "Main Street 1");
