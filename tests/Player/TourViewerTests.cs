@@ -20,6 +20,8 @@ public class TourViewerTests : PlayerTest
         Assert.True(OpenFromList("Site tour"));
         // The scene its node leads to is fetched ahead, before the user goes there.
         Assert.True(RunUntil(() => Directory.GetDirectories(dataPath, "SphereV3_Kitchen*", SearchOption.AllDirectories).Any(d => Directory.GetFiles(d).Length > 0)));
+        // Once they are in, no progress bar is left.
+        Assert.True(RunUntil(() => !UiTree.List().Any(n => n.Kind == UiKind.Slider), 5), Screen());
         // The first waypoint of the sheet, its photo from the slices, the slide's field of view and heading.
         Assert.Equal("Hall", Holo.activeSlide.slideName);
         Assert.True(Near(ShownColor(), Color.red));

@@ -26,27 +26,31 @@ namespace RenraVo.SimpleUi.Util
 
         public static void showProgress(string taskKey, int percent = 0, bool blockUserInput = false, string text = null)
         {
-            if (!MainThread.isMainThread)
+            // Kept in the order reported, whichever thread reports; only the screen waits for the main thread.
+            lock (tasks)
             {
-                MainThread.InvokeAsync(() => showProgress(taskKey, percent, blockUserInput, text));
-                return;
-            }
-            if (percent >= 100)
-            {
-                tasks.Remove(taskKey);
-            }
-            else
-            {
-                tasks[taskKey] = new TaskState { percent = Mathf.Max(0, percent), blocking = blockUserInput, text = text };
-                if (text != null)
+                if (percent >= 100)
                 {
-                    lastText = text;
+                    tasks.Remove(taskKey);
+                }
+                else
+                {
+                    tasks[taskKey] = new TaskState { percent = Mathf.Max(0, percent), blocking = blockUserInput, text = text };
+                    if (text != null)
+                    {
+                        lastText = text;
+                    }
                 }
             }
-            refresh();
+            MainThread.Invoke(refresh);
         }
 
         private static void refresh()
+        {
+            lock (tasks) refreshTasks();
+        }
+
+        private static void refreshTasks()
         {
             var ui = SimpleUiScreen.getOrAddScreen("ProgressScreen");
             var screen = ui.getCurrentUiModifier<ProgressScreen>();
