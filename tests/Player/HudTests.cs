@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityStub;
@@ -68,5 +69,32 @@ public class HudTests : PlayerTest
         Assert.False(Holo.stereoMode || Holo.useSensors);
         Click("direction38");
         Assert.True(Holo.useSensors);
+    }
+
+    [Fact]
+    public void OnAPhoneASheetOpensAnotherIsPickedAndItCloses()
+    {
+        // A phone's footer has no sheet close button; the sheet still opens, switches and closes.
+        Environment.SetEnvironmentVariable("STUB_PLATFORM", "Android");
+        var tour = SeedSiteTour();
+        var upper = new Slide(tour.Tour) { slideName = "Upper floor" };
+        upper.setDefaultFloorplanSlideAttributes();
+        upper.floorplanDetails.url = upper.thumbnailUrl = tour.Put(TourSeed.Jpg(200, 100, Color.gray), "image/jpeg");
+        tour.Tour.addSlide(upper);
+        tour.Save("1001", "Site tour");
+        var errors = new List<string>();
+        Application.LogCallback log = (m, s, t) => { if (t == LogType.Exception) errors.Add(m + s); };
+        Application.logMessageReceived += log;
+        StartPlayer();
+        Click("Public Holos");
+        Assert.True(OpenFromList("Site tour"));
+        Click("ic_layers");
+        Assert.True(RunUntil(() => GameObject.Find("fpImg") != null));
+        Pointer.Choose(Node("Upper floor").GameObject, 1);
+        Assert.True(RunUntil(() => GameObject.Find("fpImg") is GameObject g && Near(g.GetComponent<SpriteRenderer>().sprite.texture.GetPixel(8, 8), Color.gray)));
+        Click("ic_layers");
+        Assert.True(RunUntil(() => GameObject.Find("fpImg") == null));
+        Application.logMessageReceived -= log;
+        Assert.Empty(errors);
     }
 }

@@ -208,7 +208,10 @@ namespace CaldaDor.UI
         {
             getOrAddFloorplanViewer().aEx_destroyGameObject();
             zenterio.closeFloorplan(getFloorplanWrapper());
-            expandFloorplanIconFooter.GetComponent<Button>().interactable = false;
+            if (expandFloorplanIconFooter != null)
+            {
+                expandFloorplanIconFooter.GetComponent<Button>().interactable = false;
+            }
         }
 
         private static GameObject newHelpTutorialPanelButton(SimpleUiFactory f, float iconHeight)
@@ -653,14 +656,20 @@ namespace CaldaDor.UI
                         if (selectedFloorplanIndex >= 0)
                         {
                             getOrAddFloorplanViewer().setEnabled(true);
-                            expandFloorplanIconFooter.GetComponent<Button>().interactable = true;
+                            if (expandFloorplanIconFooter != null)
+                            {
+                                expandFloorplanIconFooter.GetComponent<Button>().interactable = true;
+                            }
                         }
                         else if (!currentFloorplanSlides.isNullOrEmpty())
                         {
                             // If no floorplan is active yet, opening the picker shows the first
                             // one.
                             getOrAddFloorplanViewer().showFloorplan(currentFloorplanSlides[0]);
-                            expandFloorplanIconFooter.GetComponent<Button>().interactable = true;
+                            if (expandFloorplanIconFooter != null)
+                            {
+                                expandFloorplanIconFooter.GetComponent<Button>().interactable = true;
+                            }
                         }
                     }
                     else
@@ -692,7 +701,10 @@ namespace CaldaDor.UI
             // The previous viewer is removed before the chosen floorplan is shown.
             getOrAddFloorplanViewer().aEx_destroyGameObject();
             getOrAddFloorplanViewer().showFloorplan(floorplanSlide);
-            footerIcon.GetComponent<Button>().interactable = true;
+            if (footerIcon != null)
+            {
+                footerIcon.GetComponent<Button>().interactable = true;
+            }
         }
 
         /// <summary>
