@@ -224,7 +224,7 @@ namespace GalroLia {
                                 TourManager.addAdditionalSheet(file2, project, slideContainer, file2.GetFileNameWithoutExtension());
                             }
                             };
-                            if ("pdf".Equals(picked.extension)) RedirectHelper.ConvertDownloadedFile(ui, conversionQueue, picked, project, slideContainer, false, addSheet);
+                            if ("pdf".Equals(picked.extension.ToLower())) RedirectHelper.ConvertDownloadedFile(ui, conversionQueue, picked, project, slideContainer, false, addSheet);
                             else addSheet(picked);
                         });
 

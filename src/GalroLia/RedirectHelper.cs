@@ -16,7 +16,7 @@ namespace GalroLia {
             showPreview &= singleFile;
             OnSucc = OnSucc ?? onConverted;
             // pdf and png files are converted to jpg first
-            if("pdf".Equals(downloadedFile.extension)) {
+            if("pdf".Equals(downloadedFile.extension.ToLower())) {
                 conversionQueue.addTask(delegate () {
                     // The task blocks by polling this flag until the converter's callback fires,
                     // so the queue's result only arrives after conversion finishes. If the

@@ -95,11 +95,11 @@ public abstract class CaptureTest : AppTest
         var p = UnityEngine.Camera.main.WorldToScreenPoint(go.GetComponent<Collider>().bounds.center + offset);
         return new Vector2(p.x, p.y);
     }
-    // A tap on the sheet, a tenth of its width right of its centre per step; the app waits 5 s between new waypoints.
-    protected Slide TapSheet(int step)
+    // A tap on the sheet, a tenth of its width right of its centre per step, plus a world offset; the app waits 5 s between new waypoints.
+    protected Slide TapSheet(int step, Vector3 offset = default(Vector3))
     {
         int n = Plan.slideNodes.Count;
-        Pointer.TapAt(OnScreen(Sheet(), Sheet().transform.right * 0.1f * step));
+        Pointer.TapAt(OnScreen(Sheet(), Sheet().transform.right * 0.1f * step + offset));
         Assert.True(RunUntil(() => Plan.slideNodes.Count > n), Screen());
         var wp = Plan.slideNodes.Last();
         Assert.True(RunUntil(() => wp.hasOneOrMoreLocalPhotos()), Screen());

@@ -16,7 +16,7 @@ public class NewProjectBranchTests : CaptureTest
     public void SeveralPickedFilesMakeOneProjectWithSeveralSheets()
     {
         Png("plan1.png", 80, 40);
-        Pdf(Path.Combine(dataPath, "plan2.pdf"));
+        Pdf(Path.Combine(dataPath, "plan2.PDF"));
         StartOnProjectList();
         Click("New Project");
         Click("Pick a file");
@@ -66,5 +66,6 @@ public class NewProjectBranchTests : CaptureTest
         WaitFor("Please choose your HDR setting");
         var bytes = File.ReadAllBytes(SheetFiles().Single());
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, bytes.Take(2));
+        Assert.False(File.Exists(Path.Combine(dataPath, "sent.jpg")));
     }
 }

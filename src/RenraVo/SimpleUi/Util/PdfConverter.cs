@@ -10,14 +10,14 @@ namespace RenraVo.SimpleUi.Util {
 		/// </summary>
 		internal static int PDF_RESOLUTION = 3000;// 300dpi
 
-		// Renders the first page to <name>.jpg beside the PDF (longer side PDF_RESOLUTION px) in the
+		// Renders the first page to <name>.jpg in the temp file cache (longer side PDF_RESOLUTION px) in the
 		// background; onConverted gets the JPEG on the main thread.
 		public static void convertToJpg(FileX pdf, Action<FileX> onConverted) {
 			new Future<FileX>().setTask(() => {
 				var bytes = pdf.readAllBytes();
 				var size = PDFtoImage.Conversion.GetPageSize(bytes, 0, null);
 				var dpi = (int)Math.Round(PDF_RESOLUTION * 72f / Math.Max(1f, Math.Max(size.Width, size.Height)));
-				var jpg = new FileX(pdf.parentDir, pdf.GetFileNameWithoutExtension() + ".jpg");
+				var jpg = new FileX(LoadProjectExtension.getTempFileCacheFolder(), pdf.GetFileNameWithoutExtension() + ".jpg");
 				PDFtoImage.Conversion.SaveJpeg(jpg.path, bytes, 0, null, new PDFtoImage.RenderOptions(Dpi: dpi));
 				return jpg;
 			}).OnSuccess(onConverted).startTask();

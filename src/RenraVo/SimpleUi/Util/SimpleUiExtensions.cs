@@ -105,8 +105,8 @@ public static class SimpleUiExtensions {
         viewSize = new Vector2(h * cam.aspect, h);
     }
 
-    // How far from the camera an object of this size just fills the vertical field of view.
+    // How far from the camera an object of this size, normalized to one unit (as a sheet's longest side is), just fills the vertical field of view.
     public static float calcNormalizedDistCamToBgGivenFOV(Camera cam, float size) {
-        return size * 0.5f / Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+        return 0.5f / Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
     }
 }
