@@ -237,6 +237,8 @@ namespace CaldaDor
 
 		private void show2dHUD()
 		{
+			// Without a screen handed in, the HUD has its own: the child "Holo2dHUD", which stereo mode removes.
+			if (ui == null) ui = gameObject.aEx_GetOrAddChild("Holo2dHUD").aEx_GetOrAddComponent<SimpleUiScreen>();
 			var player = new PlayerMode2dHUD(this);
 			ui.show(player);
 		}

@@ -52,15 +52,21 @@ public class HudTests : PlayerTest
     [Fact]
     public void OnAPhoneTheStereoSwitchOpensTheRadialMenu()
     {
-        // A phone with a gyroscope: the HUD offers its stereo switch, which brings up the radial menu.
+        // A phone with a gyroscope, tilted to look 50° down where the radial menu floats: the HUD offers its stereo switch, which brings up the menu.
         Environment.SetEnvironmentVariable("STUB_PLATFORM", "Android");
         SystemInfo.supportsGyroscope = true;
-        SeedSiteTour().Save("1001", "Site tour");
+        InputFeed.SetGyro(Quaternion.AngleAxis(40, Vector3.right));
+        SeedTwoSheets();
         StartPlayer();
         Click("Public Holos");
         Assert.True(OpenFromList("Site tour"));
         Click("ic_mono_stereo");
         Assert.True(Holo.stereoMode && Holo.getFlyingMenuContainer().activeInHierarchy);
+        // The radial menu's next leads to the next scene; a still head leaves stereo on.
+        Assert.True(Click("[next]"), Screen());
+        Assert.True(RunUntil(() => Near(ShownColor(), Color.green)));
+        Frames(90);
+        Assert.True(Holo.stereoMode);
         Click("social24");
         Assert.Equal("https://app.service.example/explore?page=details&id=1001", GUIUtility.systemCopyBuffer);
         // The switches start from the state the menu was built with (mono, no sensors).
@@ -76,12 +82,7 @@ public class HudTests : PlayerTest
     {
         // A phone's footer has no sheet close button; the sheet still opens, switches and closes.
         Environment.SetEnvironmentVariable("STUB_PLATFORM", "Android");
-        var tour = SeedSiteTour();
-        var upper = new Slide(tour.Tour) { slideName = "Upper floor" };
-        upper.setDefaultFloorplanSlideAttributes();
-        upper.floorplanDetails.url = upper.thumbnailUrl = tour.Put(TourSeed.Jpg(200, 100, Color.gray), "image/jpeg");
-        tour.Tour.addSlide(upper);
-        tour.Save("1001", "Site tour");
+        SeedTwoSheets();
         var errors = new List<string>();
         Application.LogCallback log = (m, s, t) => { if (t == LogType.Exception) errors.Add(m + s); };
         Application.logMessageReceived += log;
@@ -96,5 +97,16 @@ public class HudTests : PlayerTest
         Assert.True(RunUntil(() => GameObject.Find("fpImg") == null));
         Application.logMessageReceived -= log;
         Assert.Empty(errors);
+    }
+
+    // The site tour with a second sheet, "Upper floor" (grey): a tour of more than one slide.
+    void SeedTwoSheets()
+    {
+        var tour = SeedSiteTour();
+        var upper = new Slide(tour.Tour) { slideName = "Upper floor" };
+        upper.setDefaultFloorplanSlideAttributes();
+        upper.floorplanDetails.url = upper.thumbnailUrl = tour.Put(TourSeed.Jpg(200, 100, Color.gray), "image/jpeg");
+        tour.Tour.addSlide(upper);
+        tour.Save("1001", "Site tour");
     }
 }

@@ -828,11 +828,14 @@ namespace CaldaDor.UI {
 
         private static Holobuilder newZenterioInstance(string holoName) {
             var h = Holobuilder.getOrAddInstance("holo "+holoName);
-            // The tour's 2D HUD goes onto the menu's screen, so the back key closes the tour and
-            // returns to the menu screen it was opened from.
-            if (h.ui == null) {
-                h.ui = MAIN_SCREEN.aEx_GetOrAddGOSingleton().aEx_GetOrAddChild("UI").aEx_GetOrAddComponent<SimpleUiScreen>();
-            }
+            // The tour's 2D HUD has a screen of its own (Holobuilder.show2dHUD). The menu's screen shows an empty one meanwhile,
+            // so the menu is hidden, and back (once out of fullscreen, as the HUD has it) closes the tour and returns to the menu.
+            MAIN_SCREEN.aEx_GetOrAddGOSingleton().aEx_GetOrAddChild("UI").aEx_GetOrAddComponent<SimpleUiScreen>().show((ui, f, t) =>
+                t.aEx_GetOrAddComponent<OnCancelListener>().onCancel = () => {
+                    if (Screen.fullScreen) return false;
+                    if (h != null) h.closeHolo();
+                    return true;
+                });
             return h;
         }
 

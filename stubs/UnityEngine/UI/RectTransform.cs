@@ -108,12 +108,22 @@ namespace UnityEngine
             Sync(); GetLocalCorners(corners);
             for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
         }
-        // Bounds of this rect in screen pixels (for screen-space canvases: world xy are pixels).
+        // Bounds of this rect in screen pixels: on a screen-space overlay canvas world xy are pixels; a world-space canvas is seen through its camera.
         internal Rect ScreenRect()
         {
             var c = new Vector3[4]; GetWorldCorners(c);
-            float x0 = Mathf.Min(c[0].x, c[2].x), x1 = Mathf.Max(c[0].x, c[2].x), y0 = Mathf.Min(c[0].y, c[2].y), y1 = Mathf.Max(c[0].y, c[2].y);
+            var cam = EventCamera();
+            if (cam != null) for (int i = 0; i < 4; i++) c[i] = cam.WorldToScreenPoint(c[i]);
+            float x0 = Mathf.Min(Mathf.Min(c[0].x, c[1].x), Mathf.Min(c[2].x, c[3].x)), x1 = Mathf.Max(Mathf.Max(c[0].x, c[1].x), Mathf.Max(c[2].x, c[3].x));
+            float y0 = Mathf.Min(Mathf.Min(c[0].y, c[1].y), Mathf.Min(c[2].y, c[3].y)), y1 = Mathf.Max(Mathf.Max(c[0].y, c[1].y), Mathf.Max(c[2].y, c[3].y));
             return new Rect(x0, y0, x1 - x0, y1 - y0);
+        }
+        // The camera that sees this rect's canvas (its world camera, else the main one); null on a screen-space overlay canvas.
+        internal Camera EventCamera()
+        {
+            var cv = GetComponentInParent<Canvas>();
+            if (cv == null || cv.rootCanvas.renderMode != RenderMode.WorldSpace) return null;
+            return cv.rootCanvas.worldCamera != null ? cv.rootCanvas.worldCamera : Camera.main;
         }
     }
 

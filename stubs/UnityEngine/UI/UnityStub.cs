@@ -18,14 +18,14 @@ namespace UnityStub
             float a; bool i, b; CanvasGroup.Combined(go, out a, out i, out b);
             return b;
         }
-        // What a UI element is covered by: the topmost raycast target at its centre (kept on the screen), when it lies on a
-        // canvas drawn above the element's (an overlay that blocks input stops the raycast there, as in the engine); else null.
+        // What a UI element is covered by: the topmost raycast target at its centre (kept on the screen), when its canvas is in
+        // front of the element's in the engine's raycast order (an overlay that blocks input stops the raycast there); else null.
         public static GameObject CoveredBy(GameObject go)
         {
             if (go == null || !(go.transform is RectTransform)) return null;
             var c = CenterOf(go);
             var top = UiTree.HitTest(new Vector2(Mathf.Clamp(c.x, 0, Screen.width - 1), Mathf.Clamp(c.y, 0, Screen.height - 1))).FirstOrDefault();
-            return top != null && UiTree.SortingOrder(top) > UiTree.SortingOrder(go) ? top : null;
+            return top != null && UiTree.Front(top).CompareTo(UiTree.Front(go)) > 0 ? top : null;
         }
         public static Vector2 CenterOf(GameObject go) { return UiTree.ScreenRect(go).center; }
         private static PointerEventData NewData(GameObject target, Vector2 pos)
@@ -278,21 +278,31 @@ namespace UnityStub
             var sc = go.GetComponentsInParent<Canvas>().FirstOrDefault(x => x.overrideSorting || x.isRootCanvas);
             return sc != null ? sc.sortingOrder : 0;
         }
-        // Objects under a screen point, topmost first: raycast-target graphics whose rect holds the point.
+        // Where go's canvas stands in the engine's raycast order, the larger in front: screen-space overlay canvases before
+        // world-space ones, then the higher sorting order, then (world space) the canvas nearer to its camera.
+        public static (int, int, float) Front(GameObject go)
+        {
+            var rt = go.transform as RectTransform;
+            var cam = rt != null ? rt.EventCamera() : null;
+            if (cam == null) return (1, SortingOrder(go), 0f);
+            var root = go.GetComponentInParent<Canvas>().rootCanvas.transform;
+            return (0, SortingOrder(go), -Vector3.Dot(root.position - cam.transform.position, cam.transform.forward));
+        }
+        // Objects under a screen point, topmost first: raycast-target graphics whose rect holds the point (world-space ones
+        // in front of their camera), in the engine's raycast order, later drawn first within a canvas.
         public static List<GameObject> HitTest(Vector2 screenPos)
         {
-            var hits = new List<KeyValuePair<long, GameObject>>();
-            long order = 0;
+            var hits = new List<KeyValuePair<(int, int, float), GameObject>>();
             foreach (var c in RootCanvases())
                 foreach (var g in c.GetComponentsInChildren<Graphic>())
                 {
-                    order++;
                     if (!g.isActiveAndEnabled || !g.raycastTarget || !Pointer.Reachable(g.gameObject)) continue;
                     var rt = g.rectTransform;
                     if (rt == null || !rt.ScreenRect().Contains(screenPos)) continue;
-                    hits.Add(new KeyValuePair<long, GameObject>(((long)SortingOrder(g.gameObject) << 32) + order, g.gameObject));
+                    var front = Front(g.gameObject);
+                    if (front.Item3 <= 0f) hits.Add(new KeyValuePair<(int, int, float), GameObject>(front, g.gameObject));
                 }
-            return hits.OrderByDescending(h => h.Key).Select(h => h.Value).ToList();
+            return hits.Select((h, i) => new { h, i }).OrderByDescending(x => x.h.Key).ThenByDescending(x => x.i).Select(x => x.h.Value).ToList();
         }
     }
 }
