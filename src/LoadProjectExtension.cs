@@ -814,7 +814,7 @@ public static class LoadProjectExtension
             }
         }
 
-        return holoSlides.slides.Count > 1;
+        return holoSlides.slides.Count > 1 || hasSlidesInSlides;
     }
 
     public static Slide getSlideForId(this SlideContainer holo, long slideId)

@@ -56,13 +56,13 @@ public class HudTests : PlayerTest
         Environment.SetEnvironmentVariable("STUB_PLATFORM", "Android");
         SystemInfo.supportsGyroscope = true;
         InputFeed.SetGyro(Quaternion.AngleAxis(40, Vector3.right));
-        SeedTwoSheets();
+        SeedSiteTour().Save("1001", "Site tour");
         StartPlayer();
         Click("Public Holos");
         Assert.True(OpenFromList("Site tour"));
         Click("ic_mono_stereo");
         Assert.True(Holo.stereoMode && Holo.getFlyingMenuContainer().activeInHierarchy);
-        // The radial menu's next leads to the next scene; a still head leaves stereo on.
+        // On a tour of one sheet the radial menu's next leads to the sheet's next scene; a still head leaves stereo on.
         Assert.True(Click("[next]"), Screen());
         Assert.True(RunUntil(() => Near(ShownColor(), Color.green)));
         Frames(90);
