@@ -68,8 +68,8 @@ public static class AnimationHelper
 				{
 					Color color = meshRenderer.material.color;
 					// only changes alpha when set in material color, not when using image color
-					if (color.a == 0) { color.a = 1; }
-					ltDescr = LeanTween.alpha(gameObject, color.a, durationInSec); 
+					if (endAlphaValue < 0) { endAlphaValue = color.a == 0 ? 1 : color.a; }
+					ltDescr = LeanTween.alpha(gameObject, endAlphaValue, durationInSec); 
 					color.a = startAlphaValue;
 					meshRenderer.material.color = color;
 				}
