@@ -124,7 +124,7 @@ namespace BrisaLio.MarkerListeners
 
         public static float calcMedian(List<float> markerScaleList, int maxListSize)
         {
-            cleanupListIfNeeded(markerScaleList, maxListSize - 1);
+            cleanupListIfNeeded(markerScaleList, maxListSize);
             float median1, median2;
             MathExtensions.getMedian(markerScaleList, out median1, out median2);
             // If the two middle values match, that value is returned directly. Otherwise their
