@@ -12,9 +12,9 @@ namespace BrisaLio.MarkerListeners
         {
 
             transform.position = markerWorldPos;
-            // Sets localRotation but world position, so the two agree only when the object has no
+            // Sets world rotation and world position, so the two agree even when the object has a
             // rotated parent.
-            transform.localRotation = markerWorldRot;
+            transform.rotation = markerWorldRot;
             Vector3 localScale = transform.localScale;
             localScale.x = markerWorldScale;
             localScale.y = markerWorldScale;
