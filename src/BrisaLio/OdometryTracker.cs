@@ -79,6 +79,7 @@ namespace BrisaLio{
         private CameraRay camRay;
         private ModelLoader loader = new ModelLoader();
         private Transform targetTransform;
+        private NativeTracker.MyDelegate debugCallbackHandle;
 
         /// <summary>
         /// The world position of the center of the marker in Unity-Space
@@ -166,10 +167,10 @@ namespace BrisaLio{
             bgTexture = null;
             setNativeDebugMode();
             NativeTracker.native_setMarkerPoseType(2);
-            // The delegate is only held in a local; the function pointer handed to native code
+            // The delegate is held in a field; the function pointer handed to native code
             // stays valid only while this delegate has not been collected.
-            NativeTracker.MyDelegate funcHandle = NativeTracker.CallBackFunction;
-            IntPtr cc = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(funcHandle);
+            debugCallbackHandle = NativeTracker.CallBackFunction;
+            IntPtr cc = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(debugCallbackHandle);
             NativeTracker.SetDebugFunction(cc);
 
 
@@ -542,6 +543,8 @@ namespace BrisaLio{
                 // only one generated model is shown.
                 GameObject modelParent = Singleton.aEx_GetOrAddGOSingleton(modelToInsert.name + "Wrapper");
                 GameObject generatedMeshes = Singleton.aEx_GetOrAddGOSingleton(GENERATED_MESHES_CONTAINER);
+                modelParent.transform.SetParent(null);
+                modelParent.aEx_destroyAllChildren();
                 generatedMeshes.aEx_destroyAllChildren();
                 generatedMeshes.aEx_addChild(modelParent);
 
