@@ -35,6 +35,24 @@ public class SphereSlicingTests : AppTest
         Assert.Equal(file.parentDir, marker.slices[2].localSources[0].parentDir);
     }
 
+    [Fact]
+    public void AnUnreadablePhotoEndsItsSlicingTask()
+    {
+        MainThread.getInstance();
+        var file = new FileX(Path.Combine(dataPath, "SphereV3_pano", "broken.jpg"), true);
+        File.WriteAllBytes(file.path, new byte[] { 1, 2, 3 });
+        var marker = new MarkerV3 { local360PhotosToUpload = new List<LocalMarkerV3Photo> { new LocalMarkerV3Photo(file) } };
+        var queue = new FutureQueue<bool>();
+        var finished = false;
+        queue.OnFinishedLastTask = () => finished = true;
+
+        Assert.True(marker.addSlicingTasksIfNeeded(queue));
+        queue.start();
+
+        Assert.True(RunUntil(() => finished));
+        Assert.Null(marker.slices);
+    }
+
     static Texture2D Load(FileX f)
     {
         var t = new Texture2D(1, 1);

@@ -169,10 +169,13 @@ public static class SlicingExtensions {
         if (latestLocalPhoto != null && latestLocalPhoto.localPhotoFile.isNotNullAndExists()) {
             processingQueue.addTask(new System.Func<Boolean>(() => {
                 System.Boolean slicingDone = false;
+                System.Collections.Generic.List<SlicePack> slicesBefore = self.slices;
+                OriginalImage imageBefore = self.originalImage;
                 self.sliceMarkerV3();
-                while (!slicingDone) {
+                System.Boolean slicingStarted = !System.Object.ReferenceEquals(self.originalImage, imageBefore);
+                while (!slicingDone && slicingStarted) {
                     System.Threading.Thread.Sleep(200);
-                    if (self.doneAllSlicing()) {
+                    if (self.doneAllSlicing() || self.slices == null || !System.Object.ReferenceEquals(self.slices, slicesBefore)) {
                         slicingDone = true;
                     }
                 }
