@@ -19,12 +19,14 @@ public class MergeTests : AppTest
         room.setDefault360SlideAttributes();
         room.slideName = "Room";
         room.setPositionOnFp(new Float4(0.1f, 0.2f, 0, 0));
-        var baseProject = new Project { name = "Site", description = "old" };
+        var baseProject = new Project { name = "Site", description = "old", thumbnailUrl = "a.jpg" };
         SlideContainer local = Copy(sc), online = Copy(sc);
         Project localProject = Copy(baseProject), onlineProject = Copy(baseProject);
         localProject.name = "North yard";
         onlineProject.name = "South hall";
         onlineProject.description = "new";
+        localProject.thumbnailUrl = "b.jpg";
+        onlineProject.thumbnailUrl = null;
         local.getSlideForId(room.sId).slideName = "Kitchen";
         online.getSlideForId(room.sId).slideName = "Bath";
         online.getSlideForId(room.sId).getFloorplanItem().x = 0.7f;
@@ -34,12 +36,13 @@ public class MergeTests : AppTest
         local.merge(Copy(sc), online, m);
 
         var conflicts = m.getAllMergeConflicts();
-        Assert.Equal(new[] { "New Name: North yard", "New slide name: Kitchen" }, conflicts.Select(c => c.localInfoText));
-        Assert.Equal(new[] { "New Name: South hall", "New slide name: Bath" }, conflicts.Select(c => c.onlineInfoText));
+        Assert.Equal(new[] { "New Thumbnail: b.jpg", "New Name: North yard", "New slide name: Kitchen" }, conflicts.Select(c => c.localInfoText));
+        Assert.Equal(new[] { "New Thumbnail: ", "New Name: South hall", "New slide name: Bath" }, conflicts.Select(c => c.onlineInfoText));
         Assert.Equal("new", localProject.description);
         Assert.Equal(0.7f, local.getSlideForId(room.sId).getFloorplanItem().x);
         foreach (var c in conflicts) c.useOnlineVersion();
         Assert.Equal("South hall", localProject.name);
+        Assert.Null(localProject.thumbnailUrl);
         Assert.Equal("Bath", local.getSlideForId(room.sId).slideName);
     }
 }

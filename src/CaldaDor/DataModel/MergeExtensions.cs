@@ -326,7 +326,7 @@ namespace CaldaDor.DataModel
             // For strings, a conflict is settled automatically when one text contains the other;
             // the longer text wins. Example: local "Hall A north" against online "Hall A" keeps
             // the local text.
-            if (decision == MergeRes.conflict && allowStringMagic && (self is string))
+            if (decision == MergeRes.conflict && allowStringMagic && (self is string) && onlineVersion != null)
             {
                 var localString = self as string;
                 var baseString = baseVersion as string;
@@ -354,10 +354,10 @@ namespace CaldaDor.DataModel
             {
                 var conflict = m.registerNewMergeConflict();
                 var pathObjInfo = m.getCurrentPathObject();
-                // Non-string values are shown through ToString; a null value on either side throws
-                // here.
-                var localString = self is string ? (self as string) : self.ToString();
-                var onlineString = onlineVersion is string ? (onlineVersion as string) : onlineVersion.ToString();
+                // Non-string values are shown through ToString; a null value is shown as empty
+                // text.
+                var localString = self == null ? null : (self is string ? (self as string) : self.ToString());
+                var onlineString = onlineVersion == null ? null : (onlineVersion is string ? (onlineVersion as string) : onlineVersion.ToString());
                 conflict.mergeCaption = pathObjInfo.type + " " + pathObjInfo.name + ": " + pathObjInfo.type + " " + attributeName + " changed / " + pathObjInfo.type + " " + attributeName + " changed";
                 conflict.localInfoText = "New " + attributeName + ": " + localString;
                 conflict.onlineInfoText = "New " + attributeName + ": " + onlineString;
@@ -411,8 +411,8 @@ namespace CaldaDor.DataModel
                 {
                     var selfPart = self[i];
                     var onlinepart = onlineVersion[i];
-                    conflict.localInfoText += (selfPart is string ? (selfPart as string) : selfPart.ToString()) + " ";
-                    conflict.onlineInfoText += (onlinepart is string ? (onlinepart as string) : onlinepart.ToString()) + " ";
+                    conflict.localInfoText += (selfPart == null ? null : (selfPart is string ? (selfPart as string) : selfPart.ToString())) + " ";
+                    conflict.onlineInfoText += (onlinepart == null ? null : (onlinepart is string ? (onlinepart as string) : onlinepart.ToString())) + " ";
                 }
                 conflict.useOnlineVersion = () =>
                 {
@@ -567,7 +567,8 @@ namespace CaldaDor.DataModel
 
         /// <summary>
         /// Merges a list of plain values, such as tags or ids, entry by entry. A conflict replaces
-        /// the local entry at its index with the online entry when the user chooses online.
+        /// the local entry at its index with the online entry when the user chooses online; an
+        /// entry deleted on one side is then added or removed.
         /// </summary>
         public static void mergeLists<T, X>(List<T> localList, List<T> baseList, List<T> onlineList, string elementName, Func<T, X> getIDFunction, MergeManager m) where T : IEquatable<T> where X : IComparable<X>, IEquatable<X>
         {
@@ -575,11 +576,23 @@ namespace CaldaDor.DataModel
             {
                 var conflict = m.registerNewMergeConflict();
                 conflict.mergeCaption = "Conflicting " + elementName + " in " + m.getCurrentPath();
-                conflict.localInfoText = localList[localIndex] is string ? (localList[localIndex] as string) : localList[localIndex].ToString();
-                conflict.onlineInfoText = onlineList[onlineIndex] is string ? (onlineList[onlineIndex] as string) : onlineList[onlineIndex].ToString();
+                conflict.localInfoText = localIndex < 0 ? elementName + " deleted" : (localList[localIndex] is string ? (localList[localIndex] as string) : localList[localIndex].ToString());
+                conflict.onlineInfoText = onlineIndex < 0 ? elementName + " deleted" : (onlineList[onlineIndex] is string ? (onlineList[onlineIndex] as string) : onlineList[onlineIndex].ToString());
+                var localEntry = localIndex < 0 ? default(T) : localList[localIndex];
                 conflict.useOnlineVersion = () =>
                 {
-                    localList[localIndex] = onlineList[onlineIndex];
+                    if (localIndex < 0)
+                    {
+                        localList.Add(onlineList[onlineIndex]);
+                    }
+                    else if (onlineIndex < 0)
+                    {
+                        localList.Remove(localEntry);
+                    }
+                    else
+                    {
+                        localList[localIndex] = onlineList[onlineIndex];
+                    }
                 };
             }, false);
         }
@@ -1885,10 +1898,9 @@ namespace CaldaDor.DataModel
             {
                 return m.hasMergeChanges();
             }
-            // Slices are compared by sequence, so a null on only one side has to be caught by the
-            // null check above areEqual. The rest of the marker, such as thumbnail, image and
-            // name, follows the slices.
-            var decision = checkAutomergeAttribute(self.slices, baseVersion.slices, onlineVersion.slices, (a, b) => a.SequenceEqual(b));
+            // Slices are compared by sequence; a null on only one side counts as different. The
+            // rest of the marker, such as thumbnail, image and name, follows the slices.
+            var decision = checkAutomergeAttribute(self.slices, baseVersion.slices, onlineVersion.slices, (a, b) => a == null ? b == null : (b != null && a.SequenceEqual(b)));
             switch (decision)
             {
                 case MergeRes.conflict:
@@ -2053,6 +2065,10 @@ namespace CaldaDor.DataModel
                     {
                         self.command = onlineVersion.command;
                     };
+                    break;
+                case MergeRes.onlineUsed:
+                    self.command = onlineVersion.command;
+                    m.signalMerge();
                     break;
                 default:
                     merge(self.command, baseVersion.command, onlineVersion.command, m);
