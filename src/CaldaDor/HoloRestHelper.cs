@@ -506,12 +506,16 @@ namespace CaldaDor {
         [Obsolete("Use loginWithEmailPwV2 as soon as saving the response cookies works in the Rest class")]
         static void loginWithEmailPwV1(Action<bool, HoloUser> onLoginResponse, Dictionary<string, string> formParams) {
             new Rest().post("https://api.zenterio.com/v1/auth/basicLogin", formParams, (UnityWebRequest www) => {
-                // There is no error handler here, so a transport failure never calls
-                // onLoginResponse.
+                // Transport failures are reported through the error handler below.
                 string jsonResp = www.downloadHandler.text;
                 var deserializer = RenraVo.SimpleUi.Util.IO.newDefaultJsonReader();
-                var loginResponse = deserializer.Read<HoloUserResponse>(jsonResp);
-                if (loginResponse.data != null && !loginResponse.data.userId.isNullOrEmpty()) {
+                HoloUserResponse loginResponse = null;
+                try {
+                    loginResponse = deserializer.Read<HoloUserResponse>(jsonResp);
+                } catch (Exception e) {
+                    Log.e(e);
+                }
+                if (loginResponse != null && loginResponse.data != null && !loginResponse.data.userId.isNullOrEmpty()) {
                     //workaround for unity-rest-api. seems to not save the cookie properly
                     Headers rsp = www.getResponseHeaders();
                     // The JSESSIONID is stored for both the bare domain and the www host so that
@@ -528,6 +532,9 @@ namespace CaldaDor {
                         onLoginResponse(isLoggedIn, userLoggedIn);
                     });
                 }
+            }).setOnError((Exception e) => {
+                Log.e(e);
+                onLoginResponse(false, null);
             });
         }
 
