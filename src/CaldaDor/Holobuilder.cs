@@ -872,7 +872,7 @@ namespace CaldaDor
 		/// </summary>
 		public bool hasPreviousSlide()
 		{
-			return getPreviousSlidesToShow() == null;
+			return getPreviousSlidesToShow() != null;
 		}
 
 		public bool switchToPreviousSlide()
