@@ -121,11 +121,11 @@ namespace CaldaDor.Photosphere {
             int increment = 80 / numImages;
             int percent = 20;
             // Tiles are read row by row, latitude i outer and longitude j inner, so pathsToImages
-            // must be ordered the same way. index runs up to iMax*jMax, which can exceed the array
-            // length when the count does not fit the grid.
+            // must be ordered the same way. When the count does not fit the grid, the grid cells
+            // past the last image are left empty.
             for (int i = 0; i < iMax; i++)
             {
-                for (int j = 0; j < jMax; j++)
+                for (int j = 0; j < jMax && index < numImages; j++)
                 {
                     Texture2D texture = IO.loadTextureFromFile(pathsToImages[index], true);
 
