@@ -428,7 +428,7 @@ public static class LoadProjectExtension
                 if (config.show)
                 {
                     var sphereContainer = PhotosphereFactory.newPhotosphere(slide, config, targetExtractFolder);
-                    sphereContainer.transform.localRotation = slide.markerV3.getUnityRotation();
+                    if (sphereContainer != null) sphereContainer.transform.localRotation = slide.markerV3.getUnityRotation();
                     slideContent.aEx_addChild(sphereContainer);
                     slideObj.aEx_GetOrAddComponent<StayAtCamera>();
                     AnalyticsHelper.TrackEvent("setupMarker", "Showing Sphere Marker");
@@ -497,7 +497,7 @@ public static class LoadProjectExtension
                     ProgressScreen.showProgress("createSphereObject_" + slide.slideName, 0, false);
                     var sphereContainer = PhotosphereFactory.addToDownloadQueueIfNeeded(slide, config, targetExtractFolder, onError);
                     ProgressScreen.showProgress("createSphereObject_" + slide.slideName, 100, false);
-                    sphereContainer.transform.localRotation = slide.markerV3.getUnityRotation();
+                    if (sphereContainer != null) sphereContainer.transform.localRotation = slide.markerV3.getUnityRotation();
                     slideContent.aEx_addChild(sphereContainer);
                     slideObj.aEx_GetOrAddComponent<StayAtCamera>();
                     AnalyticsHelper.TrackEvent("setupMarker", "Showing Sphere Marker");

@@ -50,9 +50,9 @@ namespace CaldaDor.Photosphere
                 photoSphereWrapper = loadSphereV1(slide, config, extractTo);
             }
 
-            // The loaders return null when config.show is false, so the transform must only be
-            // touched inside this check.
-            if (config.show)
+            // The loaders return null when config.show is false or the sphere could not be made, so
+            // the transform must only be touched inside this check.
+            if (config.show && photoSphereWrapper != null)
             {
                 photoSphereWrapper.transform.localScale = new Vector3(-SPHERE_SIZE, SPHERE_SIZE, SPHERE_SIZE);
                 photoSphereWrapper.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
@@ -88,7 +88,7 @@ namespace CaldaDor.Photosphere
                 photoSphereWrapper = loadSphereV1(slide, config, extractTo);
             }
 
-            if (config.show)
+            if (config.show && photoSphereWrapper != null)
             {
                 photoSphereWrapper.transform.localScale = new Vector3(-SPHERE_SIZE, SPHERE_SIZE, SPHERE_SIZE);
                 photoSphereWrapper.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
