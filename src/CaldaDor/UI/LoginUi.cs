@@ -78,9 +78,13 @@ namespace CaldaDor.UI {
 				}), false, false));
 			}
 
-			target.AddComponent<LifecycleListener>().setup(null, () =>
+			target.AddComponent<LifecycleListener>().setup(() =>
+			{
+				setQrScannerEnabled(true);
+			}, () =>
 			{
 				ARBackground.instance(false).setEnabled(false);
+				setQrScannerEnabled(false);
 			});
 		}
 
