@@ -18,6 +18,7 @@ namespace CaldaDor.UI {
 			private GameObject imgObj;
 			private ProjectListUi m;
 			private Text textComp;
+			private Project shownProject;
 
 			public GameObject setupUi(GameObject reusableObj, SimpleUiScreen ui, SimpleUiFactory f, Project p) {
 				// The callback fires once, when the project first comes into view, and is then
@@ -47,6 +48,7 @@ namespace CaldaDor.UI {
 				// Resets the image to empty first, so a recycled row does not keep the previous
 				// project's thumbnail while the new one downloads.
 				f.setupAsImage(imgObj, null, 1f, -1);
+				this.shownProject = p;
 
 				//onclick listener
 				UnityEngine.Events.UnityAction<GameObject> UnityAction = delegate (GameObject a) {
@@ -59,7 +61,7 @@ namespace CaldaDor.UI {
 					HoloRestHelper.downloadThumnailForProject(m.d, p, this.m.cachedHolosFolder, delegate (FileX thumbFile) {
 						// The download finishes later, so the row object or the file may be gone
 						// by then.
-						if (reusableObj != null && thumbFile != null) {
+						if (reusableObj != null && thumbFile != null && this.shownProject == p) {
 							var pImgObj = reusableObj.aEx_GetChild("Image");
 							var pImage = thumbFile.loadAsset<Sprite>();
 							f.setupAsImage(pImgObj, pImage, 1f, -1);
