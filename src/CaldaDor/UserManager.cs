@@ -85,9 +85,10 @@ namespace CaldaDor {
 
         internal void logoutV2(Action<bool> OnLoggedOut)
         {
-            if (!isUserLoggedIn () && OnLoggedOut != null)
+            if (loggedInUser == null && OnLoggedOut != null)
             {
                 OnLoggedOut (false);
+                return;
             }
             new Rest().get<HoloUserResponse> ("https://api.service.example/v1/users/logout", resp => {
                 setLoggedInUser(null);
