@@ -86,11 +86,11 @@ public class DownloadProjectsHelper : MonoBehaviour
         {
             level = "6";
         }
-        else if (p.tags.Contains("7"))
+        else if (p.tags.Contains("l7"))
         {
             level = "7";
         }
-        else if (p.tags.Contains("8"))
+        else if (p.tags.Contains("l8"))
         {
             level = "8";
         }
