@@ -251,10 +251,12 @@ namespace GalroLia
 				// download the asset
 
 				GoogleDrive.File selectedFile = item.first.model;
-				// Unlike the single-file path, no extension is appended here, so the cache name is
-				// the bare title and the supported-type check uses the drive's FileExtension field
-				// instead.
+				// As in the single-file path, the drive's FileExtension is appended when the title
+				// has none, and the supported-type check uses the drive's FileExtension field.
 				FileX targetFile = new FileX( LoadProjectExtension.getTempFileCacheFolder(), Path.GetFileName( selectedFile.Title ), false );
+				if( targetFile.extension.Equals( string.Empty ) ) { // google file has no extension
+					targetFile = new FileX( LoadProjectExtension.getTempFileCacheFolder(), Path.GetFileName( selectedFile.Title + '.' + selectedFile.FileExtension ), false );
+				}
 
 				// check file supported
 				if( JWConstants.jobWalkFloorplanValidType.ContainsUsingToLower( selectedFile.FileExtension ) ) { 
