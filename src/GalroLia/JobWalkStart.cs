@@ -69,7 +69,7 @@ namespace GalroLia
             {
                 setupGoogleAnalytics();
             }
-            analyticsHelper.setEnabled(true);
+            analyticsHelper.setEnabled(JobWalkSettings.getAnalyticsEnabled());
 
             setupGoogleDriveKey();
             setupColorPalette();
@@ -120,6 +120,7 @@ namespace GalroLia
             // an earlier session are not sent.
             SA.Analytics.Google.RequestCache.Clear();
             CyneZo.AnalyticsHelper.setupGoogleAnalyticsClient();
+            CyneZo.AnalyticsHelper.instance().setEnabled(true);
         }
 
         private void setupGoogleDriveKey()
