@@ -168,7 +168,7 @@ namespace GalroLia {
         private static void processTour(FileX photoFolder, Action<int> onProgress, bool syncTimestamps, double maxTimeDeltaBetweenClickAndPhotoInMs, List<FileX> photos, SlideContainer tour) {
             List<Slide> hotspots = getWaypoints(tour).Where(s=>{return !s.hasOneOrMoreLocalPhotos();}).ToList();
             
-            if (hotspots.isNullOrEmpty()) {
+            if (hotspots.isNullOrEmpty() || photos.Count == 0) {
                 // nothing to match for this tour, move on to next one
                 return;
             }
@@ -188,6 +188,9 @@ namespace GalroLia {
                     // not all hotspots have an assigned photo (might assigned the same photo > last photo used which should not be)
                     // we therefore remove the last matched photo: maybe it matched the wrong hotspot
                     // we then retry until the hotspots are matching.
+                    foreach(Slide h in hotspots) {
+                        h.setLocalPhotosForMarkerV3(new List<LocalMarkerV3Photo>());
+                    }
                     photos.Remove(photos[photos.Count-1]);
                     assignPhotos(photos, hotspots, onProgress, syncTimestamps, maxTimeDeltaBetweenClickAndPhotoInMs);
                     validmatch = isValidMatch(hotspots);
@@ -208,9 +211,11 @@ namespace GalroLia {
                     // the next tours will possible need all the photos. this might also lead to inbalanced matching but it is just a helper.
                     // goal is to get better matches (and reduce effort of clicking repeatedly all photo markers away)
                     Debug.Log("Resetting photo list due to an error in the previous matching");
-                    // This reassigns only the local parameter. The caller's list keeps the photos
-                    // removed during the retries and is still used for the following tours.
-                    photos = photoFolder.getChildren().Where(f=>{return f.isFile() && f.extension.Equals("jpg");}).ToList();
+                    // The caller's list is refilled in place, so the following tours see the
+                    // photos removed during the retries again.
+                    photos.Clear();
+                    photos.AddRange(photoFolder.getChildren().Where(f=>{return f.isFile() && f.extension.Equals("jpg");}));
+                    photos.Sort(compareByName);
                 } else {
                     // reduce the pool of matching photos by the current tours photos
                     // the photos will not be mismatched by later tours, and gives a speed improvement
@@ -240,8 +245,7 @@ namespace GalroLia {
         /// <param name="maxTimeDeltaBetweenClickAndPhotoInMs">Max time in millis how far a photo should be put to the past for a hotspot.</param>
         private static void assignPhotos(List<FileX> photos, List<Slide> hotspots, Action<int> onProgress = null, bool syncTimestamps = true, double maxTimeDeltaBetweenClickAndPhotoInMs = JobwalkTourMatcher.MAXDELTA) {
             // photos and hotspots must be non-empty, since the last element of each is read
-            // without a check. processTour ensures hotspots are non-empty, and the caller ensures
-            // photos are non-empty.
+            // without a check. processTour ensures both are non-empty.
             DateTime latestPhotoTimestamp = getTimestamp(photos[photos.Count-1]);
             TimeSpan delta = hotspots[hotspots.Count-1].getTimeStampUtc().Subtract(latestPhotoTimestamp);
             List<Slide> newassigned = new List<Slide>();
@@ -268,9 +272,8 @@ namespace GalroLia {
                     }
                 }
                 if (minDiff <= maxTimeDeltaBetweenClickAndPhotoInMs) {
-                    // Adds to any photos the hotspot already has. Retries do not clear earlier
-                    // assignments when they succeed, so a hotspot can end up with photos from both
-                    // passes.
+                    // Adds to any photos the hotspot already has; processTour clears them before each
+                    // retry.
                     bestMatch.addRelatedPhoto (photos[i]);
                     if (!newassigned.Contains(bestMatch)) {
                         newassigned.Add(bestMatch);
@@ -315,21 +318,18 @@ namespace GalroLia {
                 int assignedpoints = 0;
                 foreach (var photo in photos) {
                     // A new enumerator per photo starts the search at the oldest waypoint for
-                    // every photo. The scan stops at the first waypoint that is not closer. After
-                    // the last waypoint, Current is the default value, so the loop condition
-                    // depends on how that value is handled.
+                    // every photo. The scan stops at the first waypoint that is not closer, or
+                    // after the last waypoint.
                     var it = waypoints.GetEnumerator();
                     it.MoveNext();
 
                     Slide match = it.Current;
                     double lowestDiff = Math.Abs(photo.Value.Subtract(match.getTimeStampUtc()).TotalMilliseconds);
-                    it.MoveNext();
 
                     // Find photo and waypoint with the lowest timestamp difference
-                    while(Math.Abs(photo.Value.Subtract(it.Current.getTimeStampUtc()).TotalMilliseconds) < lowestDiff) {
+                    while(it.MoveNext() && Math.Abs(photo.Value.Subtract(it.Current.getTimeStampUtc()).TotalMilliseconds) < lowestDiff) {
                         match = it.Current;
                         lowestDiff = Math.Abs(photo.Value.Subtract(it.Current.getTimeStampUtc()).TotalMilliseconds);
-                        it.MoveNext();
                     }
 
                     if (lowestDiff <= maxTimeDeltaBetweenClickAndPhotoInMs) {
