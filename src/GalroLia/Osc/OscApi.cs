@@ -328,12 +328,16 @@ namespace GalroLia.Osc {
 
 		#region OscApiV2 with Unity WWW
 
+		private float errorDetailsRequestedAt = float.NegativeInfinity;
+
 		void showLogError (OscStatusError error) {
 			if (error == null)
 				return;
 			
 			string stateString = string.Empty;
 			string infoString = string.Empty;
+			if (Time.time - errorDetailsRequestedAt >= DEFAULT_TIMEOUT / 1000f) {
+			errorDetailsRequestedAt = Time.time;
 			getCamState (state => {
 				stateString = "sessionId"+ state.state.sessionId
 						+ "; storageChanged(true means sdcard is inserted)"+ state.state.storageChanged
@@ -343,6 +347,7 @@ namespace GalroLia.Osc {
 						+ "; RecordableTime" + state.state._recordableTime
 						+ "; LatestFileUri" + state.state._latestFileUri
 						+ "; ApiVersion" + state.state._apiVersion + ";"; 
+				Log.e ("states: " + stateString);
 			});
 			getCamInfo (info => {
 				infoString = "manufacturer " + info.manufacturer 
@@ -352,12 +357,12 @@ namespace GalroLia.Osc {
 						+ "; supportUrl: "+ info.supportUrl
 						+ "; uptime: "+ info.uptime
 						+ "; captureMode: " + info.captureMode + ";";
+				Log.e ("cam infos: " + infoString);
 			});
+			}
 
 			Log.e ("Error while taking photo code:" + error.code 
-				+ ",message: " + error.message
-				+",\n" + "states: " + stateString
-				+ ",\n" + "cam infos: "+ infoString);
+				+ ",message: " + error.message);
 		}
 		//fyi https://docs.unity3d.com/ScriptReference/WWW.html
 		private IEnumerator execOscCmd(string url, string commandAsJson, Action<WWW> onResult, Action<float> onProgress, Action<OscStatusError> onError, int timeOutInMs, Action<WWW> onRequestStarted, string method = "POST") {
@@ -768,7 +773,7 @@ namespace GalroLia.Osc {
 					Log.e("catched Error in OscApi: getCamState: "+ex);
 					OnCamStateRetrieved.InvokeIfNotNull();
 				}
-			});
+			}, OnCamStateRetrieved);
 		}
 
 		private string getCaptureMode() {
@@ -793,6 +798,13 @@ namespace GalroLia.Osc {
 		/// The state endpoint is read with a POST and an empty body.
 		/// </summary>
 		public void getCamState(Action<OscApi_StateResp> onCamStateReceived) {
+			getCamState(onCamStateReceived, null);
+		}
+
+		/// <summary>
+		/// onFailed runs after a failed state request has been logged.
+		/// </summary>
+		private void getCamState(Action<OscApi_StateResp> onCamStateReceived, Action onFailed) {
 			//http://developers.theta360.com/en/docs/v2.1/api_reference/state_model/index.html
 			var url = "http://" + domain + "/osc/state";
 			var jsonBody = string.Empty;
@@ -801,6 +813,7 @@ namespace GalroLia.Osc {
 				onCamStateReceived (jsonReader.Read<OscApi_StateResp>(respAsJson));
 			}, null, e => {
                 Log.e("getCamInfo: Error! code: " + e.code + ", message: " + e.message);
+				onFailed.InvokeIfNotNull();
 				}, DEFAULT_TIMEOUT, null, method:"POST"));
 		}
 
@@ -987,14 +1000,18 @@ namespace GalroLia.Osc {
 					var startSessionResp = jsonReader.Read<OscApi_StartSessionResp>(jsonResp);
 					
 					var newSession = startSessionResp.results;
+					if (newSession == null) {
+						MonoCommandFactory.execOnNextUpdate(this.gameObject, onCamNotFoundAction);
+						return;
+					}
 					this.activeSessionRef = newSession;
 					newSession.api = this;
 
 					CyneZo.AnalyticsHelper.TrackEvent("OscApi", "Theta reached at " + domain);
 
-					// onSessionStarted is called only after the state reply has been handled by
-					// sendOscApiAnalytics. It is called directly only if starting the analytics
-					// throws.
+					// onSessionStarted is called once sendOscApiAnalytics has handled the state
+					// request, whether it got a reply or failed. It is called directly only if
+					// starting the analytics throws.
 					try{
 						this.sendOscApiAnalytics(()=>{
 							onSessionStarted(newSession);
