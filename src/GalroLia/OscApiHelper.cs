@@ -82,8 +82,10 @@ namespace GalroLia
 
                             v.aEx_addChild(textView);
 
+                            bool cancelled = false;
                             v.aEx_addChild(tf.newButton("CANCEL", (a) =>
                             {
+                                cancelled = true;
                                 warningDialogUi.cancelAndCloseScreen();
                                 SimpleUiExtensions.InvokeIfNotNull(OnCancel);
                             }));
@@ -96,6 +98,10 @@ namespace GalroLia
                             // without a retake.
                             oscApi2.waitForConnection(delegate
                             {
+                                if (cancelled)
+                                {
+                                    return;
+                                }
                                 warningDialogUi.cancelAndCloseScreen();
                                 SimpleUiExtensions.InvokeIfNotNull(OnPhotoRetake);
                             });
