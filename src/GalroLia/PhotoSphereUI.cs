@@ -159,12 +159,12 @@ namespace GalroLia
                 {
                     foreach (var insideNode in node.nodes)
                     {
-                        hConf.onCreateCommandForNode = enableDraggingOfGeneratedNodeObject(insideNode, addOnClickCommandToNode(insideNode, f));
+                        hConf.onCreateCommandForNode = (n, file, go) => enableDraggingOfGeneratedNodeObject(n, addOnClickCommandToNode(n, f))(n, file, go);
                     }
                 }
                 else
                 {
-                    hConf.onCreateCommandForNode = enableDraggingOfGeneratedNodeObject(node, addOnClickCommandToNode(node, f));
+                    hConf.onCreateCommandForNode = (n, file, go) => enableDraggingOfGeneratedNodeObject(n, addOnClickCommandToNode(n, f))(n, file, go);
                 }
                 
             }

@@ -61,6 +61,39 @@ public class PhotoSphereTests : CaptureTest
     }
 
     [Fact]
+    public void AfterReopeningTheSphereTheTappedLinkIsTheOneDeleted()
+    {
+        var (_, second) = TwoWaypoints();
+        RunUntil(() => false, 5.1f);
+        TapSheet(0);
+        Click("[25179]");
+        Assert.True(RunUntil(() => Sheet() != null && second.createdSlideObject != null && second.createdSlideObject.GetComponent<Collider>() != null));
+        Pointer.TapAt(OnScreen(second.createdSlideObject));
+        Assert.True(RunUntil(() => second.createdSlideObject.GetComponentInChildren<Collider>() != null));
+        Vector2 a = new Vector2(700, 500), b = new Vector2(1200, 500);
+        foreach (var (at, room) in new[] { (a, "1. Scene"), (b, "3. Scene") })
+        {
+            Pointer.TapAt(at);
+            WaitFor("Select room for link");
+            Click(room);
+            Assert.True(RunUntil(() => second.nodes.Count(n => n.command.name == "gotoSlide") == (at == a ? 1 : 2)));
+            Frames(5);
+        }
+        var kept = second.nodes.Last(n => n.command.name == "gotoSlide");
+        PressKey(KeyCode.Escape);
+        Assert.True(RunUntil(() => Sheet() != null && second.createdSlideObject != null && second.createdSlideObject.GetComponent<Collider>() != null));
+
+        Pointer.TapAt(OnScreen(second.createdSlideObject));
+        Assert.True(RunUntil(() => second.createdSlideObject.GetComponentInChildren<Collider>() != null));
+        Frames(5);
+        Pointer.TapAt(a);
+        WaitFor("Do you want to delete this link?");
+        Click("DELETE");
+        Assert.True(RunUntil(() => second.nodes.Count(n => n.command.name == "gotoSlide") == 1));
+        Assert.Same(kept, second.nodes.Single(n => n.command.name == "gotoSlide"));
+    }
+
+    [Fact]
     public void RetakeReplacesThePhotoAndDeleteRemovesTheWaypoint()
     {
         var (first, second) = TwoWaypoints();
