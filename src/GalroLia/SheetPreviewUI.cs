@@ -125,6 +125,9 @@ namespace GalroLia {
 			Sprite loadedFile = IO.loadAsset<Sprite>(pickedFile);
 			SpriteRenderer spriteRendt = floorplanImgPreview.AddComponent<SpriteRenderer>();
 			spriteRendt.sprite = loadedFile;
+			floorplanImgPreview.AddComponent<OnDestroyListener>().onDestroy = () => {
+				floorplanImgPreview.aEx_DestroySpriteTexture();
+			};
 
 			Vector3 previewSize = spriteRendt.bounds.size;
 			floorplanToShowTexture = IO.loadAsset<Texture2D>(pickedFile);
