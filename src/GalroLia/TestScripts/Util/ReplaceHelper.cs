@@ -31,6 +31,8 @@ namespace GalroLia.TestScripts.Util {
         /// </summary>
         public const string gear360PhotoFile  = "4x2.jpg";
 
+        private static readonly System.Random cloneIdRandom = new System.Random();
+
         public static FileX getPlaceholderPhotoFile() {
             FileX photo1 = new FileX(UploadTestsHelper.getFolderContainingAllTestAssets(), photoLocalPath);
             return photo1;
@@ -190,9 +192,9 @@ namespace GalroLia.TestScripts.Util {
         /// </summary>
         public static FileX newCloneV2(string path, FileX targetFolder, FileX fileThatWillBeReplaced, bool showErrorIfExists = true) {
             var f = new FileX(path);
-            // The seed comes from the clock ticks cast to int, so two calls within the same tick
-            // can produce the same id and the second copy then targets the same file name.
-            var newFileLocalPath = f.GetFileNameWithoutExtension() + "_" + new System.Random((int) DateTime.Now.Ticks).NextId(8) + "." + f.extension;
+            // One shared generator is used for all calls, so calls within the same clock tick
+            // still get different ids.
+            var newFileLocalPath = f.GetFileNameWithoutExtension() + "_" + cloneIdRandom.NextId(8) + "." + f.extension;
             if (fileThatWillBeReplaced != null) {
                 // With showErrorIfExists false an existing target is silently passed to copyTo.
                 if (showErrorIfExists && fileThatWillBeReplaced.exists) {
