@@ -331,8 +331,16 @@ namespace GarroTra{
             focalLengthInPixelY = CamIntrinsicsCalculator.calcFocalLengthInPixel(verticalViewAngle, frameHeight);
         }
 
+        private float unfixedVerticalViewAngle = -1;
+        private float fixedVerticalViewAngle = -1;
+
         private void fixVerticalViewAngle()
         {
+            if (fixedVerticalViewAngle > 0 && verticalViewAngle == fixedVerticalViewAngle)
+            {
+                verticalViewAngle = unfixedVerticalViewAngle;
+            }
+            unfixedVerticalViewAngle = verticalViewAngle;
             Debug.Log("  > nativeFrameWidth="+ nativeFrameWidth);
             Debug.Log("  > nativeFrameHeight="+ nativeFrameHeight); 
             float aspectRatioOfNativeFrameSize = nativeFrameWidth / nativeFrameHeight;
@@ -344,6 +352,7 @@ namespace GarroTra{
             // with frame 640x480 (1.333) multiplies by 1.333, so 45° becomes 60°. When both native
             // sizes are -1 the factor is 1.
             verticalViewAngle*=aspectRatioOfNativeFrameSize / aspectRatioOfFrame;
+            fixedVerticalViewAngle = verticalViewAngle;
             Debug.Log("  > fixed verticalViewAngle="+ verticalViewAngle);
         }
 
@@ -446,8 +455,8 @@ namespace GarroTra{
                         {
                             if (fillBackgroundMode == Mode.FILL_COMPLETE_SCREEN)
                             {
-                                newScale.x = fullScreenSize.y / aspOfScreen;
-                                newScale.y = newScale.x * aspOfFrames;
+                                newScale.y = fullScreenSize.y / aspOfScreen;
+                                newScale.x = newScale.y * aspOfFrames;
                             }
                             else
                             if (fillBackgroundMode == Mode.SHOW_COMPLETE_TEXTURE)
