@@ -21,9 +21,14 @@ namespace GarroTra {
 			if (target == null) {
 				return;
 			}
-			// A new texture is made on every render, and ReadPixels reads from the active render
-			// texture set in setup.
-			RenderResult = new Texture2D(target.width, target.height, TextureFormat.RGBA32, true);
+			// The texture is made once and reused on every render, and ReadPixels reads from the
+			// active render texture set in setup.
+			if (RenderResult == null || RenderResult.width != target.width || RenderResult.height != target.height) {
+				if (RenderResult != null) {
+					Destroy(RenderResult);
+				}
+				RenderResult = new Texture2D(target.width, target.height, TextureFormat.RGBA32, true);
+			}
 			var rect = new Rect(0, 0, target.width, target.height);
 			RenderResult.ReadPixels(rect, 0, 0, true);
 		}
