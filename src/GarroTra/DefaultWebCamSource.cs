@@ -111,7 +111,7 @@ namespace GarroTra {
 		
 		/// <summary>
 		/// Buffers are sized once from the first frame size and kept; switching color mode later
-		/// keeps the existing array length.
+		/// resizes the byte array to match the mode.
 		/// </summary>
 		public byte[] getByteArray() {
 			int height = (int) ARBackground.frameHeight;
@@ -120,7 +120,7 @@ namespace GarroTra {
 			if (frameBuffer == null) {
 				frameBuffer = new Color32[width * height];
 			}
-			if (frameBufferByteArray == null) {
+			if (frameBufferByteArray == null || frameBufferByteArray.Length != (useColorImg ? frameBuffer.Length * 3 : frameBuffer.Length)) {
 				if (useColorImg) {
 					// Color needs three bytes per pixel, gray one.
 					frameBufferByteArray = new byte[frameBuffer.Length * 3];
@@ -146,11 +146,13 @@ namespace GarroTra {
 		
 		public bool useColor() {
 			useColorImg = true;
+			frameSettings = null;
 			return true;
 		}
 		
 		public bool useGray() {
 			useColorImg = false;
+			frameSettings = null;
 			return true;
 		}
 
