@@ -62,8 +62,8 @@ namespace GarroTra {
 		}
 
 		void initWebCam() {
-			// An empty video path stops setup even when the live camera is used instead of video.
-			if (vidPath == null || vidPath.Equals(string.Empty)) {
+			// An empty video path stops setup only when video playback is used.
+			if (useVid && (vidPath == null || vidPath.Equals(string.Empty))) {
 				return;
 			}
 			WebCamTexture webcamTexture = WebCamSelectionHelper.getBestCamera(requestedFrameWidth, requestedFrameHeight, requestedCameraFps, cameraId);
@@ -84,6 +84,7 @@ namespace GarroTra {
 			
 			// Three bytes per pixel, matching the RGB24 background texture.
 			frameData = new byte[requestedFrameWidth * requestedFrameHeight * 3];
+			settings = null;
 			
 			if (onNextFrameProcessed == null) {
 				Debug.LogWarning("onNextFrameProcessed listener was null");
@@ -132,8 +133,8 @@ namespace GarroTra {
 			int height = (int) ARBackground.frameHeight;
 			int width = (int) ARBackground.frameWidth;
 			
-			// Passes height then width, while the native declaration names them width then height.
-			bool gotFrame = native_getFrameByteArray(frameData, height, width);
+			// Passes width then height, matching the native declaration.
+			bool gotFrame = native_getFrameByteArray(frameData, width, height);
 			
 			if (gotFrame) {
 				if(onNextFrameProcessed != null) {
