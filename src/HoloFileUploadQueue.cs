@@ -69,11 +69,11 @@ public class HoloFileUploadQueue : MonoBehaviour
         coroutineRunning = true;
 
         // Loops while uploads are pending or one is still in flight, so the coroutine only ends
-        // once the last success callback has cleared isUploading.
+        // once the last callback has cleared isUploading.
         while ((queue.Count > 0) || isUploading)
         {
-            // Only one request is in flight at a time; the next is dequeued after the success
-            // callback resets isUploading.
+            // Only one request is in flight at a time; the next is dequeued after the success or
+            // error callback resets isUploading.
             if (!isUploading)
             {
 
@@ -82,11 +82,14 @@ public class HoloFileUploadQueue : MonoBehaviour
                 FileToUploadRequest nextUpload = queue.Dequeue();
                 HoloRestHelper.uploadFile(nextUpload.file, delegate (ServerAsset response)
                 {
-                        // Only the success path clears isUploading; callbackErr is passed through
-                        // untouched.
+                        // Both the success and the error path clear isUploading.
                         isUploading = false;
                         nextUpload.respServer(response,nextUpload.index);
-                }, nextUpload.callbackErr);
+                }, delegate (string err)
+                {
+                        isUploading = false;
+                        if (nextUpload.callbackErr != null) nextUpload.callbackErr(err);
+                });
                 
 
             }
@@ -98,9 +101,18 @@ public class HoloFileUploadQueue : MonoBehaviour
         yield return null;
     }
 
+    void OnEnable()
+    {
+        if (queue.Count > 0 && !coroutineRunning)
+        {
+            StartCoroutine(startUploading());
+        }
+    }
+
     void OnDisable()
     {
-        base.StopCoroutine(startUploading());
+        base.StopAllCoroutines();
+        coroutineRunning = false;
         isUploading = false;
     }
 
