@@ -394,7 +394,12 @@ public static class HoloManagerExtensions
                         {
                             // The current file is renamed to a timestamped name and becomes a
                             // backup. The temp file then takes its place under the original name.
-                            slidesJsonFile.renameFile(addTimestampToFile(slidesJsonFile), false);
+                            string backupName = addTimestampToFile(slidesJsonFile);
+                            if (backupName.Equals(tempSlidesBackupJsonFile.getFileName()))
+                            {
+                                backupName = slidesJsonFile.GetFileNameWithoutExtension() + "_" + DateTime.Now.toUnixTimestamp() + "_1.json";
+                            }
+                            slidesJsonFile.renameFile(backupName, false);
                         }
                     }
                 }
