@@ -148,10 +148,21 @@ public static class HoloUploadLogicV1
         // calls must use one string.
         string taskNameUploadSlices = "queueUploadOfSlicedImges";
         ProgressScreen.showProgress(taskNameUploadSlices);
+        bool uploadFailed = false;
 
         uploadSlicedImgesV2(slide.markerV3,
             onAllSlicePacksUploaded(slide, onCompleteProcessingDone, taskNameUploadSlices), 
-            err => Debug.Log("Err in uploadSlicedImgesV2"));
+            err =>
+            {
+                Debug.Log("Err in uploadSlicedImgesV2: " + err);
+                if (uploadFailed)
+                {
+                    return;
+                }
+                uploadFailed = true;
+                ProgressScreen.showProgress(taskNameUploadSlices, 100);
+                onCompleteProcessingDone?.Invoke();
+            });
     }
 
     [System.Obsolete("use upload logic v3", true)]
@@ -159,8 +170,7 @@ public static class HoloUploadLogicV1
     {
         return respData => 
         {
-            // Runs once per completed pack whose check below finds all packs done, so with several
-            // packs finishing late this body, and the thumbnail upload, can run more than once.
+            // Runs once, when the first completed pack finds all packs done.
             Debug.Log("onAllSlicePacksUploaded for slide " + slide);
             // Check for last finishing and mark upload as done. Only then we can proceed creating the thumbnail, because
             // it uses urls from the slice server responses. 
@@ -192,7 +202,11 @@ public static class HoloUploadLogicV1
                             // The marker and slide thumbnail are set before setMarkerName, so the
                             // completion callback sees them filled.
                             setMarkerName(slide, onCompleteProcessingDone);
-                        }, null);
+                        }, err =>
+                        {
+                            Log.e("thumbnail upload failed: " + err);
+                            setMarkerName(slide, onCompleteProcessingDone);
+                        });
                     }
                     else
                     {
@@ -238,6 +252,7 @@ public static class HoloUploadLogicV1
         // The responses from the ServerAssets HoloUpload responses that could come out of multiple uploads into
         // different buckets
         ICollection<HoloUpload.ServerAsset> uploadRespData = new HashSet<HoloUpload.ServerAsset>();
+        bool markerReported = false;
 
         // the callback may be called multiple times when multiple packs are created, which is true for multi dim packs
 
@@ -252,8 +267,8 @@ public static class HoloUploadLogicV1
                     a =>
                     {
                         // Re-checks every pack on each completion instead of counting callbacks,
-                        // so packs that finish in any order lead to the final call, and several
-                        // late finishers can each trigger it.
+                        // so packs that finish in any order lead to the final call, which is made
+                        // only once.
                         bool allSlicePacksUploaded = true;
                         foreach (SlicePack s in m.slices)
                         {
@@ -262,8 +277,9 @@ public static class HoloUploadLogicV1
 
                         Debug.Log("allSlicePacksUploaded=" + allSlicePacksUploaded + ", m.slices.count=" + m.slices.Count);
 
-                        if (allSlicePacksUploaded)
+                        if (allSlicePacksUploaded && !markerReported)
                         {
+                            markerReported = true;
                             onMarkerFullyUploaded(uploadRespData);
                         }
                     },
