@@ -376,7 +376,11 @@ public static class LoadProjectExtension
         {
             return;
         }
-        var sphereGo = slide.createdSlideObject.aEx_GetOrAddChild(getPhotoSphereGOName(slide.markerV3));
+        var sphereGo = slide.getSphereGO();
+        if (sphereGo == null)
+        {
+            return;
+        }
         sphereGo.ForEachChild(child =>
         {
             var c = child.aEx_GetOrAddComponent<OnClickCommand>();
