@@ -446,14 +446,14 @@ public static class MergingHelperExtensions
         }
     }
     /// <summary>
-    /// descending
+    /// ascending by creation date (older first)
     /// </summary>
     /// <param name="x"></param>
     /// <param name="y"></param>
     /// <returns></returns>
     private static int compareSlide(SlideContainer x, SlideContainer y)
     {
-        return x.containerCreationDate < y.containerCreationDate ? 0 : 1;
+        return x.containerCreationDate < y.containerCreationDate ? -1 : (x.containerCreationDate > y.containerCreationDate ? 1 : 0);
     }
     internal class MergeHelperClass
     {
