@@ -114,9 +114,8 @@ namespace ObteTia {
         }
 
         void OnDisable() {
-            // Listeners are only removed while the detector is enabled; otherwise they stay
-            // registered.
-            if (movementDetector != null && movementDetector.enabled) {
+            // Listeners are removed whenever a detector is known, whether or not it is enabled.
+            if (movementDetector != null) {
                 movementDetector.OnNoMovementStart.RemoveListener(onNoMoveStartCallback);
                 movementDetector.OnNoMovementEnd.RemoveListener(nomoveEnd);
             }
