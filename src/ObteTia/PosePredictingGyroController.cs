@@ -22,7 +22,7 @@ namespace ObteTia {
         public float kFilter = 0.98f;
 
         /// <summary>
-        /// Identity until the screen orientation changes; portrait needs no extra turn.
+        /// Identity until set from the screen orientation; portrait needs no extra turn.
         /// </summary>
         private Quaternion worldToScreenQ = new Quaternion(0, 0, 0, 1);
         private Quaternion filterToWorldQ = Quaternion.Euler(-(90), 0, 0);
@@ -56,9 +56,9 @@ namespace ObteTia {
                 OnRotation = new UnityEventQuaternion();
             }
 
-            // Taken as the initial orientation, so no screen rotation is applied until the
-            // orientation changes.
+            // Taken as the initial orientation, and its screen rotation is applied at once.
             lastOrientation = Screen.orientation;
+            setScreenTransform(lastOrientation);
 
             compFilter = new ComplementaryFilter(kFilter);
             posePredictor = new PosePredictor(predictionTimeInSec);
