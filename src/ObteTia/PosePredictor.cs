@@ -81,7 +81,7 @@ namespace ObteTia {
 			deltaQ = Quaternion.AngleAxis(deltaTheta * Mathf.Rad2Deg, normGyro);
 
 			//put the changes together (combine quaternions)
-			outQ = previousQ * deltaQ;
+			outQ = currentQ * deltaQ;
 
 			//list prediction
 			previousQ = new Quaternion(currentQ.x, currentQ.y, currentQ.z, currentQ.w);
