@@ -54,9 +54,8 @@ public class ProjectChecklist : UiScreen
         // Projects that are downloading or uploading keep their checked state, yet the count
         // passed to the footer is the full project count when selecting all.
         onSelectAllValueChanged = (allProjectsSelected, f) => {
-            // Iterates the constructor's list parameter, not the filterable field, so the bound is
-            // the unfiltered count.
-            for(int i = 0; i < projectList.Count; i++)
+            // Iterates the filterable field, so only the rows shown under the current search change.
+            for(int i = 0; i < this.projectList.Count; i++)
             {
                 Pair<Project, bool> pair = this.projectList.get(i);
                 if (!pair.first.isStatusDownloading() && !pair.first.isStatusUploading())
@@ -64,6 +63,7 @@ public class ProjectChecklist : UiScreen
                     pair.setSecond(allProjectsSelected);
                 }
             }
+            getSelectedProj(selected => countOfSelectedProjects = selected.first);
             // No project is passed, so share and open in browser stay disabled after select-all
             // even when only one project exists.
             showDownloadButton(f, (allProjectsSelected ? projectList.Count : 0), null);
@@ -227,8 +227,8 @@ public class ProjectChecklist : UiScreen
     }
 
 	/// <summary>
-	/// Keeps a running counter rather than recounting, so it drifts from the list if select-all or
-	/// a refused toggle changes checks without passing through here.
+	/// Keeps a running counter rather than recounting, so it drifts from the list if a refused
+	/// toggle changes checks without passing through here; select-all resets it by recounting.
 	/// </summary>
 	void updateFooter(SimpleUiFactory f, bool newValue, Project proj)
 	{
