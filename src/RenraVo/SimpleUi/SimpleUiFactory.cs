@@ -396,6 +396,7 @@ namespace RenraVo.SimpleUi
             }
 
             imagesRect.pivot = new Vector2(0.5f, 0.5f);
+            applyLayoutElem(image, relativeWidth, realMaxHeight).flexibleHeight = 0;
             
             return rawImage;
         }
@@ -492,10 +493,9 @@ namespace RenraVo.SimpleUi
                 srcTexture = imageComponent.sprite.texture;
             }
 
-            // This is the long side divided by the short side, so the ratio is always 1 or more,
-            // whatever the orientation of the texture. For example, 400x200 and 200x400 both give
-            // 2.
-            float texAspectRation = srcTexture.width > srcTexture.height ? ((float) srcTexture.width)/((float) srcTexture.height) : ((float) srcTexture.height)/((float) srcTexture.width); //how wide is a texture in relation to its height
+            // This is the width divided by the height, so it follows the orientation of the
+            // texture. For example, 400x200 gives 2 and 200x400 gives 0.5.
+            float texAspectRation = ((float) srcTexture.width)/((float) srcTexture.height); //how wide is a texture in relation to its height
 
             // Start from the largest width that fits the parent for this ratio, then enlarge by
             // marginFactor. For a 200x100 parent and ratio 2, this gives min(200, 100*2)*1.1 = 220
@@ -2638,7 +2638,7 @@ namespace RenraVo.SimpleUi
             var button = target.aEx_GetOrAddComponent<Button>();
             // Earlier listeners are removed, so each target runs only the most recent command.
             button.onClick.RemoveAllListeners();
-            button.onClick.AddListener(() => command(button.gameObject));
+            button.onClick.AddListener(() => { if (command != null) command(button.gameObject); });
 
             //if set to true, the button with have nice material ripples as specified by material design
             if (showMaterialUiRipples)
