@@ -312,17 +312,17 @@ namespace RenraVo.SimpleUi
             {
                 return false;
             }
-            Pair<UiScreen, GameObject> lastScreen;
+            Pair<UiScreen, GameObject> lastScreen = getCurrentScreenAndUi();
             // Closes screens until the matching screen is on top. If any listener refuses to
             // cancel, this stops and leaves the screens that were already closed closed.
-            do
+            while (screenPair != lastScreen)
             {
                 if (!cancelAndCloseScreen())
                 {
                     return false; // at least one screen failed to close
                 }
                 lastScreen = getCurrentScreenAndUi();
-            } while (screenPair != lastScreen);
+            }
             return true;
         }
 
@@ -419,6 +419,11 @@ namespace RenraVo.SimpleUi
             if (newCurrentUi.second != null)
             {
                 newCurrentUi.second.aEx_SetActive(true);
+                var wrapper = newCurrentUi.second.transform.parent;
+                if (wrapper != null && wrapper != transform)
+                {
+                    wrapper.gameObject.SetActive(true);
+                }
                 // note: dont add again
 
                 return true;
