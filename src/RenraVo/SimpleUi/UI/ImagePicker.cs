@@ -50,7 +50,13 @@ namespace RenraVo.SimpleUi.UI
             {
                 // The buffer is sized from stream.Length, so the stream must report its length.
                 byte[] ImageData = new byte[stream.Length];
-                stream.Read(ImageData, 0, ImageData.Length);
+                int offset = 0;
+                while (offset < ImageData.Length)
+                {
+                    int count = stream.Read(ImageData, offset, ImageData.Length - offset);
+                    if (count <= 0) throw new EndOfStreamException();
+                    offset += count;
+                }
                 // The file name comes from the current time to the second and always ends in
                 // ".jpg", even when a .png was picked.
                 var tempFile = destFolder.getChild( DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".jpg", true);
