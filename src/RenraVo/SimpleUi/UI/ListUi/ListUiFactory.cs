@@ -222,7 +222,7 @@ namespace RenraVo.SimpleUi.UI.ListUi
                 if (indexHasChanged || enforceFullRefresh)
                 {
                     // completely recall it
-                    if (_activeElements.Count != requiredElementsInList || enforceFullRefresh)
+                    if (_activeElements.Count != requiredElementsInList || enforceFullRefresh || Math.Abs(numElementsCulledAbove - _lastCulledAbove) > 1)
                     {
                         InitializeElements(requiredElementsInList, numElementsCulledAbove);
                     }
