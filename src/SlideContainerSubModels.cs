@@ -10,8 +10,8 @@ public class Premium : IEquatable<Premium> {
     public Premium() { }
 
     public bool Equals(Premium other) {
-        // This throws NullReferenceException when this.branding is null.
-        return other != null && branding.Equals(other.branding) && removeEditButton == other.removeEditButton;
+        // A null branding is equal only to another null branding.
+        return other != null && EqualityComparer<Branding>.Default.Equals(branding, other.branding) && removeEditButton == other.removeEditButton;
     }
 }
 
