@@ -51,6 +51,9 @@ using RenraVo.SimpleUi.Util;
 		{
 			downloadHandler = request.downloadHandler;
 			requestKey = Cache.getRequestKey( request );
+			var key = requestKey;
+			var onCachedResult = originalOnResultCallback;
+			var onSent = onResult;
 			if( cache.hasKey( requestKey ) )
 			{
       	// A cached response is used only when offline; online, the request is sent and the wrapper
@@ -59,12 +62,13 @@ using RenraVo.SimpleUi.Util;
 				{
 					if( hasInternet )
 					{
+						onResult = onSent;
 						YIELDME(request);
 					}
 					else
 					{
 						// Calls the unwrapped callback, so served cache data is not written back.
-						originalOnResultCallback( cache.getResponse<T>( requestKey, Rest.jsonReader ) );
+						onCachedResult( cache.getResponse<T>( key, Rest.jsonReader ) );
 					}
 				});
 			}
@@ -101,13 +105,17 @@ using RenraVo.SimpleUi.Util;
 		public override void get( string url, Action<T> onResult )
 		{
 			originalOnResultCallback = onResult;
+			string key = null;
+			DownloadHandler handler = null;
 			base.get( url, ( t ) =>
 			{
 				// Stores the raw body text, not the parsed T, so it can be parsed again when
 				// served offline.
-				cache.saveResponseToCache( requestKey, downloadHandler.text );
+				cache.saveResponseToCache( key, handler.text );
 				onResult( t );
 			} );
+			key = requestKey;
+			handler = downloadHandler;
 		}
 
 		private class Cache

@@ -10,7 +10,7 @@ namespace UnityEngine.Networking
 	public class UnityWebRequestFactory<T>
 	{
 		protected readonly int timeoutInMs;
-		private Action<T> onResult;
+		protected Action<T> onResult;
 
 		public UnityWebRequestFactory( int timeoutInMs )
 		{
