@@ -386,15 +386,17 @@ namespace ZentaFen
 
         internal static int compareByDateTimeV2(Project t1, Project t2)
         {
-            // Modification dates are compared only when both tours have one; otherwise both tours
-            // are ordered by creation date.
+            // Modification dates are compared when both tours have one; otherwise each tour is
+            // ordered by its modification date if set, else by its creation date.
             if (t1.modifiedAt > 0 && t2.modifiedAt > 0)
             {
                 var date1 = SimpleUiExtensions.NewDateTimeFromUnixTimestamp(default(DateTime), t1.modifiedAt).ToLocalTime();
                 var date2 = SimpleUiExtensions.NewDateTimeFromUnixTimestamp(default(DateTime), t2.modifiedAt).ToLocalTime();
                 return date1.CompareTo(date2);
             }
-            return t1.createdAt.CompareTo(t2.createdAt);
+            var effective1 = t1.modifiedAt > 0 ? t1.modifiedAt : t1.createdAt;
+            var effective2 = t2.modifiedAt > 0 ? t2.modifiedAt : t2.createdAt;
+            return effective1.CompareTo(effective2);
         }
 
         private static void updateOldToursAndMoveToNewLocation(List<Project> allTours, FileX dir, FileX currentSlideContainerFile)
@@ -412,13 +414,13 @@ namespace ZentaFen
                     dummyProj.projectFileName = currentContainer.containerFileName;
                 dummyProj.updateJson();
 
-                // When the folder is renamed, slides.json is moved and the old folder is deleted
-                // with everything else in it. This means assets must be handled from the
-                // container's stored paths afterwards.
-                if (!dummyProj.getProjectFolder().Equals(dir))
+                // When the folder is renamed, slides.json is moved. The old folder is deleted after
+                // the floorplan is copied below; a Synced tour's files are left to the background
+                // move.
+                bool folderRenamed = !dummyProj.getProjectFolder().Equals(dir);
+                if (folderRenamed)
                 {
                     currentSlideContainerFile.moveTo(dummyProj.getProjectFolder().getChild("slides.json", false), true);
-                    dir.delete(true);
                 }
 
                 // For a Synced tour, the files are moved on a background task. Otherwise the
@@ -438,6 +440,8 @@ namespace ZentaFen
                         oldSheet.localPathToFloorplanImg = newPathForFloorplan;
                     else
                         Log.e("updateOldToursAndMoveToNewLocation: could not move floorplan to its new dir");
+                    if (folderRenamed)
+                        dir.delete(true);
                 }
 
                 if (fixBrokenTourFloorplan(currentContainer))

@@ -45,4 +45,23 @@ public class OldSlidesJsonTests : AppTest
         project._jwSlideContainer = null;
         Assert.Equal(0.6f, project.getSlideContainer().getSlideForId(11).getPositionOnFp().y, 4);
     }
+
+    [Fact]
+    public void AnOldTourInAFolderOfAnotherNameKeepsItsSheetImage()
+    {
+        RenraVo.SimpleUi.Util.MainThread.getInstance();
+        var folder = LoadProjectExtension.getHoloProjectsFolder().getChild("OldTour").createDirIfNeeded();
+        var plan = folder.getChild("plan.jpg");
+        File.WriteAllBytes(plan.path, new Texture2D(8, 4).EncodeToJPG());
+        File.WriteAllText(folder.getChild("slides.json").path, @"{""id"": ""OldTour"", ""name"": ""Old tour"", ""containerFileName"": ""Renamed"",
+          ""floorplan"": {""hotspotsV2"": []}, ""pathToFloorplanImg"": {""path"": """ + plan.path + @"""},
+          ""hotspots"": [{""name"": ""Kitchen"", ""id"": 11, ""slideType"": ""ar"", ""markerType"": ""TYPE_SPHERE""}]}");
+
+        var project = TourManager.loadAllToursV2().Single();
+
+        var img = project.getSlideContainer().getFloorplanSlides().Single().floorplanDetails.localPathToFloorplanImg;
+        Assert.StartsWith(project.getProjectFolder().getChild("floorplans").path + "/", img.path);
+        Assert.True(img.exists);
+        Assert.False(folder.exists);
+    }
 }
