@@ -1475,11 +1475,11 @@ namespace RenraVo.SimpleUi
             };
 
             icon.aEx_GetOrAddComponent<FadeInViaScaleAnimation>().duration = fadeInDuration;
-            icon.aEx_GetOrAddComponent<FadeInViaScaleAnimation>().getDelayInMs = getDelay;
+            icon.aEx_GetOrAddComponent<FadeInViaScaleAnimation>().getDelayInSeconds = getDelay;
 
             var caption = panel.aEx_addChild(newTextCaption(iconCaption, textColor, (int) (defaultFontSize*scalingFactor), TextAnchor.MiddleCenter, 1, -1), false, false);
             caption.aEx_GetOrAddComponent<FadeInViaScaleAnimation>().duration = fadeInDuration;
-            caption.aEx_GetOrAddComponent<FadeInViaScaleAnimation>().getDelayInMs = getDelay;
+            caption.aEx_GetOrAddComponent<FadeInViaScaleAnimation>().getDelayInSeconds = getDelay;
 
             return panel;
         }

@@ -63,7 +63,7 @@ using RenraVo.SimpleUi.Util;
 					if( hasInternet )
 					{
 						onResult = onSent;
-						YIELDME(request);
+						sendOnline(request);
 					}
 					else
 					{
@@ -79,7 +79,7 @@ using RenraVo.SimpleUi.Util;
 		}
 
 
-		private void YIELDME( UnityWebRequest request )
+		private void sendOnline( UnityWebRequest request )
 		{
 			base.sendRequest( request );
 		}

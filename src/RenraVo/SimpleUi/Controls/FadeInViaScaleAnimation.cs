@@ -5,7 +5,7 @@ namespace RenraVo.SimpleUi.Controls {
     public class FadeInViaScaleAnimation : MonoBehaviour {
         public float duration = 1f;
         public LeanTweenType easeType = LeanTweenType.easeSpring;
-        public Func<float> getDelayInMs;
+        public Func<float> getDelayInSeconds;
 
         public void Start() {
             Action onComplete = delegate {
@@ -24,8 +24,8 @@ namespace RenraVo.SimpleUi.Controls {
                         return;
                     }
                     var a = LeanTween.scale( gameObject, targetScale, duration ).setEase( easeType ).setOnComplete( onComplete );
-                    if (getDelayInMs != null) {
-                        a.setDelay( getDelayInMs() );
+                    if (getDelayInSeconds != null) {
+                        a.setDelay( getDelayInSeconds() );
                     }
                 } );
                 // The scale collapses now and the tween starts a frame later, so the element grows
