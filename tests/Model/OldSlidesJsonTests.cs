@@ -9,14 +9,21 @@ namespace Model;
 
 public class OldSlidesJsonTests : AppTest
 {
+    // The old-layout tour folder OldTour, with its sheet image plan.jpg in it.
+    static RenraVo.SimpleUi.Util.FileX OldTourFolder(out RenraVo.SimpleUi.Util.FileX plan)
+    {
+        RenraVo.SimpleUi.Util.MainThread.getInstance();
+        var folder = LoadProjectExtension.getHoloProjectsFolder().getChild("OldTour").createDirIfNeeded();
+        plan = folder.getChild("plan.jpg");
+        File.WriteAllBytes(plan.path, new Texture2D(8, 4).EncodeToJPG());
+        return folder;
+    }
+
     [Fact]
     public void AnOldSlidesJsonLoadsAndIsSavedInTheCurrentFormat()
     {
-        RenraVo.SimpleUi.Util.MainThread.getInstance();
         // a tour folder from before projectDescr.json: the tour's values, its sheet (the container's floorplan) and its slides (hotspots, placed by a position of their own or a hotspotsV2 entry) are all in slides.json
-        var folder = LoadProjectExtension.getHoloProjectsFolder().getChild("OldTour").createDirIfNeeded();
-        var plan = folder.getChild("plan.jpg");
-        File.WriteAllBytes(plan.path, new Texture2D(8, 4).EncodeToJPG());
+        var folder = OldTourFolder(out var plan);
         File.WriteAllText(folder.getChild("slides.json").path, @"{""startDate"": 636000000000000000, ""id"": ""OldTour"", ""name"": ""Old tour"",
           ""floorplan"": {""url"": ""https://storage.googleapis.comholo-files/fp.png"", ""hotspotsV2"": [{""sId"": 12, ""x"": 0.25, ""y"": 0.5}]},
           ""pathToFloorplanImg"": {""path"": """ + plan.path + @"""},
@@ -49,10 +56,7 @@ public class OldSlidesJsonTests : AppTest
     [Fact]
     public void AnOldTourInAFolderOfAnotherNameKeepsItsSheetImage()
     {
-        RenraVo.SimpleUi.Util.MainThread.getInstance();
-        var folder = LoadProjectExtension.getHoloProjectsFolder().getChild("OldTour").createDirIfNeeded();
-        var plan = folder.getChild("plan.jpg");
-        File.WriteAllBytes(plan.path, new Texture2D(8, 4).EncodeToJPG());
+        var folder = OldTourFolder(out var plan);
         File.WriteAllText(folder.getChild("slides.json").path, @"{""id"": ""OldTour"", ""name"": ""Old tour"", ""containerFileName"": ""Renamed"",
           ""floorplan"": {""hotspotsV2"": []}, ""pathToFloorplanImg"": {""path"": """ + plan.path + @"""},
           ""hotspots"": [{""name"": ""Kitchen"", ""id"": 11, ""slideType"": ""ar"", ""markerType"": ""TYPE_SPHERE""}]}");
