@@ -229,12 +229,11 @@ public static class HoloUploadLogicV2
         }
 
         // Queued after every slice task, so by the time it runs the slice URLs are in place. The
-        // thumbnail is the first non-null source of the last slice pack; First throws if there is
-        // none.
+        // thumbnail is the first non-null source of the last slice pack, or null if there is none.
         uploadQueue.addTask(() =>
         {
             List<string> sources = self.slices.Last().sources;
-            self.thumbnail = sources.First(x => x != null);
+            self.thumbnail = sources?.FirstOrDefault(x => x != null);
             // with every slice pack online, the sphere is loaded from the server from now on
             self.onServer = self.slices.All(sp => sp.allAssetsUploaded(showAssertionsIfNotFullyUploaded: false));
 
@@ -257,7 +256,7 @@ public static class HoloUploadLogicV2
                 }
             }
             if (self.thumbnail.isNullOrEmpty())
-            {// this can happen if photo has no slice pack
+            {// this can happen if photo has no slice pack, or none of its last pack's slices uploaded
                 Debug.LogError("slide thumbnail is null/empty");
             }
 
@@ -549,12 +548,13 @@ public static class HoloUploadLogicV2
 
         var processingQueue = HoloUploadHelper.instance(false).getProcessingQueue();
         var uploadQueue = HoloUploadHelper.instance(false).getUploadQueue();
-        // Pending uploads stop the whole preparation, but pending processing is aborted and
-        // replaced, since processing tasks are rebuilt below.
+        // Pending uploads stop the whole preparation (the caller gets the error), but pending
+        // processing is aborted and replaced, since processing tasks are rebuilt below.
         if (uploadQueue.hasPendingTasks())
         {
             Log.e("prepareHoloForUpload canceled because there are still tasks in the queues");
             ProgressScreen.showProgress(taskName, 100);
+            if (callbackErr != null) callbackErr("prepareHoloForUpload canceled because there are still tasks in the queues");
             return;
         }
         

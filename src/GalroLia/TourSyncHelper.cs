@@ -51,7 +51,7 @@ namespace GalroLia {
             return false;
         }
 
-        private static void loginUserAndTryToUploadAllToursAsHolos(SimpleUiScreen ui) {
+        private static void loginUserAndTryToUploadAllToursAsHolos(SimpleUiScreen ui, bool retryLoginIfNoUser = true) {
             ProgressScreen.showProgress("loginUserAndTryToUploadAllToursAsHolos");
             UserManager.Instance.getLoggedInUser(ui, delegate (HoloUser holoUser) {
                 // The login callback may arrive off the main thread; UI and settings work is
@@ -67,8 +67,10 @@ namespace GalroLia {
                         });
                     } else {
                         Debug.Log("user is null, will try to login again!");
-                        // A null user triggers another login attempt with no retry limit.
-                        loginUserAndTryToUploadAllToursAsHolos(ui);
+                        // A null user triggers one more login attempt; after that the tours stay
+                        // pending for the next upload start.
+                        if(retryLoginIfNoUser)
+                            loginUserAndTryToUploadAllToursAsHolos(ui, false);
                     }
                 });
             });
@@ -97,7 +99,7 @@ namespace GalroLia {
                     return false;
 
                 // Status is set before the container lookup; if the container is null or lookup
-                // throws, the project stays marked uploading.
+                // throws, the project gets an upload error, so it blocks no later upload.
                 // Marked at once (setStatus applies on the next frame), so a second upload chain in
                 // this frame finds it uploading and does not start it twice.
                 proj.status = HoloStatus.TOUR_STATUS_UPLOADING;
@@ -115,6 +117,7 @@ namespace GalroLia {
                 } catch(Exception ex) {
                     Debug.LogException(ex);
                 }
+                proj.setStatusToUploadError(string.Empty);
             }
 
             return false;

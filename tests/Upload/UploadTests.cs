@@ -123,6 +123,21 @@ public class UploadTests : AppTest
         return p;
     }
 
+    // A pending tour whose slides are gone fails on its own; it holds up no later upload.
+    [Fact]
+    public void APendingTourWithoutSlidesFailsAndTheNextTourUploads()
+    {
+        StartLoggedIn();
+        var broken = new Project { id = "1099", name = "No slides", accessLevel = "public", status = HoloStatus.PENDING_UPLOAD };
+        broken.saveProjectToJson(broken.getProjectFolder());
+        ResetDeviceList();
+        TourSyncHelper.startUploadIfAllowed();
+        broken = ProjectStatusManager.getTours().Single(t => t.first.name == "No slides").first;
+        Assert.True(RunUntil(() => broken.status == HoloStatus.UPLOAD_FAILURE), broken.status + "\n" + Screen());
+        var p = PendingTour("public");
+        Assert.True(RunUntil(() => p.status == HoloStatus.Synced, 60), p.status + "\n" + Screen());
+    }
+
     [Fact]
     public void UnlistedUploadOfTheDefaultAccountOffersTheUpgradeOrAPublicUpload()
     {
@@ -172,6 +187,7 @@ public class UploadTests : AppTest
 
         Click(p.name);
         Click("UPLOAD PROJECT");
+        Assert.True(RunUntil(() => !Screen().Contains("UPLOAD PROJECT")), Screen());
         Assert.True(RunUntil(() => p.status == HoloStatus.Synced, 60), p.status + "\n" + Screen());
     }
 
@@ -231,6 +247,7 @@ public class UploadTests : AppTest
         Click("Use ONLINE version");
         Click("Close Merge UI");
         Assert.True(RunUntil(() => p.status == HoloStatus.Synced, 60), p.status + "\n" + Screen());
+        Assert.DoesNotContain("MERGE PROJECT", Screen());
         Assert.Equal(new[] { "Bath", "Hall" }, sc.getFloorplanSlides()[0].slideNodes.Select(s => s.slideName));
         var online = JObject.Parse(Get("https://api.zenterio.com/v2/projects/player/" + p.id).Item2)["data"];
         Assert.Equal("Checked by the site manager", (string)online["description"]);

@@ -255,7 +255,8 @@ namespace ZentaFen.Controller
 
                 downloadButtPanel.aEx_SetActive(eventProj.isStatusNeedToDownload());
 
-                uploadButtPanel.aEx_SetActive(eventProj.isStatusPendingUpload());
+                // The upload row shows while there is something to upload: local changes or a failed upload.
+                uploadButtPanel.aEx_SetActive(eventProj.status == HoloStatus.TOUR_STATUS_INIT || eventProj.isStatusUploadErr());
 
                 mergeButtPanel.aEx_SetActive(eventProj.isStatusPendingMerge());
 
@@ -534,7 +535,7 @@ namespace ZentaFen.Controller
             },
             moreInfoIcon: moreInfoShowScreen);
 
-            verticalPanel.aEx_addChild(buttUploadToolbar);
+            uploadButtPanel = verticalPanel.aEx_addChild(buttUploadToolbar);
         }
 
         private void addMergeButt(SimpleUiScreen ui, SimpleUiFactory f, GameObject verticalPanel)
@@ -552,7 +553,7 @@ namespace ZentaFen.Controller
             },
             moreInfoIcon: moreInfoShowScreen);
 
-            verticalPanel.aEx_addChild(buttMergeProj);
+            mergeButtPanel = verticalPanel.aEx_addChild(buttMergeProj);
         }
 
         private void addNeedToDownloadButton(SimpleUiScreen ui, SimpleUiFactory f, GameObject verticalPanel)
