@@ -94,19 +94,20 @@ internal class OfflineViewerMainScreenUI : UiScreen, CrudListEvents<Pair<Project
     
         /// <summary>
         /// Pulls the "p" query parameter out of a share link, for example "...?p=abc" gives "abc".
-        /// Any input without "p=", including empty text, is returned unchanged, so null only comes
-        /// back for null input.
+        /// Any input without "p=", including empty text, is returned unchanged. Null comes back for
+        /// null input and for text with "p=" that is not an absolute URI.
         /// </summary>
         private string getProjectId(string inputText){
             if(inputText.isNullOrEmpty() == false && inputText.Contains("p=")){
-                // new Uri throws on text that contains "p=" but is not an absolute URI.
-                Dictionary<string, string> paramList = new Uri(inputText).getQueryParams();
+                Uri uri;
+                if (!Uri.TryCreate(inputText, UriKind.Absolute, out uri)) return null;
+                Dictionary<string, string> paramList = uri.getQueryParams();
                 if(paramList.isNullOrEmpty())
                     return inputText;
                 else{
-                    // The indexer throws if the query has parameters but no "p" key, such as
-                    // "?xp=1".
-                    string projId = paramList ["p"];
+                    // A query with parameters but no "p" key, such as "?xp=1", gives the input back.
+                    string projId;
+                    paramList.TryGetValue ("p", out projId);
                     if (projId.isNullOrEmpty () == false) {
                         return projId;
                     }

@@ -108,6 +108,10 @@ public class OfflineTests : AppTest
         StartOffline();
         Back();
         Click("Add");
+        // a link without its scheme is no address: the field says so
+        Pointer.Type(UiTree.List().First(n => n.Kind == UiKind.Input).GameObject, "app.service.example/explore?p=4242");
+        Click("DOWNLOAD");
+        Assert.True(Shows("Please enter a valid URL or project ID"));
         Pointer.Type(UiTree.List().First(n => n.Kind == UiKind.Input).GameObject, "4242");
         Click("DOWNLOAD");
         Assert.True(Shows("Download failed"));
