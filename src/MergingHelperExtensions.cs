@@ -74,11 +74,12 @@ public static class MergingHelperExtensions
                     var medianDist = slide.getAllDistancesOnFloorplan().getMedian();
                     var average = slide.getAllDistancesOnFloorplan().Average();
                     var activeDistMethod = medianDist;
+                    activeDistMethod = getActiveDistMethod(distMethod, minimumDist, maxDist, medianDist);
 
                     Debug.Log(string.Format("activeDistMethod: {0},average: {1} ,min: {2}", activeDistMethod, average, minimumDist));
-                    // The minimum distance, not activeDistMethod, is the radius given to the
+                    // The distance that distMethod picks is the radius given to the
                     // nearest-neighbour search.
-                    mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, floorplanSlide, slide, minimumDist);
+                    mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, floorplanSlide, slide, activeDistMethod);
 
                     /* make sure all WP imported, if not then seek all left overs*/
                     if (floorplanSlide.slideNodes != null && floorplanSlide.slideNodes.Count > 0)
@@ -160,7 +161,7 @@ public static class MergingHelperExtensions
         activeDistMethod = getActiveDistMethod(distMethod, minimumDist, maxDistOnTheMainPlan, medianDist);
 
         /* merge slides with the same floorplan*/
-        mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, floorplanToMerge, mainFloorplan, minimumDist);
+        mergeEachWPFoundV2(mainSlideContainer, slideContainerToMerge, floorplanToMerge, mainFloorplan, activeDistMethod);
     }
     /// <summary>
     /// Moves each remaining node whose assets are uploaded (no download link required) and that has

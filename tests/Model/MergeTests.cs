@@ -30,6 +30,7 @@ public class MergeTests : AppTest
         local.getSlideForId(room.sId).slideName = "Kitchen";
         online.getSlideForId(room.sId).slideName = "Bath";
         online.getSlideForId(room.sId).getFloorplanItem().x = 0.7f;
+        online.settings.unitSystem = "imperial";
 
         var m = new MergeManager();
         localProject.merge(baseProject, onlineProject, m);
@@ -40,6 +41,7 @@ public class MergeTests : AppTest
         Assert.Equal(new[] { "New Thumbnail: ", "New Name: South hall", "New slide name: Bath" }, conflicts.Select(c => c.onlineInfoText));
         Assert.Equal("new", localProject.description);
         Assert.Equal(0.7f, local.getSlideForId(room.sId).getFloorplanItem().x);
+        Assert.Equal("imperial", local.settings.unitSystem);
         foreach (var c in conflicts) c.useOnlineVersion();
         Assert.Equal("South hall", localProject.name);
         Assert.Null(localProject.thumbnailUrl);

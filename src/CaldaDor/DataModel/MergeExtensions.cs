@@ -1836,11 +1836,10 @@ namespace CaldaDor.DataModel
             mergeAttribute(self.opcuaEnabled, baseVersion.opcuaEnabled, onlineVersion.opcuaEnabled, m, "OPC UA enabled", x => self.opcuaEnabled = x);
             mergeAttribute(self.projectFormatVersion, baseVersion.projectFormatVersion, onlineVersion.projectFormatVersion, m, "project format version", x => self.projectFormatVersion = x);
             mergeAttribute(self.jwAppVersion, baseVersion.jwAppVersion, onlineVersion.jwAppVersion, m, "Job Walk App version", x => self.jwAppVersion = x);
-            // The local unit system is copied and written back after the merge, so an online value
-            // chosen by the merge is overwritten at once. Only the callback stored with a conflict
-            // can still apply the online value later.
+            // The local unit system is copied and written back after the merge; the merge's setter
+            // updates the copy too, so an online value chosen by the merge is kept.
             string unitSystem = self.unitSystem;
-            mergeAttribute(unitSystem, baseVersion.unitSystem, onlineVersion.unitSystem, m, "unit system", x => self.unitSystem = x);
+            mergeAttribute(unitSystem, baseVersion.unitSystem, onlineVersion.unitSystem, m, "unit system", x => self.unitSystem = unitSystem = x);
             self.unitSystem = unitSystem;
 
             return true;
