@@ -69,8 +69,8 @@ namespace CaldaDor {
 
 		/// <summary>
 		/// A null queue first tries the auto-detecting WWW loader and then falls back to the full
-		/// codec list. Each recursive call removes one type, and an empty queue returns false,
-		/// which ends the recursion.
+		/// codec list. Each codec's request calls the next try when it fails, and an empty queue
+		/// returns false, which ends the chain.
 		/// </summary>
 		private static bool tryToLoadAutoClip(string path, Queue<AudioType> audioTypesToTry,
 											  Action<AudioClip> onRes) {
@@ -91,19 +91,18 @@ namespace CaldaDor {
 					var www = UnityWebRequestMultimedia.GetAudioClip(path, t);
 					// Timeout is in seconds, so each codec attempt waits at most about one second.
 					www.timeout = 1;
-					www.Send();
-
-					// This busy-wait blocks the calling thread until the request finishes.
-					while (!www.isDone) {
-						Thread.Sleep(30); //in miliseconds
-					}
-
-					res = DownloadHandlerAudioClip.GetContent(www);
-					if (res != null) {
-						onRes(res);
-						return true;
-					}
-					Log.e("failed, t=" + t);
+					// The clip is read when the request completes, so the calling (main) thread is
+					// not blocked; a failed codec goes on with the next one from there.
+					www.Send().completed += op => {
+						var clip = DownloadHandlerAudioClip.GetContent(www);
+						if (clip != null) {
+							onRes(clip);
+							return;
+						}
+						Log.e("failed, t=" + t);
+						tryToLoadAutoClip(path, audioTypesToTry, onRes);
+					};
+					return true;
 				}
 			} catch (Exception e) {
 				Log.e("try failed", e);

@@ -64,9 +64,13 @@ public class NodeCommandTests : PlayerTest
         Assert.Equal("mailto:site@example.org", Tap("sendMail"));
         Assert.Equal("tel:+49301234", Tap("callNumber"));
 
+        // The player tries the codecs one request after another (MPEG and Ogg fail here) without holding up a frame.
+        var frame = System.Diagnostics.Stopwatch.StartNew();
         Tap("addSound");
+        long slowest = frame.ElapsedMilliseconds;
         SoundPlayer Player() => Object.FindObjectOfType<SoundPlayer>();
-        Assert.True(RunUntil(() => Player().isPlaying()));
+        Assert.True(RunUntil(() => { slowest = System.Math.Max(slowest, frame.ElapsedMilliseconds); frame.Restart(); return Player().isPlaying(); }));
+        Assert.True(slowest < 600, slowest + " ms");
         Tap("addSound");
         Assert.False(Player().isPlaying());
 
