@@ -35,6 +35,16 @@ public class SphereSlicingTests : AppTest
         Assert.Equal(file.parentDir, marker.slices[2].localSources[0].parentDir);
     }
 
+    // The tiles and thumbnail are resized with each output pixel weighed by its place between two source pixels.
+    [Fact]
+    public void ResizingInterpolatesBetweenTheSourcePixels()
+    {
+        byte[] row = { 0, 0, 0, 60, 60, 60, 120, 120, 120, 180, 180, 180, 240, 240, 240 };
+        var resized = JpgHelper.resizeImage(new[] { row, row }, 3, 1);
+        Assert.InRange(resized[0][3], 79, 80);
+        Assert.InRange(resized[0][6], 159, 160);
+    }
+
     [Fact]
     public void AnUnreadablePhotoEndsItsSlicingTask()
     {

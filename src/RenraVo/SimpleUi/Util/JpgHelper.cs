@@ -185,9 +185,11 @@ namespace RenraVo.SimpleUi.Util {
 		}
 
 		public static void RotateImage(byte[][] image,FileX targetImg){
-			Texture2D rotatedImgTexture = RotateTexture(GetTexture2DFromImg(image));
+			Texture2D imgTexture = GetTexture2DFromImg(image);
+			Texture2D rotatedImgTexture = RotateTexture(imgTexture);
 			byte[] bytes = rotatedImgTexture.EncodeToJPG();
 			File.WriteAllBytes(targetImg.path, bytes);
+			imgTexture.destroy();
 			rotatedImgTexture.destroy();
 		}
 
@@ -253,7 +255,8 @@ namespace RenraVo.SimpleUi.Util {
 				for (int j = 0; j < newW*3-2; j+=3) {
 					x = (int) (x_ratio * j);
 					y = (int) (y_ratio * i);
-					x_diff = (x_ratio * j) - x;
+					// The weight is the fraction of the source pixel position (j / 3 pixels in), not of the byte position.
+					x_diff = (x_ratio * j / 3) - x / 3;
 					y_diff = (y_ratio * i) - y;
 
 					// Rounds x down to a multiple of 3 so reads start on a red byte: x 7 or 8
