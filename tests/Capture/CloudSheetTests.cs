@@ -86,14 +86,20 @@ public class CloudSheetTests : CaptureTest
     public void DropboxAuthorizesBrowsesAndPreviewsOnePick()
     {
         OpenService("dropbox", "Download from Dropbox");
+        // the top level's top.png was picked before; the one in Plans is another sheet
+        Png("server/dropbox/Plans/top.png", 30, 20);
+        File.Copy(Path.Combine(Srv, "dropbox", "top.png"), Path.Combine(LoadProjectExtension.getTempFileCacheFolder().path, "top.png"));
         SignIn();
         WaitFor("top.png");
         Assert.DoesNotContain("notes.txt", Screen());
         Click("Plans");
         WaitFor("/Plans");
         Click(". . .");
+        Click("Plans");
+        WaitFor("/Plans");
         Click("top.png");
         WaitFor("\"top.jpg\"");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<SpriteRenderer>(), r => r.sprite != null && r.sprite.texture.width == 30);
     }
 
     [Fact]

@@ -219,9 +219,9 @@ namespace GalroLia.UI
 
             if (itemList.Count == 1)
             {
-                // The cache file is named only by the Dropbox file name, so same-named files in
-                // different folders share one cache entry.
-                FileX targetFile = new FileX(LoadProjectExtension.getTempFileCacheFolder(), Path.GetFileName(itemList.First().first.metaData.path_lower));
+                // The cache keeps the Dropbox folders, so same-named files in different folders
+                // have their own cache entries.
+                FileX targetFile = new FileX(LoadProjectExtension.getTempFileCacheFolder(), itemList.First().first.metaData.path_lower, true);
 
                 if (JWConstants.jobWalkFloorplanValidType.ContainsUsingToLower(targetFile.extension))
                 {
@@ -290,7 +290,7 @@ namespace GalroLia.UI
             {
 
                 string filePath = item.first.metaData.path_lower;
-                FileX targetFile = new FileX(LoadProjectExtension.getTempFileCacheFolder(), Path.GetFileName(filePath));
+                FileX targetFile = new FileX(LoadProjectExtension.getTempFileCacheFolder(), filePath, true);
 
                 if (JWConstants.jobWalkFloorplanValidType.ContainsUsingToLower(targetFile.extension))
                 {
