@@ -41,7 +41,7 @@ public class DownloadBaseAndCurrentSlidesJson : MonoBehaviour
             targetProjectFolder = new FileX(downloadedSlidesJsonFolder, "/" + projId).createDirIfNeeded();
 
             // projectDescr.json must already be in this folder; its modifiedAt is sent with the
-            // download request.
+            // download request, and without it the download button only logs an error.
             localProject = new FileX(targetProjectFolder, "projectDescr.json").loadJsonFile<Project>();
         }
 
@@ -59,6 +59,11 @@ public class DownloadBaseAndCurrentSlidesJson : MonoBehaviour
             // base version to <id>.holo.
             t.aEx_addChild(f.newButton("Download base version proj:[<b>" + projId + "</b>]", delegate (GameObject a)
             {
+                if (localProject == null)
+                {
+                    Debug.LogError("Can't download! can't find projectDescr.json in " + targetProjectFolder);
+                    return;
+                }
                 UserManager.Instance.getLoggedInUser(ui, (b) =>
                 {
                     HoloRestHelper.downloadRemoteBaseAndCurrentSlideJson(projId, localProject.modifiedAt, (resp) =>

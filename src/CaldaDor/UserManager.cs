@@ -265,6 +265,8 @@ namespace CaldaDor {
             {
                 var queryParams = new Uri(possibleIntent).getQueryParams();
                 var jsessionValue = queryParams["jsession"];
+                // Only a plain cookie value (RFC 6265 cookie-octets) becomes the session cookie: no ';', ',', space, quote or backslash.
+                if (!System.Text.RegularExpressions.Regex.IsMatch(jsessionValue, "^[\\x21\\x23-\\x2B\\x2D-\\x3A\\x3C-\\x5B\\x5D-\\x7E]*$")) return false;
 
                 addJsessionCookie(jsessionValue);
                 HoloRestHelper.getLoggedInUser((resultLogin, newUser) =>

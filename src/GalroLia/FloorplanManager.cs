@@ -453,8 +453,8 @@ namespace GalroLia
             // Removes the previous plan and all its hotspot objects before the new image is built.
             base.gameObject.aEx_destroyAllChildren(false);
 
-            var floorplanImgFile = currentFloorplanSlide.floorplanDetails.getFloorplanToShow(project.getProjectFolder());
-            // A missing file stops the load before any image object is created, so
+            var floorplanImgFile = currentFloorplanSlide == null ? null : currentFloorplanSlide.floorplanDetails.getFloorplanToShow(project.getProjectFolder());
+            // A missing floorplan slide or file stops the load before any image object is created, so
             // floorplanImgSpriteGO still refers to the previous, now destroyed, object.
             if (!floorplanImgFile.isNotNullAndExists())
             {

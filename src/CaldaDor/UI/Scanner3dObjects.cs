@@ -117,13 +117,17 @@ namespace CaldaDor.UI {
 			tracker.setScannerListener(delegate (Boolean dontUseHere, BitTrackerEvents e, int value) {
 				if (e == BitTrackerEvents.CLOUD_SAVED) {
 					zipScanResultToCloudFile(ui, f, pathToSave3dMarkerTo, true);
+					enableSaveScanButton(true);
+					enableResetButton(true);
+				} else if (e == BitTrackerEvents.SAVING_CLOUD_FAILED) {
+					cloudGenerationProcessFailed();
 				}
 			});
 			// Saving finishes asynchronously and is reported through the CLOUD_SAVED event above.
 			tracker.saveCloudMarker();
 
 			// Both buttons stay disabled while the save runs, so the user cannot reset or save
-			// twice.
+			// twice; they are enabled again once it is saved or has failed.
 			enableSaveScanButton(false);
 			enableResetButton(false);
 		}

@@ -23,8 +23,7 @@ namespace JalmeRia.APIs
 		}
 
 		/// <summary>
-		/// Both requests start without waiting. sendText uses the nick already set by startSession,
-		/// not the one the server returns.
+		/// The question is sent once the session exists, with the nick that the server returned.
 		/// </summary>
 		public static void testCleverbot ()
 		{
@@ -36,10 +35,10 @@ namespace JalmeRia.APIs
 
 				Debug.LogError ("session=" + session);
 
-			});
+				cr.sendText ("Just a small town girl", (response) => {
+					Debug.LogError (response);
+				});
 
-			cr.sendText ("Just a small town girl", (response) => {
-				Debug.LogError (response);
 			});
 
 		}

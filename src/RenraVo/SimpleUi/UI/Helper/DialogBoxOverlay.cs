@@ -68,15 +68,15 @@ namespace RenraVo.SimpleUi.UI.Helper
                 }
                 fillOverlay(ui, f, contentCon);
                 // Both texts give an OK/Cancel pair, and only a primary text gives a single close
-                // button. A null primary text adds no buttons, leaving closing to fillOverlay or
-                // the returned action.
+                // button that runs the primary callback. A null primary text adds no buttons,
+                // leaving closing to fillOverlay or the returned action.
                 if (primaryActionText != null && cancelText !=null)
                 {
                     contentCon.aEx_addChild(f.newCancelOkButtonsV2(ui, primaryActionText.ToUpper(), onPrimaryActionCallback, cancelText.ToUpper(), onCancelCallback));
                 }
                 else if (primaryActionText != null)
                 {
-                    contentCon.aEx_addChild(f.newCloseButton(ui, primaryActionText));
+                    contentCon.aEx_addChild(f.newCloseButton(ui, primaryActionText, onPrimaryActionCallback));
                 }
 
             });
