@@ -73,8 +73,7 @@ public static class MergingHelperExtensions
                     var maxDist = slide.getAllDistancesOnFloorplan()[slide.getAllDistancesOnFloorplan().Count - 1];
                     var medianDist = slide.getAllDistancesOnFloorplan().getMedian();
                     var average = slide.getAllDistancesOnFloorplan().Average();
-                    var activeDistMethod = medianDist;
-                    activeDistMethod = getActiveDistMethod(distMethod, minimumDist, maxDist, medianDist);
+                    var activeDistMethod = getActiveDistMethod(distMethod, minimumDist, maxDist, medianDist);
 
                     Debug.Log(string.Format("activeDistMethod: {0},average: {1} ,min: {2}", activeDistMethod, average, minimumDist));
                     // The distance that distMethod picks is the radius given to the
